@@ -1,0 +1,10 @@
+namespace Calrevel.Connect.Configuration
+{
+    /// <summary>
+    /// Currency setting used for sales.
+    /// </summary>
+    public interface ICurrencySettings
+    {
+        int CurrencySale { get; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Calrevel.Connect.Deals
+{
+	public class InvalidSeasonPassSaleException : Exception
+	{
+		public InvalidSeasonPassSaleException(string message)
+			: base(message) { }
+	}
+}

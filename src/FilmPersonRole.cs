@@ -1,0 +1,16 @@
+using Calrevel.Connect.Configuration.Cinema;
+using Calrevel.Web.Language;
+
+namespace Calrevel.Connect
+{
+    /// <summary>
+    /// Role of a person credited on a film.
+    /// </summary>
+    public enum FilmPersonRole
+    {
+        Undefined,
+        Producer,
+        Director,
+        Actor
+    }
+}

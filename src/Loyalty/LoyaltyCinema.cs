@@ -1,0 +1,9 @@
+namespace Calrevel.Connect.Loyalty
+{
+    /// <summary>
+    /// A cinema entry as listed by loyalty.
+    /// </summary>
+    public class LoyaltyCinema: LoyaltyKeyValuePair
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Calrevel.Connect.Loyalty.Preferences
+{
+    /// <summary>
+    /// An occupation option for member preferences.
+    /// </summary>
+    public class Occupation : LoyaltyKeyValuePair
+    {
+    }
+}

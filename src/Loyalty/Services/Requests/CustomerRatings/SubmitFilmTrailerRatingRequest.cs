@@ -1,0 +1,17 @@
+using Calrevel.Connect.Loyalty.CustomerRatings;
+
+namespace Calrevel.Connect.Loyalty.Services.Requests.CustomerRatings
+{
+  /// <summary>
+  /// Rating must be non-null and map to a loyalty film code.
+  /// </summary>
+  public class SubmitFilmTrailerRatingRequest
+  {
+    public string MembershipId { get; set; }
+
+    public FilmTrailerRating Rating { get; set; }
+
+
+    public string IetfLanguageCode { get; set; }
+  }
+}

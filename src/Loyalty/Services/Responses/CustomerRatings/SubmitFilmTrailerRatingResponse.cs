@@ -1,0 +1,11 @@
+namespace Calrevel.Connect.Loyalty.Services.Responses.CustomerRatings
+{
+  /// <summary>
+  /// Submission methods return void and throw on failure.
+  /// </summary>
+  public class SubmitFilmTrailerRatingResponse
+  {
+    public int ResponseCode { get; set; }
+    public string ResponseMessage { get; set; }
+  }
+}

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using Calrevel.Loyalty.Interpreter.DataTypes;
+
+namespace Calrevel.Connect.Loyalty.Services.Responses.LoyaltyTransactionHistoryResponse
+{
+    /// <summary>
+    /// Loyalty transaction history. MemberTransactions is a public field, not a property.
+    /// </summary>
+    public class LoyaltyTransactionHistoryResponse
+    {
+        public int LoyaltyResponseCode { get; set; }
+        public string ResultDescription { get; set; }
+        public string UserFriendlyResultDescription { get; set; }
+
+        public IEnumerable<MemberTransaction> MemberTransactions;
+    }
+}

@@ -1,0 +1,125 @@
+using System;
+using Calrevel.Connect.Models;
+using Calrevel.Data;
+
+namespace Calrevel.Connect.Repositories.DCEngine
+{
+    /// <summary>
+    /// Reads and updates a customer's web payment details in tblOrderWebPaymentData, and reads past
+    /// rows from tblOrderWebPaymentDataHistory. Rows are keyed by the user id stored with the
+    /// order.
+    /// </summary>
+    public class OrderWebPaymentDataRepository : IOrderWebPaymentDataRepository
+    {
+        private readonly Calrevel.Data.DCEngine _data;
+
+        public OrderWebPaymentDataRepository(Calrevel.Data.DCEngine data)
+        {
+            _data = data;
+        }
+
+        /// <summary>
+        /// Throws both when the query fails and when no row matches, so a returned object is never
+        /// null. Only the current row of the list is mapped.
+        /// </summary>
+        public OrderWebPaymentData GetWebPaymentData(string userId)
+        {
+            string sql = string.Format(@"
+                        SELECT *
+                        FROM   tblOrderWebPaymentData
+                        WHERE  OrderWP_strUserId = {0}",
+                Calrevel.Data.DCEngine.SQLServerStr(userId));
+            DCList dataList = null;
+            if (!(_data.GetList(sql, ref dataList)))
+            {
+                throw new Exception(string.Format("Could not load web payment data from tblOrderWebPaymentData using UserId: {0}. Consult the DCEngine error log for details.", userId));
+            }
+            if (dataList.RowCount == 0)
+            {
+                throw new Exception(string.Format("Failed to find any web payment data rows from tblOrderWebPaymentData using UserId: {0}", userId));
+            }
+
+            // The list is disposed once the mapped object has been built, and the returned object
+            // keeps no reference to it.
+            using (dataList)
+            {
+                return GetOrderFromDataList(dataList, "OrderWP");
+            }
+        }
+
+
+        /// <summary>
+        /// Unlike GetWebPaymentData, a missing history row returns null rather than throwing. Only
+        /// a failed query throws here.
+        /// </summary>
+        public OrderWebPaymentData GetWebPaymentDataHistory(int historyId)
+        {
+            string sql = string.Format(@"
+                        SELECT *
+                        FROM   tblOrderWebPaymentDataHistory
+                        WHERE  OrderH_intId = {0}",
+                Calrevel.Data.DCEngine.SQLServerStr(historyId));
+            DCList dataList = null;
+            if (!(_data.GetList(sql, ref dataList)))
+            {
+                throw new Exception(string.Format("Could not load web payment data from tblOrderWebPaymentDataHistory using UserId: {0}. Consult the DCEngine error log for details.", historyId));
+            }
+            if (dataList.RowCount == 0)
+            {
+                return null;
+            }
+
+            using (dataList)
+            {
+                // History rows use the "OrderWPH" column prefix, so columns such as
+                // OrderWPH_strUserId are read.
+                return GetOrderFromDataList(dataList, "OrderWPH");
+            }
+        }
+
+        /// <summary>
+        /// The increment runs as a single UPDATE, so the database adds one to the stored count
+        /// rather than this code reading and writing it back. If no row matches the user id,
+        /// nothing changes and nothing is thrown, because only a failed Exec raises.
+        /// </summary>
+        public void IncrementNumberOfPaymentAttempts(string userSessionId)
+        {
+            string sql = string.Format(@"
+                        UPDATE tblOrderWebPaymentData
+                        SET OrderWP_intAttemptNumber = OrderWP_intAttemptNumber + 1 
+                        WHERE  OrderWP_strUserId = {0}", Calrevel.Data.DCEngine.SQLServerStr(userSessionId));
+            if (!(_data.Exec(sql)))
+            {
+                throw new Exception(string.Format("Failed to update OrderWP_intAttemptNumber in tblOrderWebPaymentData using UserId: {0}. Consult the DCEngine error log for details.", userSessionId));
+            }
+        }
+
+        /// <summary>
+        /// Maps one row by joining the prefix to each column suffix. For example, prefix "OrderWP"
+        /// gives "OrderWP_strCardNumber". This lets the live and history tables share one mapping,
+        /// since their columns differ only in prefix. The SMS flag is true only for "Y" in either
+        /// case, and a null flag counts as "N".
+        /// </summary>
+        private static OrderWebPaymentData GetOrderFromDataList(Calrevel.Data.DCList orderDataList, string columnPrefix)
+        {
+            return new OrderWebPaymentData
+                       {
+                           UserId = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strUserId", null),
+                           CustomerName = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strCustName", null),
+                           CustomerPhone = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strPhone", null),
+                           CustomerMobileMake = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strMobileMake", null),
+                           CustomerMobileModel = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strMobileModel", null),
+                           CardNumber = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strCardNumber", null),
+                           CardType = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strCardType", null),
+                           CardExpiryMonth = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strCardExpiryMonth", null),
+                           CardExpiryYear = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strCardExpiryYear", null),
+                           LoyaltyCardNumber = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strLoyaltyCardNumber", null),
+                           HasCheckedSendSMS = string.Equals((orderDataList.FieldValueNoNull(columnPrefix + "_strSMSChecked", "N")).ToString(), "Y", StringComparison.OrdinalIgnoreCase),
+                           AttemptNumber = (int)orderDataList.FieldValueNoNull(columnPrefix + "_intAttemptNumber", "0"),
+                           Token = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strToken", null),
+                           CalrevelTransRef = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strCalrevelTransRef", null),
+                           BankService = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strBankService", null)
+                       };
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Calrevel.Connect.Repositories.DbDataTypes
+{
+    internal class DbEventMapper
+    {
+        public static IEnumerable<CinemaEvent> MapDbEventsToCinemaEvents(IEnumerable<DbEvent> rawEvents)
+        {
+            var mappedEvents = new List<CinemaEvent>();
+            // Name, status, dates and descriptions come from the first row in each code group, and
+            // the rows are assumed to agree on them.
+            var events = rawEvents.GroupBy(e => e.Code);
+
+            foreach (var rawEvent in events)
+            {
+                var cinemaEvent = new CinemaEvent();
+                var dbEvent = rawEvent.First();
+
+                switch (dbEvent.Status)
+                {
+                    case "A":
+                        cinemaEvent.Status = EventStatus.Active;
+                        break;
+                    case "D":
+                    // Any status other than "A", null included, maps to Disabled.
+                    default:
+                        cinemaEvent.Status = EventStatus.Disabled;
+                        break;
+                }
+
+                cinemaEvent.Description = dbEvent.Description;
+                cinemaEvent.DescriptionAlt = dbEvent.DescriptionAlt;
+                cinemaEvent.ID = dbEvent.Code;
+                cinemaEvent.Name = dbEvent.Name;
+                cinemaEvent.NameAlt = dbEvent.NameAlt;
+                cinemaEvent.StartDate = dbEvent.StartDate;
+                cinemaEvent.HasSeasonPassTicketsAvailable = dbEvent.HasSeasonPassTicketsAvailable;
+                // Rows with a blank cinema id, such as events with no cinema link, add nothing, so
+                // an event can have an empty cinema list.
+                cinemaEvent.CinemaIDs = rawEvent.Where(c => !string.IsNullOrWhiteSpace(c.CinemaID)).Select(c => c.CinemaID).ToList();
+
+                mappedEvents.Add(cinemaEvent);
+            }
+
+            return mappedEvents;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace Calrevel.Connect.Services.WebClientService
+{
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// Neither property has DataMember, so under DataContract serialization they are not
+    /// serialized.
+    /// </summary>
+    [DataContract]
+    public class CancelBookingResponse
+    {
+        public ResultCode Result { get; set; }
+
+        public int ExtendedResultCode { get; set; }
+    }
+}

@@ -1,5 +1,4 @@
 using Calrevel.Connect.Configuration.Cinema;
-using Calrevel.Web.Language;
 
 namespace Calrevel.Connect
 {

@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Linq;
-using Calrevel.Connect.Common;
 
 namespace Calrevel.Connect.Email
 {

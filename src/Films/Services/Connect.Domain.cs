@@ -7,27 +7,27 @@ namespace Calrevel.Connect.Films.Services
         /// from the same data set first. Returns a new List rather than filtering the input in
         /// place.
         /// </summary>
-        System.Collections.Generic.List<Calrevel.Connect.Films.Films.Film> FilterFilmsToCurrent(System.Collections.Generic.IList<Calrevel.Connect.Films.Films.Film> films, System.Collections.Generic.IList<Calrevel.Connect.Films.Films.ScheduledFilm> scheduledFilms, System.Collections.Generic.IList<Calrevel.Connect.Films.Films.Session> sessions);
+        System.Collections.Generic.List<Calrevel.Connect.Film> FilterFilmsToCurrent(System.Collections.Generic.IList<Calrevel.Connect.Film> films, System.Collections.Generic.IList<Calrevel.Connect.ScheduledFilm> scheduledFilms, System.Collections.Generic.IList<Calrevel.Connect.Session> sessions);
         /// <summary>
         /// An ILookup returns an empty sequence for a missing key, so a scheduled film with no
         /// sessions gives no entries rather than an exception.
         /// </summary>
-        System.Collections.Generic.List<Calrevel.Connect.Films.Films.Session> FilterSessionsForFilm(System.Linq.ILookup<string, Calrevel.Connect.Films.Films.Session> sessionsLookup, System.Collections.Generic.IList<Calrevel.Connect.Films.Films.ScheduledFilm> scheduledFilmsForFilm);
+        System.Collections.Generic.List<Calrevel.Connect.Session> FilterSessionsForFilm(System.Linq.ILookup<string, Calrevel.Connect.Session> sessionsLookup, System.Collections.Generic.IList<Calrevel.Connect.ScheduledFilm> scheduledFilmsForFilm);
     }
     public interface IFilmMatchingService
     {
-        bool IsMatch(Calrevel.Connect.Films.Films.ScheduledFilm scheduledFilm, Calrevel.Connect.Films.Films.Film film);
+        bool IsMatch(Calrevel.Connect.ScheduledFilm scheduledFilm, Calrevel.Connect.Film film);
         /// <summary>
         /// Returns nothing. Results must be written onto the passed sessions, so the sequence has
         /// to hold the same objects the caller keeps using. A lazily re-evaluated query would lose
         /// the changes.
         /// </summary>
-        void LoadFilmIdsForSessions(System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Films.Session> sessions, System.Collections.Generic.IEnumerable<string> cinemaIds, string salesChannel);
+        void LoadFilmIdsForSessions(System.Collections.Generic.IEnumerable<Calrevel.Connect.Session> sessions, System.Collections.Generic.IEnumerable<string> cinemaIds, string salesChannel);
     }
     public interface IFilmService
     {
-        Calrevel.Connect.Films.Films.Film GetFilmById(string id);
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Films.Film> GetFilms(Calrevel.Connect.Films.Services.Requests.GetFilmsRequest request);
+        Calrevel.Connect.Film GetFilmById(string id);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.Film> GetFilms(Calrevel.Connect.Films.Services.Requests.GetFilmsRequest request);
     }
 }
 namespace Calrevel.Connect.Loyalty
@@ -161,8 +161,8 @@ namespace Calrevel.Connect.Loyalty.Services
     }
     public interface ILoyaltyMembershipOrderService
     {
-        void AddLoyaltyActivateConcessionItem(Calrevel.Connect.Loyalty.ConcessionItem activateItem);
-        void AddLoyaltyRenewalConcessionItem(Calrevel.Connect.Loyalty.ConcessionItem renewalItem, Calrevel.Loyalty.Interpreter.LoyaltyItem renewalRecognition);
+        void AddLoyaltyActivateConcessionItem(Calrevel.Connect.ConcessionItem activateItem);
+        void AddLoyaltyRenewalConcessionItem(Calrevel.Connect.ConcessionItem renewalItem, Calrevel.Loyalty.Interpreter.LoyaltyItem renewalRecognition);
         /// <summary>
         /// These two are only for orders whose total is zero. Orders with a value go through the
         /// normal order and payment path, using the Add...ConcessionItem methods.
@@ -185,11 +185,11 @@ namespace Calrevel.Connect.Loyalty.Services
     }
     public interface ILoyaltyUpcomingBookingService
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Loyalty.Bookings.UpcomingBooking> GetUpcomingBookings(Calrevel.Connect.Loyalty.Services.Requests.UpcomingBookings.GetUpcomingBookingsRequest request);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.Loyalty.UpcomingBooking> GetUpcomingBookings(Calrevel.Connect.Loyalty.Services.Requests.UpcomingBookings.GetUpcomingBookingsRequest request);
     }
     public interface IMembershipProgramItemService
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Loyalty.ConcessionItem> GetLoyaltyProgramConcessionItems();
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.ConcessionItem> GetLoyaltyProgramConcessionItems();
     }
     public interface IMembershipProgramService
     {
@@ -278,7 +278,7 @@ namespace Calrevel.Connect.Refunds
         /// isOfflinePayment and paymentData are passed separately from the request, so the caller
         /// has already fetched the booking and its payment details.
         /// </summary>
-        Calrevel.Connect.Refunds.RefundBookingAtCinemaResponse RefundBookingAtCinema(Calrevel.Connect.Refunds.RefundBookingRequest request, Calrevel.Connect.Orders.Order booking, bool isOfflinePayment, Calrevel.Connect.WebClient.PaymentData paymentData);
+        Calrevel.Connect.Refunds.RefundBookingAtCinemaResponse RefundBookingAtCinema(Calrevel.Connect.Refunds.RefundBookingRequest request, Calrevel.Connect.Order booking, bool isOfflinePayment, Calrevel.Connect.WebClient.PaymentData paymentData);
     }
     public interface IRecordTransactionRefundService
     {
@@ -287,19 +287,19 @@ namespace Calrevel.Connect.Refunds
 }
 namespace Calrevel.Connect.Repositories
 {
-    public interface IAdvanceBookingRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Films.Bookings.AdvanceBooking>
+    public interface IAdvanceBookingRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.AdvanceBooking>
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Bookings.AdvanceBooking> GetByCinemaId(string cinemaId);
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Bookings.AdvanceBooking> GetByScheduledFilmSalesProfileLink(string cinemaId, int scheduledFilmSalesProfileLink);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.AdvanceBooking> GetByCinemaId(string cinemaId);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.AdvanceBooking> GetByScheduledFilmSalesProfileLink(string cinemaId, int scheduledFilmSalesProfileLink);
     }
-    public interface IAdvanceBookingRuleExceptionRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Films.Bookings.AdvanceBookingRuleException>
+    public interface IAdvanceBookingRuleExceptionRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.AdvanceBookingRuleException>
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Bookings.AdvanceBookingRuleException> GetByAdvanceBookingRule(int advanceBookingRuleId, string cinemaId);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.AdvanceBookingRuleException> GetByAdvanceBookingRule(int advanceBookingRuleId, string cinemaId);
     }
-    public interface IAdvanceBookingRuleRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Films.Bookings.AdvanceBookingRule>
+    public interface IAdvanceBookingRuleRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.AdvanceBookingRule>
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Bookings.AdvanceBookingRule> GetByCinemaId(string cinemaId);
-        Calrevel.Connect.Films.Bookings.AdvanceBookingRule GetById(int advanceBookingRuleId, string cinemaId);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.AdvanceBookingRule> GetByCinemaId(string cinemaId);
+        Calrevel.Connect.AdvanceBookingRule GetById(int advanceBookingRuleId, string cinemaId);
     }
     public interface IAreaCategoryRepository
     {
@@ -307,11 +307,11 @@ namespace Calrevel.Connect.Repositories
         /// Returns IQueryable: execution is deferred until enumeration, and further filters can be
         /// added before that.
         /// </summary>
-        System.Linq.IQueryable<Calrevel.Connect.Films.Sessions.AreaCategory> GetByCinema(string cinemaId);
+        System.Linq.IQueryable<Calrevel.Connect.AreaCategory> GetByCinema(string cinemaId);
     }
     public interface IAttributeRepository : Calrevel.Web.Repository.IReadOnlyRepository<Attribute>, Calrevel.Web.Repository.IIdentifiableRepository<Attribute>, Calrevel.Web.Repository.IGetAllRepository<Attribute>
     {
-        System.Collections.Generic.IEnumerable<Attribute> QueryAttributes(Calrevel.Connect.Films.Sessions.AttributeQueryOptions queryOptions);
+        System.Collections.Generic.IEnumerable<Attribute> QueryAttributes(Calrevel.Connect.Repositories.AttributeQueryOptions queryOptions);
     }
     public interface IChildConcessionItemRepository
     {
@@ -319,22 +319,22 @@ namespace Calrevel.Connect.Repositories
     }
     public interface IChildTicketRepository
     {
-        System.Linq.IQueryable<Calrevel.Connect.Films.Tickets.ChildTicket> GetByCinemaAndPriceGroup(string cinemaId, string priceGroupCode);
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Tickets.ChildTicket> GetChildTickets(string cinemaId, string sessionId);
+        System.Linq.IQueryable<Calrevel.Connect.ChildTicket> GetByCinemaAndPriceGroup(string cinemaId, string priceGroupCode);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.ChildTicket> GetChildTickets(string cinemaId, string sessionId);
     }
-    public interface ICinemaEventRepository : Calrevel.Web.Repository.IReadOnlyRepository<Calrevel.Connect.Events.CinemaEvent>, Calrevel.Web.Repository.IIdentifiableRepository<Calrevel.Connect.Events.CinemaEvent>, Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Events.CinemaEvent>
+    public interface ICinemaEventRepository : Calrevel.Web.Repository.IReadOnlyRepository<Calrevel.Connect.CinemaEvent>, Calrevel.Web.Repository.IIdentifiableRepository<Calrevel.Connect.CinemaEvent>, Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.CinemaEvent>
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Events.CinemaEvent> GetActiveEvents(string siteGroupId);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.CinemaEvent> GetActiveEvents(string siteGroupId);
     }
-    public interface ICinemaOperatorRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Common.CinemaOperator>
+    public interface ICinemaOperatorRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.CinemaOperator>
     {
-        Calrevel.Connect.Common.CinemaOperator GetCinemaOperatorByCinemaIdAndOperatorCode(string cinemaId, string operatorCode);
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Common.CinemaOperator> GetOperatorsByCinemaId(string cinemaId);
+        Calrevel.Connect.CinemaOperator GetCinemaOperatorByCinemaIdAndOperatorCode(string cinemaId, string operatorCode);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.CinemaOperator> GetOperatorsByCinemaId(string cinemaId);
     }
     public interface IClientApiTokenRepository
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Security.ClientApiToken> GetAll();
-        Calrevel.Connect.Security.ClientApiToken GetById(string id);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.ClientApiToken> GetAll();
+        Calrevel.Connect.ClientApiToken GetById(string id);
     }
     public interface IConcessionItemAlternatesRepository
     {
@@ -342,7 +342,7 @@ namespace Calrevel.Connect.Repositories
     }
     public interface IConcessionItemPackageRepository
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Concessions.ConcessionPackageChildItem> GetConcessionPackageChildItems(string cinemaId);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.ConcessionPackageChildItem> GetConcessionPackageChildItems(string cinemaId);
     }
     public interface IConcessionItemRepository
     {
@@ -350,8 +350,8 @@ namespace Calrevel.Connect.Repositories
         /// Same parameters as GetConcessionItemsAllowDuplicates. This variant is the one to use
         /// when duplicate items are not wanted in the result.
         /// </summary>
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Concessions.ConcessionItem> GetConcessionItems(string appId, bool loyaltyUsesHoCodes, string cinemaId, string clientId, string userSessionId);
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Concessions.ConcessionItem> GetConcessionItemsAllowDuplicates(string appId, bool loyaltyUsesHoCodes, string cinemaId, string clientId, string userSessionId);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.ConcessionItem> GetConcessionItems(string appId, bool loyaltyUsesHoCodes, string cinemaId, string clientId, string userSessionId);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.ConcessionItem> GetConcessionItemsAllowDuplicates(string appId, bool loyaltyUsesHoCodes, string cinemaId, string clientId, string userSessionId);
     }
     public interface IConcessionPrintRepository
     {
@@ -359,14 +359,14 @@ namespace Calrevel.Connect.Repositories
         /// An item is identified by cinema, transaction number, item id and item sequence together.
         /// The same itemId can appear at more than one sequence in a transaction.
         /// </summary>
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.WebClient.ConcessionPrintStream> GetHistoricalPrintStreamsForItem(string cinemaId, int calrevelTransactionNumber, string itemId, int itemSequence, string memberId);
-        void LoadPrintStreamsForOrder(Calrevel.Connect.Orders.Order order);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.ConcessionPrintStream> GetHistoricalPrintStreamsForItem(string cinemaId, int calrevelTransactionNumber, string itemId, int itemSequence, string memberId);
+        void LoadPrintStreamsForOrder(Calrevel.Connect.Order order);
     }
     public interface IConcessionPromotionRepository
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Promotions.Promotion> GetPromotionsForCinema(string cinemaId);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.Promotion> GetPromotionsForCinema(string cinemaId);
     }
-    public interface IConfigurationRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Utility.Setting>
+    public interface IConfigurationRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Setting>
     {
         /// <summary>
         /// The caller chooses T. The stored setting must convert to that type, so the same name
@@ -376,11 +376,11 @@ namespace Calrevel.Connect.Repositories
     }
     public interface IDeliveryMethodRepository
     {
-        System.Linq.IQueryable<Calrevel.Connect.Concessions.DeliveryMethod> GetByCinemaId(string cinemaId);
+        System.Linq.IQueryable<Calrevel.Connect.DeliveryMethod> GetByCinemaId(string cinemaId);
     }
     public interface IDeliveryWindowRepository
     {
-        System.Linq.IQueryable<Calrevel.Connect.Concessions.DeliveryWindow> GetByCinemaId(string cinemaId);
+        System.Linq.IQueryable<Calrevel.Connect.DeliveryWindow> GetByCinemaId(string cinemaId);
     }
     public interface IDiscountRepository
     {
@@ -390,22 +390,22 @@ namespace Calrevel.Connect.Repositories
     {
         System.Linq.ILookup<string, Calrevel.Connect.Localisation.EntityLanguageEntry> GetLanguageForEntityType(string entityTableName);
     }
-    public interface IFilmPersonLinkRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Films.Films.FilmPersonLink>
+    public interface IFilmPersonLinkRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.FilmPersonLink>
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Films.FilmPersonLink> GetFilmPersonLinksForFilm(string filmId);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.FilmPersonLink> GetFilmPersonLinksForFilm(string filmId);
     }
-    public interface IFilmRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Films.Films.Film>
+    public interface IFilmRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Film>
     {
-        Calrevel.Connect.Films.Films.Film GetFilmByCode(string filmCode);
-        Calrevel.Connect.Films.Films.Film GetFilmByHoCode(string filmHoCode);
-        Calrevel.Connect.Films.Films.Film GetFilmForScheduledFilm(string cinemaId, string scheduledFilmId);
+        Calrevel.Connect.Film GetFilmByCode(string filmCode);
+        Calrevel.Connect.Film GetFilmByHoCode(string filmHoCode);
+        Calrevel.Connect.Film GetFilmForScheduledFilm(string cinemaId, string scheduledFilmId);
         /// <summary>
         /// endDate is optional. Leaving it out passes null, so the range has no upper bound set by
         /// the caller. The result is IQueryable, so the query runs only when enumerated and can
         /// still be composed.
         /// </summary>
-        System.Linq.IQueryable<Calrevel.Connect.Films.Films.Film> GetFilmsWithSessionsInDateRange(System.DateTime startDate, System.Nullable<System.DateTime> endDate = default(System.Nullable<System.DateTime>));
-        System.Linq.IQueryable<Calrevel.Connect.Films.Films.Film> QueryFilms(Calrevel.Connect.Films.Films.FilmQueryOptions queryOptions);
+        System.Linq.IQueryable<Calrevel.Connect.Film> GetFilmsWithSessionsInDateRange(System.DateTime startDate, System.Nullable<System.DateTime> endDate = default(System.Nullable<System.DateTime>));
+        System.Linq.IQueryable<Calrevel.Connect.Film> QueryFilms(Calrevel.Connect.FilmQueryOptions queryOptions);
         void UpdateCustomerRating(Calrevel.Connect.Loyalty.CustomerRatings.FilmRatingSummary filmRatingSummary);
     }
     public interface ILoyaltyConfigurationRepository
@@ -414,19 +414,19 @@ namespace Calrevel.Connect.Repositories
     }
     public interface ILoyaltyEmailChangeRepository
     {
-        void Create(Calrevel.Connect.Loyalty.LoyaltyEmailChange change);
+        void Create(Calrevel.Connect.LoyaltyEmailChange change);
         /// <summary>
         /// Returns several changes per member as IQueryable, unlike the activation repository,
         /// which returns a single record per member.
         /// </summary>
-        System.Linq.IQueryable<Calrevel.Connect.Loyalty.LoyaltyEmailChange> GetByMemberId(string memberId);
-        void Save(Calrevel.Connect.Loyalty.LoyaltyEmailChange change);
+        System.Linq.IQueryable<Calrevel.Connect.LoyaltyEmailChange> GetByMemberId(string memberId);
+        void Save(Calrevel.Connect.LoyaltyEmailChange change);
     }
     public interface ILoyaltyMemberActivationRepository
     {
-        void Create(Calrevel.Connect.Loyalty.LoyaltyMemberActivation activation);
-        Calrevel.Connect.Loyalty.LoyaltyMemberActivation GetByMemberId(string memberId);
-        void Save(Calrevel.Connect.Loyalty.LoyaltyMemberActivation activation);
+        void Create(Calrevel.Connect.LoyaltyMemberActivation activation);
+        Calrevel.Connect.LoyaltyMemberActivation GetByMemberId(string memberId);
+        void Save(Calrevel.Connect.LoyaltyMemberActivation activation);
     }
     public interface ILoyaltyMemberPasswordResetCodeRepository
     {
@@ -434,10 +434,10 @@ namespace Calrevel.Connect.Repositories
         /// Create takes only the membership id and returns the new code record, so the code value
         /// comes from the repository. Lookups work either by membership id or by the Guid code.
         /// </summary>
-        Calrevel.Connect.Loyalty.LoyaltyMemberPasswordResetCode Create(string membershipId);
+        Calrevel.Connect.LoyaltyMemberPasswordResetCode Create(string membershipId);
         void Delete(string membershipId);
-        Calrevel.Connect.Loyalty.LoyaltyMemberPasswordResetCode GetByMembershipId(string membershipId);
-        Calrevel.Connect.Loyalty.LoyaltyMemberPasswordResetCode GetByResetCode(System.Guid resetCode);
+        Calrevel.Connect.LoyaltyMemberPasswordResetCode GetByMembershipId(string membershipId);
+        Calrevel.Connect.LoyaltyMemberPasswordResetCode GetByResetCode(System.Guid resetCode);
         /// <summary>
         /// Removes codes by a cutoff the caller computes, so the expiry policy lives in the caller.
         /// </summary>
@@ -462,7 +462,7 @@ namespace Calrevel.Connect.Repositories
         /// The Load... methods on the order repositories return void and fill the passed order, so
         /// the order must already exist and the caller keeps the same instance.
         /// </summary>
-        void LoadLoyaltyMemberForOrder(Calrevel.Connect.Orders.Order order, Calrevel.Connect.Loyalty.ILoyaltyMemberContext loyaltyContext);
+        void LoadLoyaltyMemberForOrder(Calrevel.Connect.Order order, Calrevel.Connect.Loyalty.ILoyaltyMemberContext loyaltyContext);
         /// <summary>
         /// Moves member data from one user session id to another. Both ids are needed, so call it
         /// before the old id is discarded.
@@ -482,15 +482,15 @@ namespace Calrevel.Connect.Repositories
     }
     public interface IOrderConcessionRepository
     {
-        void LoadConcessionsForOrder(Calrevel.Connect.Orders.Order order);
+        void LoadConcessionsForOrder(Calrevel.Connect.Order order);
     }
     public interface IOrderDeliveryRepository
     {
-        void LoadDeliveriesForOrder(Calrevel.Connect.Orders.Order order);
+        void LoadDeliveriesForOrder(Calrevel.Connect.Order order);
     }
     public interface IOrderPaymentRepository
     {
-        void LoadPaymentsForOrder(Calrevel.Connect.Orders.Order order);
+        void LoadPaymentsForOrder(Calrevel.Connect.Order order);
     }
     public interface IOrderPrintStreamRepository
     {
@@ -503,110 +503,110 @@ namespace Calrevel.Connect.Repositories
     }
     public interface IOrderRepository
     {
-        Calrevel.Connect.Orders.Order GetByUserSessionId(string userSessionId);
-        Calrevel.Connect.Orders.Order GetInProgressOrder(string userSessionId);
-        Calrevel.Connect.Orders.Order GetOrderHistory(string cinemaId, int calrevelBookingNumber);
-        Calrevel.Connect.Orders.Order GetOrderHistoryByCalrevelTransactionNumber(string cinemaId, int calrevelTransactionNumber);
-        void ReloadOrder(Calrevel.Connect.Orders.Order order);
-        void SetCurrentSessionId(Calrevel.Connect.Orders.Order order);
-        void SetExternalPaymentFailsafeFinishingFlag(Calrevel.Connect.Orders.Order order);
-        void SetExternalPaymentFinishingFlag(Calrevel.Connect.Orders.Order order);
-        void UpdateFailedOrderHistoryToBeFlaggedAsComplete(Calrevel.Connect.Orders.Order order);
-        void UpdateOrderHistoryEmailSent(Calrevel.Connect.Orders.Order order, bool successfullySent);
+        Calrevel.Connect.Order GetByUserSessionId(string userSessionId);
+        Calrevel.Connect.Order GetInProgressOrder(string userSessionId);
+        Calrevel.Connect.Order GetOrderHistory(string cinemaId, int calrevelBookingNumber);
+        Calrevel.Connect.Order GetOrderHistoryByCalrevelTransactionNumber(string cinemaId, int calrevelTransactionNumber);
+        void ReloadOrder(Calrevel.Connect.Order order);
+        void SetCurrentSessionId(Calrevel.Connect.Order order);
+        void SetExternalPaymentFailsafeFinishingFlag(Calrevel.Connect.Order order);
+        void SetExternalPaymentFinishingFlag(Calrevel.Connect.Order order);
+        void UpdateFailedOrderHistoryToBeFlaggedAsComplete(Calrevel.Connect.Order order);
+        void UpdateOrderHistoryEmailSent(Calrevel.Connect.Order order, bool successfullySent);
         /// <summary>
         /// The parameter is an OrderQuery object despite its name.
         /// </summary>
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Orders.Order> QueryAllOrders(Calrevel.Connect.Orders.OrderQuery userSessionId);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.Order> QueryAllOrders(Calrevel.Connect.Repositories.OrderQuery userSessionId);
     }
     public interface IOrderTicketRepository
     {
-        void LoadTicketsForOrder(Calrevel.Connect.Orders.Order order);
+        void LoadTicketsForOrder(Calrevel.Connect.Order order);
     }
     public interface IOrderWebPaymentDataRepository
     {
-        Calrevel.Connect.Orders.OrderWebPaymentData GetWebPaymentData(string userId);
-        Calrevel.Connect.Orders.OrderWebPaymentData GetWebPaymentDataHistory(int historyId);
+        Calrevel.Connect.OrderWebPaymentData GetWebPaymentData(string userId);
+        Calrevel.Connect.OrderWebPaymentData GetWebPaymentDataHistory(int historyId);
         /// <summary>
         /// Increments by user session id, while the getters take a user id or a history id.
         /// </summary>
         void IncrementNumberOfPaymentAttempts(string userSessionId);
     }
-    public interface IPersonRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Films.People.Person>
+    public interface IPersonRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Person>
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.People.Person> GetPeopleWithIds(System.Collections.Generic.IEnumerable<string> ids);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.Person> GetPeopleWithIds(System.Collections.Generic.IEnumerable<string> ids);
     }
-    public interface ISalesProfileRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Films.Details.SalesProfile>
+    public interface ISalesProfileRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.SalesProfile>
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Details.SalesProfile> GetByCinemaId(string cinemaId);
-        Calrevel.Connect.Films.Details.SalesProfile GetBySalesProfileId(int salesProfileId, string cinemaId);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.SalesProfile> GetByCinemaId(string cinemaId);
+        Calrevel.Connect.SalesProfile GetBySalesProfileId(int salesProfileId, string cinemaId);
     }
-    public interface IScheduledFilmRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Films.Films.ScheduledFilm>
+    public interface IScheduledFilmRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.ScheduledFilm>
     {
-        Calrevel.Connect.Films.Films.ScheduledFilm GetSingleScheduledFilm(string cinemaId, string scheduledFilmId);
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Films.ScheduledFilm> QueryScheduledFilms(Calrevel.Connect.Films.Films.ScheduledFilmQueryOptions queryOptions);
+        Calrevel.Connect.ScheduledFilm GetSingleScheduledFilm(string cinemaId, string scheduledFilmId);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.ScheduledFilm> QueryScheduledFilms(Calrevel.Connect.Repositories.ScheduledFilmQueryOptions queryOptions);
     }
-    public interface IScheduledFilmSalesProfileLinkRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Films.Details.ScheduledFilmSalesProfileLink>
+    public interface IScheduledFilmSalesProfileLinkRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.ScheduledFilmSalesProfileLink>
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Details.ScheduledFilmSalesProfileLink> GetByCinemaId(string cinemaId);
-        Calrevel.Connect.Films.Details.ScheduledFilmSalesProfileLink GetByScheduledFilm(string scheduledFilmId, string cinemaId);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.ScheduledFilmSalesProfileLink> GetByCinemaId(string cinemaId);
+        Calrevel.Connect.ScheduledFilmSalesProfileLink GetByScheduledFilm(string scheduledFilmId, string cinemaId);
     }
     public interface IScheduledFilmSessionTimeRangeRepository
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Sessions.ScheduledFilmSessionTimeRange> QuerySessionTimeRanges(Calrevel.Connect.Films.Sessions.SessionTimeRangesQueryOptions queryOptions);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.ScheduledFilmSessionTimeRange> QuerySessionTimeRanges(Calrevel.Connect.SessionTimeRangesQueryOptions queryOptions);
     }
-    public interface ISeasonPassDealRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Films.Tickets.SeasonPassDeal>
+    public interface ISeasonPassDealRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.SeasonPassDeal>
     {
         /// <summary>
         /// Looks a deal up by promotion ticket type id (int). The method below looks it up by
         /// promotion id (string).
         /// </summary>
-        Calrevel.Connect.Films.Tickets.SeasonPassDeal GetSingleSeaonPassDealForPromotionTicketType(string cinemaId, int promotionTicketTypeId);
-        Calrevel.Connect.Films.Tickets.SeasonPassDeal GetSingleSeasonPassDeal(string cinemaId, string promotionId);
+        Calrevel.Connect.SeasonPassDeal GetSingleSeaonPassDealForPromotionTicketType(string cinemaId, int promotionTicketTypeId);
+        Calrevel.Connect.SeasonPassDeal GetSingleSeasonPassDeal(string cinemaId, string promotionId);
     }
     public interface ISeatPlanRepository
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Details.SeatPlanData> GetSeatPlansForCinema(string cinemaId);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.SeatPlanData> GetSeatPlansForCinema(string cinemaId);
     }
     public interface ISessionAreaCategoryRepository
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Sessions.SessionAreaCategory> GetSessionAreaCategoriesForSession(string cinemaId, int sessionId);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.SessionAreaCategory> GetSessionAreaCategoriesForSession(string cinemaId, int sessionId);
     }
-    public interface ISessionAttributeLinkRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Films.Sessions.SessionAttributeLink>
+    public interface ISessionAttributeLinkRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.SessionAttributeLink>
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Sessions.SessionAttributeLink> GetSessionAttributesForCinema(string cinemaId);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.SessionAttributeLink> GetSessionAttributesForCinema(string cinemaId);
         /// <summary>
         /// Returns cinema ids grouped by key. A key with no links gives an empty sequence, not an
         /// error.
         /// </summary>
-        System.Linq.ILookup<string, string> QueryCinemaIdsForAttributes(System.Collections.Generic.IEnumerable<Attribute> attributes, Calrevel.Connect.Films.Sessions.SessionAttributeLinkQueryOptions queryOptions);
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Sessions.SessionAttributeLink> QuerySessionAttributeLinks(Calrevel.Connect.Films.Sessions.SessionAttributeLinkQueryOptions queryOptions);
+        System.Linq.ILookup<string, string> QueryCinemaIdsForAttributes(System.Collections.Generic.IEnumerable<Attribute> attributes, Calrevel.Connect.Repositories.SessionAttributeLinkQueryOptions queryOptions);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.SessionAttributeLink> QuerySessionAttributeLinks(Calrevel.Connect.Repositories.SessionAttributeLinkQueryOptions queryOptions);
     }
-    public interface ISessionRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Films.Sessions.Session>
+    public interface ISessionRepository : Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Session>
     {
-        Calrevel.Connect.Films.Sessions.Session GetSessionForCinema(string sessionId, string cinemaId);
+        Calrevel.Connect.Session GetSessionForCinema(string sessionId, string cinemaId);
         /// <summary>
         /// Three of the four parameters have defaults: excludeNonAllocatedSessions false,
         /// matchOnPriceGroup true. These are compiled into call sites.
         /// </summary>
-        System.Collections.Generic.IEnumerable<System.DateTime> GetSimilarSessionShowtimes(Calrevel.Connect.Films.Sessions.Session session, string salesChannel, bool excludeNonAllocatedSessions = false, bool matchOnPriceGroup = true);
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Sessions.Session> GetSimilarSessionsForDay(Calrevel.Connect.Films.Sessions.Session session, System.DateTime day, bool matchOnPriceGroup = true);
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Sessions.Session> GetSessionsForCinema(string cinemaId);
+        System.Collections.Generic.IEnumerable<System.DateTime> GetSimilarSessionShowtimes(Calrevel.Connect.Session session, string salesChannel, bool excludeNonAllocatedSessions = false, bool matchOnPriceGroup = true);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.Session> GetSimilarSessionsForDay(Calrevel.Connect.Session session, System.DateTime day, bool matchOnPriceGroup = true);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.Session> GetSessionsForCinema(string cinemaId);
         /// <summary>
         /// Returns IQueryable, unlike the ForDay variant above. "Today" is decided by the
         /// implementation, not passed in.
         /// </summary>
-        System.Linq.IQueryable<Calrevel.Connect.Films.Sessions.Session> GetTodaysSimilarSessions(Calrevel.Connect.Films.Sessions.Session session, bool matchOnPriceGroup = true);
-        void LoadSessionAreaCategories(Calrevel.Connect.Films.Sessions.Session session);
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Sessions.Session> QuerySessions(Calrevel.Connect.Films.Sessions.SessionQueryOptions queryOptions);
+        System.Linq.IQueryable<Calrevel.Connect.Session> GetTodaysSimilarSessions(Calrevel.Connect.Session session, bool matchOnPriceGroup = true);
+        void LoadSessionAreaCategories(Calrevel.Connect.Session session);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.Session> QuerySessions(Calrevel.Connect.Repositories.SessionQueryOptions queryOptions);
     }
     public interface ITicketPriceFeeRepository
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Fees.TicketPriceFee> GetTicketPriceFeesForSession(Calrevel.Connect.Films.Sessions.Session session, string salesChannel);
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Fees.TicketPriceFee> GetTicketPriceFeesForSingleTicketType(string cinemaId, string ticketTypeCode, string salesChannel);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.TicketPriceFee> GetTicketPriceFeesForSession(Calrevel.Connect.Session session, string salesChannel);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.TicketPriceFee> GetTicketPriceFeesForSingleTicketType(string cinemaId, string ticketTypeCode, string salesChannel);
     }
     public interface ITicketPromotionRepository
     {
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Promotions.TicketPromotion> GetPromotionsForFilm(string cinemaId, string filmCode);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.TicketPromotion> GetPromotionsForFilm(string cinemaId, string filmCode);
     }
     public interface ITicketRepository
     {
@@ -614,18 +614,18 @@ namespace Calrevel.Connect.Repositories
         /// Looks up a single type by code within a session. Other lookups work per cinema or price
         /// group and also take a sales channel.
         /// </summary>
-        Calrevel.Connect.Films.Tickets.SessionTicketType GetSingleTicketTypeForSession(string ticketTypeCode, Calrevel.Connect.Films.Sessions.Session session);
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Tickets.SessionTicketType> GetTicketTypesForCinema(string cinemaId, string salesChannel);
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Tickets.SessionTicketType> GetTicketTypesForPriceGroup(string cinemaId, string priceGroupCode, string salesChannel);
+        Calrevel.Connect.SessionTicketType GetSingleTicketTypeForSession(string ticketTypeCode, Calrevel.Connect.Session session);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.SessionTicketType> GetTicketTypesForCinema(string cinemaId, string salesChannel);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.SessionTicketType> GetTicketTypesForPriceGroup(string cinemaId, string priceGroupCode, string salesChannel);
         /// <summary>
         /// includeProductCodeForVouchers defaults to false, so voucher product codes are only
         /// filled in when asked for.
         /// </summary>
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Tickets.SessionTicketType> GetTicketTypesForSession(Calrevel.Connect.Films.Sessions.Session session, bool includeProductCodeForVouchers = false);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.SessionTicketType> GetTicketTypesForSession(Calrevel.Connect.Session session, bool includeProductCodeForVouchers = false);
     }
     public interface ITicketTypeBarcodeRepository
     {
-        TicketTypeBarcode GetFromBarcode(string ticketBarcode, Calrevel.Connect.Common.Cinema cinema);
+        TicketTypeBarcode GetFromBarcode(string ticketBarcode, Calrevel.Connect.Cinema cinema);
     }
     public interface IWebPaymentConfigRepository
     {
@@ -634,19 +634,19 @@ namespace Calrevel.Connect.Repositories
         /// Returns a configuration or a default for a cinema and payment method pair. Callers
         /// should not assume a configuration exists for every pair.
         /// </summary>
-        Calrevel.Connect.WebClient.WebPaymentConfiguration GetSingleOrDefaultConfiguration(string cinemaId, string paymentMethod);
+        Calrevel.Connect.WebPaymentConfiguration GetSingleOrDefaultConfiguration(string cinemaId, string paymentMethod);
         string GetWebVPMServiceUrl();
     }
 }
 namespace Calrevel.Connect.Repositories.DCEngine
 {
-    public interface IClientRepository : Calrevel.Web.Repository.IReadOnlyRepository<Calrevel.Connect.Security.Client>, Calrevel.Web.Repository.IIdentifiableRepository<Calrevel.Connect.Security.Client>, Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Security.Client>
+    public interface IClientRepository : Calrevel.Web.Repository.IReadOnlyRepository<Calrevel.Connect.Client>, Calrevel.Web.Repository.IIdentifiableRepository<Calrevel.Connect.Client>, Calrevel.Web.Repository.IGetAllRepository<Calrevel.Connect.Client>
     {
         /// <summary>
         /// Resolves a client from a token. Whether an unknown token gives null or throws depends on
         /// the implementation.
         /// </summary>
-        Calrevel.Connect.Security.Client GetAuthenticatedClient(string token);
+        Calrevel.Connect.Client GetAuthenticatedClient(string token);
     }
 }
 namespace Calrevel.Connect.SalesServerClient
@@ -660,11 +660,11 @@ namespace Calrevel.Connect.SalesServerClient
     }
     public interface IVSSClientFactory
     {
-        visVSSProxy.IVSSClient Create(Calrevel.Connect.Common.Cinema cinema);
+        visVSSProxy.IVSSClient Create(Calrevel.Connect.Cinema cinema);
     }
     public interface IVSSProxyFactory
     {
-        visVSSProxy.VSSProxy Create(Calrevel.Connect.Common.Cinema cinema);
+        visVSSProxy.VSSProxy Create(Calrevel.Connect.Cinema cinema);
     }
 }
 namespace Calrevel.Connect.SecurityBehaviours
@@ -699,12 +699,12 @@ namespace Calrevel.Connect.Services
     }
     public interface IAttributeService
     {
-        System.Collections.Generic.IEnumerable<Attribute> GetAttributesForCinema(Calrevel.Connect.Common.Cinema cinema);
+        System.Collections.Generic.IEnumerable<Attribute> GetAttributesForCinema(Calrevel.Connect.Cinema cinema);
         System.Collections.Generic.IEnumerable<Attribute> GetAttributesUsedForSessionAdvertising();
-        System.Collections.Generic.IEnumerable<Attribute> GetConceptAttributes(Calrevel.Connect.Common.SiteGroup siteGroupFilter = null);
+        System.Collections.Generic.IEnumerable<Attribute> GetConceptAttributes(Calrevel.Connect.SiteGroup siteGroupFilter = null);
         Attribute GetAttributeByShortName(string shortName);
-        void LoadAttributesForSessions(System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Sessions.Session> sessions, Calrevel.Connect.Films.Services.DataFilterContext dataFilterContext = null);
-        void LoadAttributesForSessionsInCinema(System.Collections.Generic.IEnumerable<Calrevel.Connect.Films.Sessions.Session> sessions, string cinemaId);
+        void LoadAttributesForSessions(System.Collections.Generic.IEnumerable<Calrevel.Connect.Session> sessions, Calrevel.Connect.Services.DataFilterContext dataFilterContext = null);
+        void LoadAttributesForSessionsInCinema(System.Collections.Generic.IEnumerable<Calrevel.Connect.Session> sessions, string cinemaId);
     }
     public interface IBusinessDayService
     {
@@ -716,7 +716,7 @@ namespace Calrevel.Connect.Services
         /// <summary>
         /// Derives the date from the session, not from a DateTime argument.
         /// </summary>
-        System.DateTime GetShowtimeDate(Calrevel.Connect.Films.Sessions.Session session);
+        System.DateTime GetShowtimeDate(Calrevel.Connect.Session session);
     }
     public interface ICardWalletService
     {
@@ -726,7 +726,7 @@ namespace Calrevel.Connect.Services
         /// </summary>
         string GetCardPaymentToken(string cardAccessToken);
         Calrevel.Connect.WebClient.WalletCard GetCardByToken(string cardToken);
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.WebClient.WalletCard> GetCardWalletsForOrder(Calrevel.Connect.Orders.Order order);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.WebClient.WalletCard> GetCardWalletsForOrder(Calrevel.Connect.Order order);
         Calrevel.Connect.WebClient.WalletCard GetLoyaltyMembersCardWalletByToken(Calrevel.Loyalty.Interpreter.LoyaltyMember loyaltyMember, string cardAccessToken);
         /// <summary>
         /// Checks availability for a member and token pair. GetLoyaltyMembersCardWalletByToken
@@ -735,43 +735,43 @@ namespace Calrevel.Connect.Services
         bool IsCardWalletAvailableForLoyaltyMember(Calrevel.Loyalty.Interpreter.LoyaltyMember loyaltyMember, string cardAccessToken);
         void RemoveCardFromWallet(Calrevel.Connect.WebClient.WalletCard card);
     }
-    public interface ICinemaEventService : Calrevel.Web.Domain.IDomainService<Calrevel.Connect.Events.CinemaEvent>
+    public interface ICinemaEventService : Calrevel.Web.Domain.IDomainService<Calrevel.Connect.CinemaEvent>
     {
-        Calrevel.Connect.Events.CinemaEvent GetActiveEventById(string eventId, string siteGroupId);
+        Calrevel.Connect.CinemaEvent GetActiveEventById(string eventId, string siteGroupId);
         /// <summary>
         /// loadLinkedCinemas defaults to true. Pass false to skip loading linked cinemas.
         /// </summary>
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Events.CinemaEvent> GetActiveEvents(string siteGroupId, bool loadLinkedCinemas = true);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.CinemaEvent> GetActiveEvents(string siteGroupId, bool loadLinkedCinemas = true);
     }
-    public interface ICinemaService : Calrevel.Web.Domain.IDomainService<Calrevel.Connect.Common.Cinema>
+    public interface ICinemaService : Calrevel.Web.Domain.IDomainService<Calrevel.Connect.Cinema>
     {
         /// <summary>
         /// The Is... and Allows... checks take a Cinema object, so the caller must already have
         /// loaded it.
         /// </summary>
-        bool CinemaAllowsAutomaticSeatAllocation(Calrevel.Connect.Common.Cinema cinema);
+        bool CinemaAllowsAutomaticSeatAllocation(Calrevel.Connect.Cinema cinema);
         /// <summary>
         /// siteGroupFilter is optional. Null means no site group filter was given.
         /// </summary>
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Common.Cinema> GetCinemasForDisplay(Calrevel.Connect.Common.SiteGroup siteGroupFilter = null);
-        System.Linq.IQueryable<Calrevel.Connect.Common.Cinema> GetCinemas();
-        Calrevel.Connect.Common.Cinema GetGiftStore();
-        void LoadCinemaOperatorsForCinema(Calrevel.Connect.Common.Cinema cinema);
-        void LoadConceptAttributesForCinema(Calrevel.Connect.Common.Cinema cinema);
-        void LoadFilmsForCinema(Calrevel.Connect.Common.Cinema cinema);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.Cinema> GetCinemasForDisplay(Calrevel.Connect.SiteGroup siteGroupFilter = null);
+        System.Linq.IQueryable<Calrevel.Connect.Cinema> GetCinemas();
+        Calrevel.Connect.Cinema GetGiftStore();
+        void LoadCinemaOperatorsForCinema(Calrevel.Connect.Cinema cinema);
+        void LoadConceptAttributesForCinema(Calrevel.Connect.Cinema cinema);
+        void LoadFilmsForCinema(Calrevel.Connect.Cinema cinema);
         /// <summary>
         /// Takes a List and returns nothing, so cinema details are filled into the passed
         /// transactions in place.
         /// </summary>
         void MapLoyaltyCinemas(System.Collections.Generic.List<Calrevel.Connect.Loyalty.MemberTransaction> memberTransactions);
-        bool IsCinemaClosedForSales(Calrevel.Connect.Common.Cinema cinema);
-        bool IsCinemaPrintAtHomeAllowed(Calrevel.Connect.Common.Cinema cinema);
+        bool IsCinemaClosedForSales(Calrevel.Connect.Cinema cinema);
+        bool IsCinemaPrintAtHomeAllowed(Calrevel.Connect.Cinema cinema);
     }
     public interface ICinemaTimeQueryService
     {
         /// <summary>
         /// Takes a List of cinemas and returns one DateTime for all of them.
         /// </summary>
-        System.DateTime GetEarliestNowForCinemas(System.Collections.Generic.List<Calrevel.Connect.Common.Cinema> cinemas);
+        System.DateTime GetEarliestNowForCinemas(System.Collections.Generic.List<Calrevel.Connect.Cinema> cinemas);
     }
 }

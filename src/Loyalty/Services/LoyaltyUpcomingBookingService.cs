@@ -13,7 +13,7 @@ using Calrevel.Web;
 using Calrevel.Web.Language;
 using Calrevel.Web.Repository;
 using Calrevel.Web.Utilities;
-using Seat = Calrevel.Connect.Services.Seat;
+using Seat = Calrevel.Connect.Seat;
 using System.Globalization;
 
 namespace Calrevel.Connect.Loyalty.Services
@@ -127,7 +127,7 @@ namespace Calrevel.Connect.Loyalty.Services
                 if (session == null)
                     continue;
 
-                var seats = new List<Calrevel.Connect.Services.Seat>();
+                var seats = new List<Calrevel.Connect.Seat>();
                 var seatFormatter = new SeatFormatter();
                 foreach (var ticket in session.Tickets)
                 {

@@ -1,6 +1,7 @@
 namespace Calrevel.Connect.Services.WebClientService
 {
     using System.Runtime.Serialization;
+    using Calrevel.Connect.DataContracts;
 
     /// <summary>
     /// Neither property has DataMember, so under DataContract serialization they are not

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Calrevel.Connect.DataContracts;
 using Calrevel.Connect.WebClient.TicketService;
 using Calrevel.Web;
 

@@ -1,3 +1,5 @@
+using Calrevel.Connect.DataContracts;
+
 namespace Calrevel.Connect.Services.WebClientService
 {
     /// <summary>

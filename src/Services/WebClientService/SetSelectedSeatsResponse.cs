@@ -1,3 +1,4 @@
+using Calrevel.Connect.DataContracts;
 using Calrevel.Connect.WebClient.TicketService;
 
 namespace Calrevel.Connect.Services.WebClientService

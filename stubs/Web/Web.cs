@@ -87,6 +87,6 @@ namespace Calrevel.Web
 
     public interface IJsonWebClient
     {
-        T MakeServiceRequest<T>(string uri, object request, string method = "GET");
+        T MakeServiceRequest<T>(string uri, object request, string method = "POST");
     }
 }

@@ -34,7 +34,7 @@ namespace Calrevel.Connect
         {
             get
             {
-                return RedeemableType == (int)eRedeemableType.LoyaltyMemberSignUp;
+                return RedeemableType == Connect.RedeemableType.LoyaltyCard;
             }
         }
 

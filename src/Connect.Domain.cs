@@ -501,7 +501,7 @@ namespace Calrevel.Connect.Repositories.DCEngine
 				CinemaId = (string)dataList.FieldValueNoNull("Cinema_strID"),
                 AdvanceBookingRuleExceptionId = (int) dataList.FieldValue("AdvBookRuleExc_intID"),
 				SalesChannel = (string)dataList.FieldValueNoNull("SalesChl_strShortCode"),
-				DaysInAdvance = (int?) dataList.FieldValueNoNull("AdvBookRuleExc_intDays", 0),
+				DaysInAdvance = (int) dataList.FieldValueNoNull("AdvBookRuleExc_intDays", 0),
 				BookingStartTime = (DateTime?)dataList.FieldValueNoNull("AdvBookRuleExc_dtmBookingStartTime"),
                 AdvanceBookingRuleId = (int) dataList.FieldValue("AdvBookRule_intID")
 			};
@@ -579,11 +579,11 @@ namespace Calrevel.Connect.Repositories.DCEngine
 			{
 				CinemaId = (string)dataList.FieldValueNoNull("Cinema_strID"),
 				AdvanceBookingRuleId = (int)dataList.FieldValueNoNull("AdvBookRule_intID"),
-				DaysInAdvance = (int?)dataList.FieldValueNoNull("AdvBookRule_intDays", 0),
+				DaysInAdvance = (int)dataList.FieldValueNoNull("AdvBookRule_intDays", 0),
 				BookingStartTime = (DateTime?)dataList.FieldValueNoNull("AdvBookRule_dtmBookingStartTime"),
 				CalulateAdvanceBookingDateFrom = (string)dataList.FieldValueNoNull("AdvBookRule_strBeforeDate"),
 				AdvertiseInAdvance = ((string)dataList.FieldValueNoNull("AdvBookRule_strAdvertiseOpenSessionInAdvance", "N")) == "Y",
-                MaxAdvanceMinutesForLoyaltyMember = (int?)dataList.FieldValueNoNull("AdvBookRule_intMaxAdditionalTimeMinutes", -1)
+                MaxAdvanceMinutesForLoyaltyMember = (int)dataList.FieldValueNoNull("AdvBookRule_intMaxAdditionalTimeMinutes", -1)
             };
 			return advanceBookingRule;
 		}

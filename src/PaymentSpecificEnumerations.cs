@@ -83,7 +83,12 @@ namespace Calrevel.Connect
         /// <summary>
         /// Renewing a loyalty membership
         /// </summary>
-        LoyaltyRenewalPurchase
+        LoyaltyRenewalPurchase,
+
+        /// <summary>
+        /// Any kind of purchase
+        /// </summary>
+        All
     };
 
     /// <summary>

@@ -18,7 +18,7 @@ namespace Calrevel.Connect
             AreaCategoryCodes = new List<string>();
             // Sessions allow ticket sales unless something turns this off.
             AllowTicketSales = true;
-            Attributes = new List<Domain.Attribute>();
+            Attributes = new List<Attribute>();
             SessionAttributesNames = new List<string>();
             ConceptAttributesNames = new List<string>();
         }
@@ -75,7 +75,7 @@ namespace Calrevel.Connect
 
         public string SalesChannels { get; set; }
 
-        public ICollection<Domain.Attribute> Attributes { get; set; }
+        public ICollection<Attribute> Attributes { get; set; }
 
         public ICollection<string> SessionAttributesNames { get; set; }
 

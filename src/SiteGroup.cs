@@ -22,10 +22,10 @@ namespace Calrevel.Connect
 
         public ICollection<Cinema> Cinemas { get; set; }
 
-        public IEnumerable<Domain.Attribute> GetConceptAttributes()
+        public IEnumerable<Attribute> GetConceptAttributes()
         {
             // A null or empty list of cinemas gives an empty result instead of throwing.
-            if (Cinemas == null || !Cinemas.Any()) return Enumerable.Empty<Domain.Attribute>();
+            if (Cinemas == null || !Cinemas.Any()) return Enumerable.Empty<Attribute>();
             // Distinct uses the Attribute type's own equality; a cinema whose ConceptAttributes is
             // null throws.
             return Cinemas.SelectMany(c => c.ConceptAttributes).Distinct();

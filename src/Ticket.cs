@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Calrevel.Connect.Promotions;
 using Calrevel.Web.Language;
 
 namespace Calrevel.Connect

@@ -6,7 +6,6 @@ namespace Calrevel.Connect.Email
     using System.Linq;
     using System.Net;
     using System.Text;
-    using Froggy.Module.OrderDetails;
     using Calrevel.Connect.Configuration.Ticketing;
     using Calrevel.Connect.Formatters;
     using Calrevel.Connect.Repositories;
@@ -60,7 +59,7 @@ namespace Calrevel.Connect.Email
 
         private string EmailDisplayName { get; set; }
         
-        public IEnumerable<Attribute> SessionAttributes { get; set; }
+        public IEnumerable<Connect.Attribute> SessionAttributes { get; set; }
 
         private readonly IFormattingService _formattingService;
         private readonly IUserLanguageService _userLanguageService;
@@ -169,7 +168,7 @@ namespace Calrevel.Connect.Email
         internal void LoadData(
             Order order,
             Cinema cinemaForOrder,
-            IDictionary<int, IEnumerable<Attribute>> attributesForSessionOrders,
+            IDictionary<int, IEnumerable<Connect.Attribute>> attributesForSessionOrders,
             ConfirmationEmailSettings settings,
             ETicketFeeDisplayMode ticketFeeDisplayMode = ETicketFeeDisplayMode.NotExplicit)
         {
@@ -190,7 +189,7 @@ namespace Calrevel.Connect.Email
             SessionBooking = order.BookingNumber.Value;
             SessionBookingId = order.BookingId;
             SessionPickUpComments = order.PickupComments;
-            SessionTotal = this._formattingService.FormatCurrency(order.TotalPrice.Value, currencyCode);
+            SessionTotal = this._formattingService.FormatCurrency(order.TotalPrice, currencyCode);
             SessionTicketDetail = this.GetTicketDetail(tickets, settings, userLanguageContext, currencyCode, ticketFeeDisplayMode);
             SessionBookingFee = this._formattingService.FormatCurrency(order.BookingFeeInCents, currencyCode);
             SessionTicketFee = this.GetTicketFee(tickets, currencyCode);

@@ -29,7 +29,7 @@ namespace Calrevel.Connect.Email
             _data = new Dictionary<string, string>();
         }
 
-        public void LoadData(Loyalty.Interpreter.LoyaltyMember loyaltyMember, string activationUrl, string loyaltyHomeUrl, string emailDisplayName)
+        public void LoadData(Calrevel.Loyalty.Interpreter.LoyaltyMember loyaltyMember, string activationUrl, string loyaltyHomeUrl, string emailDisplayName)
         {
             // Member-supplied fields are HTML-encoded because the body is HTML; the URLs and
             // display name are inserted as given.

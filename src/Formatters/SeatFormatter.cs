@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Calrevel.Connect.Extensions;
-using Calrevel.Web.Models;
 
 namespace Calrevel.Connect.Formatters
 {

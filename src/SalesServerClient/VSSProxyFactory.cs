@@ -1,5 +1,4 @@
 using System;
-using Calrevel.Connect.Interfaces;
 using visVSSDataContract;
 using visVSSProxy;
 using visVSSSoap;

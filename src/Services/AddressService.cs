@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Calrevel.Connect.DataContracts.Utility;
-using Calrevel.Connect.Services.Interface;
 using Calrevel.Web;
 using Calrevel.Web.Repository;
 

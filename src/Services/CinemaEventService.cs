@@ -50,7 +50,7 @@ public class CinemaEventService : DomainService<CinemaEvent>, ICinemaEventServic
 
     public IEnumerable<CinemaEvent> GetActiveEvents(string siteGroupId, bool loadLinkedCinemas = true)
     {
-        var events = this._eventRepository.GetAll().Where(c => c.Status == CinemaEventStatus.Active).AsEnumerable();
+        var events = this._eventRepository.GetAll().Where(c => c.Status == CinemaEvent.EventStatus.Active).AsEnumerable();
         events = this.FilterEventsBySiteGroup(events, siteGroupId);
 
         if (loadLinkedCinemas)
@@ -69,7 +69,7 @@ public class CinemaEventService : DomainService<CinemaEvent>, ICinemaEventServic
         }
 
         var cinemaEvent = _eventRepository.GetById(eventId);
-        if (cinemaEvent == null || cinemaEvent.Status != CinemaEventStatus.Active)
+        if (cinemaEvent == null || cinemaEvent.Status != CinemaEvent.EventStatus.Active)
         {
             return null;
         }

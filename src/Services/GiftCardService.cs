@@ -129,12 +129,12 @@ namespace Calrevel.Connect.Services
             return expiryDate;
         }
 
-        private Order GetWebClientOrderForBalanceInquiry(Cinema cinemaForGiftCardBalance)
+        private WebClient.Order GetWebClientOrderForBalanceInquiry(Cinema cinemaForGiftCardBalance)
         {
             string calrevelOrderOutcome = null;
             // A new GUID in "N" form (32 hex digits) names each order; any outcome other than "OK"
             // throws.
-            var calrevelOrder = new Order(Guid.NewGuid().ToString("N"), ref calrevelOrderOutcome);
+            var calrevelOrder = new WebClient.Order(Guid.NewGuid().ToString("N"), ref calrevelOrderOutcome);
             if (calrevelOrderOutcome != "OK") throw new Exception(string.Format("Failed to create web client for gift card balance inquiry. Outcome: {0}", calrevelOrderOutcome));
 
             calrevelOrder.CinemaID = cinemaForGiftCardBalance.ID;

@@ -1,5 +1,3 @@
-using Calrevel.Connect.Services.Responses;
-
 namespace Calrevel.Connect.Services
 {
     public interface ITicketTypeService

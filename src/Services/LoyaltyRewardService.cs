@@ -14,7 +14,6 @@ using Calrevel.Loyalty.Interpreter.DataTypes;
 using Calrevel.Loyalty.Interpreter.MessageParsers;
 using Calrevel.Web;
 using Recognition = Calrevel.Loyalty.Interpreter.DataTypes.Recognition;
-using Calrevel.Connect.Services.Requests.LoyaltyPreference;
 using Calrevel.Connect.Exceptions;
 using System.Globalization;
 
@@ -311,7 +310,7 @@ namespace Calrevel.Connect.Services
 
             var descriptionSource = _loyaltyRewardConfigurationService.LoyaltyRewardDescriptionSource;
 
-            if (descriptionSource == ManualRewardDescriptionSource.RecognitionPosMessage)
+            if (descriptionSource == ManualRewardDescriptionSource.PosMessage)
             {
                 reward.Description = recognition.PosMessage;
                 reward.DescriptionAlt = recognition.PosMessageAlt;

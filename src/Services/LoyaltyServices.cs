@@ -5,9 +5,7 @@ using Calrevel.Connect.Loyalty;
 using Calrevel.Connect.Extensions;
 using System.Web.UI.WebControls;
 using System.Data.SqlClient;
-using Calrevel.Connect.Loyalty.Memberships;
 using Calrevel.Connect.Loyalty.Preferences;
-using Calrevel.Connect.ServiceExtensions;
 using Calrevel.Connect.Services.WebClientService;
 
 

@@ -10,6 +10,8 @@ namespace Calrevel.Connect.Services
     using Calrevel.Connect.Utilities;
     using Calrevel.Connect.WebClient;
     using Calrevel.Web;
+    using Concession = Calrevel.Connect.Concession;
+    using Order = Calrevel.Connect.Order;
 
     public class OrderConcessionService : IOrderConcessionService
     {

@@ -12,9 +12,7 @@ namespace Calrevel.Connect.Services
     using Calrevel.Connect.Localisation;
     using Calrevel.Connect.Loyalty;
     using Calrevel.Connect.Orders.Extensions;
-    using Calrevel.Connect.Payments.Entities;
     using Calrevel.Connect.Repositories;
-    using Calrevel.Connect.Services.Responses;
     using Calrevel.Connect.WebClient;
     using Calrevel.Connect.WebClient.Services.Requests;
     using Calrevel.Loyalty.Interpreter;
@@ -22,6 +20,7 @@ namespace Calrevel.Connect.Services
     using Calrevel.Web;
     using Calrevel.Web.Repository;
     using LoyaltyMember = Calrevel.Connect.Services.Requests.LoyaltyMember;
+    using Order = Calrevel.Connect.Order;
     using WebClient = Calrevel.Connect.WebClient;
 
     /// <summary>

@@ -1,9 +1,10 @@
 using Calrevel.Connect.Configuration.GiftStore;
-using Calrevel.Connect.Localisation;
 using Calrevel.Web.Metadata;
 
 namespace Calrevel.Connect.Services
 {
+    using OrderDelivery = Calrevel.Connect.Localisation.OrderDelivery;
+
     /// <summary>
     /// Builds the input-field metadata for the billing and delivery address forms from
     /// configuration. Display and required flags come from separate settings, so a field can be

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Calrevel.Connect.Repositories;
 using Calrevel.Connect.Discounts;
-using Calrevel.Connect.Offers;
 using Calrevel.Connect.Utilities;
 using Calrevel.Connect.WebClient;
 using WebClientTicket = Calrevel.Connect.WebClient.Ticket;

@@ -40,7 +40,7 @@ namespace Calrevel.Connect.Services
         private readonly ICinemaOperatorRepository _cinemaOperatorRepository;
 		private readonly IClientApplicationConfigurationService _clientConfigurationService;
 		private readonly IOrderTicketRepository _orderTicketRepository;
-		private readonly IPrintAtHomeSettings _printAtHomeSettings;
+		private readonly Configuration.IPrintAtHomeSettings _printAtHomeSettings;
 
 		public OrderEmailService(ICinemaService cinemaService, IOrderService orderService, IOrderTicketService orderTicketService, IOrderRepository orderRepository, Service passManagementService, PassGenerationService passGenerationService,
 			IFormattingService formattingService, IConfigurationService configurationService, IDatabaseConnectionIdentifiers databaseConnectionIdentifiers, IDeliveryMethodRepository deliveryMethodRepository, ILogger logger,
@@ -48,7 +48,7 @@ namespace Calrevel.Connect.Services
 			ILoyaltyMemberActivationService loyaltyMemberActivationService, IClientApplicationIdentifiers clientApplicationIdentifiers, ICinemaDisplaySettings cinemaDisplaySettings,
 			IEntityTranslationsLoader<Attribute> attributeTranslationsLoader, IEntityTranslationsLoader<Cinema> cinemaTranslationsLoader, IEntityTranslationsLoader<Order> orderTranslationsLoader,
 			IUserLanguageService userLanguageService, IOrderPrintStreamRepository orderPrintStreamRepository, ICinemaOperatorRepository cinemaOperatorRepository, IClientApplicationConfigurationService clientConfigurationService,
-			IOrderTicketRepository orderTicketRepository, IPrintAtHomeSettings printAtHomeSettings)
+			IOrderTicketRepository orderTicketRepository, Configuration.IPrintAtHomeSettings printAtHomeSettings)
 		{
 			_cinemaService = cinemaService;
 			_orderService = orderService;
@@ -188,7 +188,7 @@ namespace Calrevel.Connect.Services
 			    // The per-ticket print format is passed to the builder's reprint-per-ticket
 			    // option.
 			    var reprintPerTicket = (_printAtHomeSettings.BookingPrintFormat == PrintFormat.PerTicket);
-			    _confirmationEmailSucceeded = emailAttachmentBuilder.SendConfirmationEmail(reprint: reprint, repritingPerTicket: reprintPerTicket, ticketFeeDisplayMode: _configurationService.TicketFeeDisplayMode);
+			    _confirmationEmailSucceeded = emailAttachmentBuilder.SendConfirmationEmail(reprint: reprint, isTicketStream: reprintPerTicket, ticketFeeDisplayMode: _configurationService.TicketFeeDisplayMode);
 		    }
 
 		    if (!_confirmationEmailSucceeded)

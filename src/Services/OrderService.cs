@@ -224,7 +224,7 @@ namespace Calrevel.Connect.Services
 
             // Get the concession ID that is used for identifying this concession in matching it to membership programs, the renewalItemId
             // is stored as a concessionId not an Item Code unfortunately so that it can be compared with our concessionIdForMatching
-            string concessionIdForRecogMatching = codeMatchingScheme == LoyaltyItemCodeMatchingScheme.ByHeadOfficeItemCode ? singleOrderedConcession.HeadOfficeItemCode : singleOrderedConcession.ItemCode;
+            string concessionIdForRecogMatching = codeMatchingScheme == LoyaltyItemCodeMatchingScheme.HOCodes ? singleOrderedConcession.HeadOfficeItemCode : singleOrderedConcession.ItemCode;
 
             IEnumerable<MembershipProgram> clubsMembershipPrograms = _membershipProgramService.GetMembershipProgramsForClub(order.LoyaltyMember.ClubID);
             if (clubsMembershipPrograms == null)
@@ -266,7 +266,7 @@ namespace Calrevel.Connect.Services
 
             // Get the concession ID that is used for identifying this concession in matching it to membership programs, the renewalItemId
             // is stored as a concessionId not an Item Code unfortunately so that it can be compared with our concessionIdForMatching
-            string concessionIdForRecogMatching = codeMatchingScheme == LoyaltyItemCodeMatchingScheme.ByHeadOfficeItemCode ? singleOrderedConcession.HeadOfficeItemCode : singleOrderedConcession.ItemCode;
+            string concessionIdForRecogMatching = codeMatchingScheme == LoyaltyItemCodeMatchingScheme.HOCodes ? singleOrderedConcession.HeadOfficeItemCode : singleOrderedConcession.ItemCode;
 
 
             // Find the LoyaltyWebOffer i.e. LoyaltyConcessionOffer object that matches the concessionId on the order - as well as having the same recognition Id.
@@ -314,7 +314,7 @@ namespace Calrevel.Connect.Services
 
             // Get the concession ID that is used for identifying this concession in matching it to membership programs, the renewalItemId
             // is stored as a concessionId not an Item Code unfortunately so that it can be compared with our concessionIdForMatching
-            string concessionIdForRecogMatching = codeMatchingScheme == LoyaltyItemCodeMatchingScheme.ByHeadOfficeItemCode ? singleOrderedConcession.HeadOfficeItemCode : singleOrderedConcession.ItemCode;
+            string concessionIdForRecogMatching = codeMatchingScheme == LoyaltyItemCodeMatchingScheme.HOCodes ? singleOrderedConcession.HeadOfficeItemCode : singleOrderedConcession.ItemCode;
 
             // ActivateItemId is compared directly, with no empty check. The first match wins.
             MembershipProgram program = allMembershipPrograms.FirstOrDefault(p => p.ActivateItemId == concessionIdForRecogMatching);

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Calrevel.Connect.Configuration;
-using Calrevel.Connect.Domain.Model;
 using Calrevel.Web;
 
 namespace Calrevel.Connect.Services

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using Calrevel.Connect.Configuration;
 using Calrevel.Connect.Configuration.Cinema;
-using Calrevel.Connect.Domain.Model;
 using Calrevel.Connect.Repositories;
 using Calrevel.Connect.Utilities;
 using Calrevel.Connect.WebClient;
@@ -12,8 +11,8 @@ using Calrevel.Loyalty.Interpreter;
 using Calrevel.Loyalty.Interpreter.RequestParameters;
 using Calrevel.Payments.Web;
 using Calrevel.Web;
-using Concession = Calrevel.Connect.Domain.Model.Concession;
-using Order = Calrevel.Connect.Domain.Model.Order;
+using Concession = Calrevel.Connect.Concession;
+using Order = Calrevel.Connect.Order;
 using WebClient_Session = Calrevel.Connect.WebClient.Session;
 
 namespace Calrevel.Connect.Services
@@ -243,7 +242,7 @@ namespace Calrevel.Connect.Services
         {
             return isFailsafeThread
                        ? _order.ExternalPaymentFinishingSource == PaymentFinishingSources.FailsafeNotification
-                       : _order.ExternalPaymentFinishingSource == PaymentFinishingSources.ReturnFromPayment;
+                       : _order.ExternalPaymentFinishingSource == PaymentFinishingSources.ClientRedirect;
         }
 
         private void SetExternalPaymentFinishingFlag(bool isFailsafeThread)

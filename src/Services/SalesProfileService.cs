@@ -4,7 +4,6 @@ namespace Calrevel.Connect.Services
 	using System.Collections.Generic;
 	using System.Linq;
 	using Calrevel.Connect.Configuration;
-	using Calrevel.Connect.Data;
 	using Calrevel.Connect.Loyalty;
 	using Calrevel.Connect.Repositories;
 	using Calrevel.Web.Repository;

@@ -31,7 +31,7 @@ namespace Calrevel.Connect.Services
                 throw new ArgumentNullException("seasonPassDeal");
             }
 
-            var cinemaEvent = _cinemaEventService.GetActiveEventById(seasonPassDeal.CinemaEventCode);
+            var cinemaEvent = _cinemaEventService.GetActiveEventById(seasonPassDeal.CinemaEventCode, null);
             if (cinemaEvent == null)
             {
                 throw new Exception("Cinema event for season pass deal could not be found.");
@@ -39,7 +39,7 @@ namespace Calrevel.Connect.Services
 
             // A null loyalty member gives the general listing rather than one tailored to a
             // member.
-            var nowShowingFilms = _movieService.GetNowShowing(cinemaEvent, loyaltyMember: null, useAssociatedCalrevelLoyalty: true);
+            var nowShowingFilms = _movieService.GetNowShowing(cinemaEvent, loyaltyMemberContext: null);
             var seasonPassFilms = seasonPassDeal.AllSeasonPassFilms;
             var seasonPassNowShowing = nowShowingFilms.Where(scheduledFilm => seasonPassFilms.Any(f => f.Equals(scheduledFilm)));
 

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Calrevel.Web.Models;
 using Calrevel.Web.Repository;
 using Calrevel.Web.Utilities;
 using Calrevel.Connect.Configuration;
-using Calrevel.Web.ViewModels;
 
 namespace Calrevel.Connect.Services
 {

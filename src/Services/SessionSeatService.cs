@@ -30,7 +30,7 @@ namespace Calrevel.Connect.Services
 
             // Matching request fields are copied by AutoMapper. SessionId is set afterwards
             // because it sits on the nested Session, not on the request itself.
-            var allocatedSeatsDataRequest = Mapper.DynamicMap<GetLayoutDataRequest>(request);
+            var allocatedSeatsDataRequest = Mapper.Map<GetLayoutDataRequest>(request);
             allocatedSeatsDataRequest.SessionId = request.Session.SessionId;
 
             GetLayoutDataResponse response = client.GetAllocatedSeats(allocatedSeatsDataRequest);

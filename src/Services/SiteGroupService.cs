@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Calrevel.Connect.Data;
 using Calrevel.Web.Repository;
 
 namespace Calrevel.Connect.Services
@@ -57,7 +56,7 @@ namespace Calrevel.Connect.Services
             return allSiteGroups;
         }
 
-        private IQueryable<SiteGroup> GetAllSiteGroups(IEnumerable<Calrevel.Connect.Data.Cinema> cinemas, SiteGroupPropertiesToLoad propertiesToLoad)
+        private IQueryable<SiteGroup> GetAllSiteGroups(IEnumerable<Cinema> cinemas, SiteGroupPropertiesToLoad propertiesToLoad)
         {
             // Groups are materialised with ToList so that the Cinemas assigned below stay on the
             // same instances; the result is an in-memory IQueryable, so later Where clauses run in
@@ -144,7 +143,7 @@ namespace Calrevel.Connect.Services
             return allSiteGroupCinemaLinks.Where(sgl => nonExclusiveSiteGroups.Any(sg => sg.ID == sgl.SiteGroupId));
         }
 
-        private static IEnumerable<Calrevel.Connect.Data.Cinema> GetCinemasForSiteGroup(SiteGroup siteGroup, IEnumerable<SiteGroupCinemaLink> allSiteGroupLinks, IEnumerable<Calrevel.Connect.Data.Cinema> allCinemas)
+        private static IEnumerable<Cinema> GetCinemasForSiteGroup(SiteGroup siteGroup, IEnumerable<SiteGroupCinemaLink> allSiteGroupLinks, IEnumerable<Cinema> allCinemas)
         {
             var allSiteGroupLinksForSiteGroup = allSiteGroupLinks.Where(l => l.SiteGroupId == siteGroup.ID);
             // A HashSet makes each cinema lookup constant time, and duplicate links to one cinema

@@ -159,7 +159,7 @@ namespace Calrevel.Connect.Services
             // MemberTicketApprovals keeps the value the response type gives it by default.
             if (validateThirdPartyMemberTicketsResponse.IsApproved)
             {
-                validateThirdPartyMemberTicketsResponse.MemberTicketApprovals = vssValidationResponse.ApprovedOrderDetails.OrderDetailLines.Select(Mapper.DynamicMap<OrderDetailLine, MemberTicketApproval>).ToList();   
+                validateThirdPartyMemberTicketsResponse.MemberTicketApprovals = vssValidationResponse.ApprovedOrderDetails.OrderDetailLines.Select(Mapper.Map<OrderDetailLine, MemberTicketApproval>).ToList();   
             }
 
             return validateThirdPartyMemberTicketsResponse;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using Calrevel.Connect.Colosseum.Domain;
 using Calrevel.Connect.Configuration;
 using Calrevel.Connect.Loyalty;
 using Calrevel.Connect.Repositories;

@@ -33,14 +33,6 @@ namespace Calrevel.Connect.WebClient
         }
     }
 
-    public class SecureLoyaltyLoginRequiredException : Exception
-    {
-        public SecureLoyaltyLoginRequiredException(string message)
-            : base(message)
-        {
-        }
-    }
-
     public class CardWalletClient
     {
         private static readonly object _lock = new object();

@@ -12,6 +12,13 @@ namespace Calrevel.Web.Caching
         /// is not stored.
         /// </summary>
         T Get(string key, Func<T> load, TimeSpan maxAge);
+
+        /// <summary>
+        /// The cached value, or the default when the key is missing or has expired.
+        /// </summary>
+        T Get(string key);
+
+        void Set(string key, T value, TimeSpan maxAge);
     }
 
     /// <summary>
@@ -20,6 +27,16 @@ namespace Calrevel.Web.Caching
     public interface IAllowNullCache<T>
     {
         T Get(string key, Func<T> load, TimeSpan maxAge);
+
+        /// <summary>
+        /// True when the key holds an entry that has not expired, null values included.
+        /// </summary>
+        bool TryGet(string key, out T value);
+
+        /// <summary>
+        /// Stores the value unless the key already holds an entry that has not expired.
+        /// </summary>
+        void AddIfDoesntExist(string key, T value, TimeSpan maxAge);
     }
 
     public interface ICacheSettings
@@ -49,19 +66,48 @@ namespace Calrevel.Web.Caching
 
         public T Get(string key, Func<T> load, TimeSpan maxAge)
         {
-            Tuple<T, DateTime> entry;
-            if (_entries.TryGetValue(key, out entry) && entry.Item2 > DateTime.UtcNow)
+            T value;
+            if (TryGet(key, out value))
             {
-                return entry.Item1;
+                return value;
             }
 
-            var value = load();
+            value = load();
             if (value != null || _allowNull)
             {
-                _entries[key] = Tuple.Create(value, DateTime.UtcNow.Add(maxAge));
+                Set(key, value, maxAge);
             }
 
             return value;
+        }
+
+        public T Get(string key)
+        {
+            T value;
+            TryGet(key, out value);
+            return value;
+        }
+
+        public void Set(string key, T value, TimeSpan maxAge)
+        {
+            _entries[key] = Tuple.Create(value, DateTime.UtcNow.Add(maxAge));
+        }
+
+        public bool TryGet(string key, out T value)
+        {
+            Tuple<T, DateTime> entry;
+            var found = _entries.TryGetValue(key, out entry) && entry.Item2 > DateTime.UtcNow;
+            value = found ? entry.Item1 : default(T);
+            return found;
+        }
+
+        public void AddIfDoesntExist(string key, T value, TimeSpan maxAge)
+        {
+            T existing;
+            if (!TryGet(key, out existing))
+            {
+                Set(key, value, maxAge);
+            }
         }
     }
 }

@@ -18,32 +18,22 @@ namespace Calrevel.Web.Data.Sql
         }
 
         /// <summary>
-        /// Adds the condition when the flag is set; the value is quoted as a SQL string when
+        /// Adds the condition when the flag is set; the value is quoted as a SQL value when
         /// wrapWithBrackets is set, and written as it is otherwise.
         /// </summary>
-        public SqlWhereClauseBuilder AppendIf(string format, bool condition, string value, bool wrapWithBrackets = true)
+        public SqlWhereClauseBuilder AppendIf(string format, bool condition, object value, bool wrapWithBrackets = true)
         {
             return condition ? Append(string.Format(format, wrapWithBrackets ? DCEngine.SQLServerStr(value) : value)) : this;
         }
 
-        public SqlWhereClauseBuilder AppendIfParamNotNullOrEmpty(string format, string param, bool wrapWithBrackets = true)
+        public SqlWhereClauseBuilder AppendIfParamNotNullOrEmpty(string format, object param, bool wrapWithBrackets = true)
         {
-            return AppendIf(format, !string.IsNullOrEmpty(param), param, wrapWithBrackets);
-        }
-
-        public SqlWhereClauseBuilder AppendIfParamNotNullOrEmpty(string format, DateTime? param, bool wrapWithBrackets = true)
-        {
-            return AppendIfDateNotNull(format, param, wrapWithBrackets);
+            return AppendIf(format, param != null && param.ToString() != string.Empty, param, wrapWithBrackets);
         }
 
         public SqlWhereClauseBuilder AppendIfDateNotNull(string format, DateTime? date, bool wrapWithBrackets = true)
         {
-            if (!date.HasValue)
-            {
-                return this;
-            }
-
-            return Append(string.Format(format, wrapWithBrackets ? DCEngine.SQLServerStr(date.Value) : date.Value.ToString("yyyy-MM-dd HH:mm:ss")));
+            return AppendIf(format, date.HasValue, date, wrapWithBrackets);
         }
 
         /// <summary>

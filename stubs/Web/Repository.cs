@@ -18,9 +18,8 @@ namespace Calrevel.Web.Repository
         T GetById(string id);
     }
 
-    public interface IReadOnlyRepository<T> : IGetAllRepository<T>
+    public interface IReadOnlyRepository<T> : IGetAllRepository<T>, IIdentifiableRepository<T>
     {
-        T GetById(string id);
     }
 
     public interface IGetSingleRepository<T>
@@ -59,7 +58,7 @@ namespace Calrevel.Web.Repository
     /// <summary>
     /// Adds GetById to the cached list, through a lookup by ID that is cached beside it.
     /// </summary>
-    public class CachingReadOnlyRepository<T> : CachingGetAllRepository<T>, IReadOnlyRepository<T>, IIdentifiableRepository<T>
+    public class CachingReadOnlyRepository<T> : CachingGetAllRepository<T>, IReadOnlyRepository<T>
         where T : IIdentifiable
     {
         private readonly ICache<ILookup<string, T>> _idCache;

@@ -1,7 +1,9 @@
 // Replacement for the maker's web framework (Calrevel.Web): logging, validation results and the
 // JSON web client contract that src/ uses.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Web.Script.Serialization;
 
 namespace Calrevel.Web
 {
@@ -88,5 +90,50 @@ namespace Calrevel.Web
     public interface IJsonWebClient
     {
         T MakeServiceRequest<T>(string uri, object request, string method = "POST");
+    }
+
+    public static class JsonExtensions
+    {
+        public static string ToJson(this object value)
+        {
+            return new JavaScriptSerializer().Serialize(value);
+        }
+    }
+
+    public static class DictionaryExtensions
+    {
+        /// <summary>
+        /// The value under the key, or the type's default when the key is missing.
+        /// </summary>
+        public static TValue GetValueOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
+        {
+            TValue value;
+            return dictionary.TryGetValue(key, out value) ? value : default(TValue);
+        }
+    }
+
+    /// <summary>
+    /// A dictionary whose indexer gives a default value for a missing key instead of throwing.
+    /// </summary>
+    public class DefaultDictionary<TKey, TValue> : Dictionary<TKey, TValue>, IDictionary<TKey, TValue>
+    {
+        private readonly TValue _defaultValue;
+
+        public DefaultDictionary(IDictionary<TKey, TValue> dictionary, TValue defaultValue)
+            : base(dictionary)
+        {
+            _defaultValue = defaultValue;
+        }
+
+        public new TValue this[TKey key]
+        {
+            get
+            {
+                TValue value;
+                return TryGetValue(key, out value) ? value : _defaultValue;
+            }
+
+            set { base[key] = value; }
+        }
     }
 }

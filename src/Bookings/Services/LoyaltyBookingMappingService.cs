@@ -5,6 +5,7 @@ using Calrevel.Connect.Configuration;
 using Calrevel.Connect.Loyalty;
 using Calrevel.Connect.Repositories;
 using Calrevel.Loyalty.Interpreter.DataTypes;
+using MemberTransaction = Calrevel.Loyalty.Interpreter.DataTypes.MemberTransaction;
 
 namespace Calrevel.Connect.Bookings.Services
 {

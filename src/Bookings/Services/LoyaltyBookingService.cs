@@ -4,7 +4,6 @@ using System.Linq;
 using Calrevel.Connect.Bookings.Services.Requests;
 using Calrevel.Connect.Loyalty.Services;
 using Calrevel.Connect.Loyalty.Services.Requests.LoyaltyTransactionHistory;
-using Calrevel.Connect.Models.Configuration;
 using Calrevel.Loyalty.Interpreter.DataTypes;
 using Calrevel.Web.Repository;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Calrevel.Connect.Models.Configuration;
 using Calrevel.Connect.Services;
 
 namespace Calrevel.Connect.Films.Services

@@ -38,7 +38,7 @@ namespace Calrevel.Connect.Loyalty.Services
 
             var aMemberOutcome = 0;
             var aMemberOutcomeText = (string)null;
-            var loyaltyMember = Order.LoyaltyMemberDataTranslation(activateMemberResponse.LoyaltyResponseXml, ref aMemberOutcome, ref aMemberOutcomeText);
+            var loyaltyMember = WebClient.Order.LoyaltyMemberDataTranslation(activateMemberResponse.LoyaltyResponseXml, ref aMemberOutcome, ref aMemberOutcomeText);
 
             // Outcome 3 means the username is taken and -25 means the connection timed out; both
             // leave Success false.

@@ -10,9 +10,9 @@ namespace Calrevel.Connect.Loyalty.Services
         /// <summary>
         /// Passing null filters uses a default filter set.
         /// </summary>
-        public IEnumerable<Concession> GetMemberConcessionRecognitions(LoyaltyMember loyaltyMember, GetConcessionListFilters filters = null)
+        public IEnumerable<Calrevel.Loyalty.Interpreter.Concession> GetMemberConcessionRecognitions(LoyaltyMember loyaltyMember, GetConcessionListFilters filters = null)
         {
-            return loyaltyMember.GetConcessionListForMember(filters ?? new GetConcessionListFilters()).Cast<Concession>();
+            return loyaltyMember.GetConcessionListForMember(filters ?? new GetConcessionListFilters()).Cast<Calrevel.Loyalty.Interpreter.Concession>();
         }
 
         public IEnumerable<Discount> GetMemberDiscountRecognitions(LoyaltyMember loyaltyMember)

@@ -94,7 +94,7 @@ namespace Calrevel.Connect.Loyalty.Services
 
             // The item code the member is matched on follows the configured scheme: the head
             // office code or the local item id.
-            member.MemberItemId = _loyaltyItemSettings.GetLoyaltyItemCodeMatchingScheme() == LoyaltyItemCodeScheme.HeadOffice
+            member.MemberItemId = _loyaltyItemSettings.GetLoyaltyItemCodeMatchingScheme() == LoyaltyItemCodeMatchingScheme.HOCodes
                     ? membershipActivationItem.HeadOfficeItemCode
                     : membershipActivationItem.Id;
 

@@ -203,7 +203,7 @@ namespace Calrevel.Connect.Loyalty.Services
         /// Completes the order with one payment of 0 cents; the customer fields are copied from the
         /// member so the booking carries their name and contact details.
         /// </summary>
-        private void CompleteZeroValueLoyaltyOrder(LoyaltyMember member, Order webClientOrder, string userLanguageTag)
+        private void CompleteZeroValueLoyaltyOrder(LoyaltyMember member, WebClient.Order webClientOrder, string userLanguageTag)
         {
             webClientOrder.CustomerFirstName = member.FirstName;
             webClientOrder.CustomerLastName = member.LastName;

@@ -53,7 +53,7 @@ namespace Calrevel.Connect.Loyalty.Services
             // and the codes and descriptions are still copied across.
             if (webClientResponse.LoyaltyResultCode == 1)
             {
-                response.MemberTransactions = new List<MemberTransaction>();
+                response.MemberTransactions = new List<Calrevel.Loyalty.Interpreter.DataTypes.MemberTransaction>();
                 return response;
             }
 

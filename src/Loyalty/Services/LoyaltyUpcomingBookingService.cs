@@ -138,7 +138,7 @@ namespace Calrevel.Connect.Loyalty.Services
             }
         }
 
-        private Services.Order GetAssociatedOrderHistory(UpcomingBooking upcomingBooking, Cinema cinema)
+        private Order GetAssociatedOrderHistory(UpcomingBooking upcomingBooking, Cinema cinema)
         {
             try
             {
@@ -170,7 +170,7 @@ namespace Calrevel.Connect.Loyalty.Services
         }
 
         // Allow loyalty movie codes to be either the HOPK/HOCode or the cinema specific movie id. It varies across sites.
-        private SessionOrder GetSession(Services.Order order, UpcomingBooking upcomingBooking)
+        private SessionOrder GetSession(Order order, UpcomingBooking upcomingBooking)
         {
             var showings = order.Sessions.Where(s => s.Showtime == upcomingBooking.SessionTime);
 
@@ -181,7 +181,7 @@ namespace Calrevel.Connect.Loyalty.Services
 
                 var scheduledFilm = _scheduledFilmRepository.GetSingleScheduledFilm(order.CinemaId, showing.ScheduledFilmId);
 
-                if (_loyaltyItemSettings.GetLoyaltyItemCodeMatchingScheme() == LoyaltyItemCodeMatchingScheme.HOCode)
+                if (_loyaltyItemSettings.GetLoyaltyItemCodeMatchingScheme() == LoyaltyItemCodeMatchingScheme.HOCodes)
                 {
                     if (upcomingBooking.LoyaltyMovieCode != scheduledFilm.FilmHOCode)
                         continue;

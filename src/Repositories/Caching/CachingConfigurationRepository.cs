@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Calrevel.Web.Caching;
 using Calrevel.Web.Repository;
-using Calrevel.Web.Repository.Lookup;
 
 
 namespace Calrevel.Connect.Repositories.Caching

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Calrevel.Web.Caching;
 using Calrevel.Web.Repository;
-using Calrevel.Web.Models;
 
 namespace Calrevel.Connect.Repositories.Caching
 {

@@ -4,7 +4,6 @@ using System.Linq;
 
 using Calrevel.Web.Repository;
 
-using Calrevel.Connect.Repositories.Properties;
 using Calrevel.Data;
 
 namespace Calrevel.Connect.Repositories.DCEngine

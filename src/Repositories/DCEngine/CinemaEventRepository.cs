@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Calrevel.Connect.Repositories.DbDataTypes;
-using Calrevel.Connect.Repositories.Properties;
 using Calrevel.Data;
 using Calrevel.Web.Repository;
 

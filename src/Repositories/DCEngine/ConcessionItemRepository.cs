@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Calrevel.Connect.Core;
 using Calrevel.Connect.WebClient;
 using System;
 using System.Data;

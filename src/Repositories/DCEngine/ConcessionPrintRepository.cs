@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Calrevel.Connect.Repositories;
 using Calrevel.Data;
-using Calrevel.Web.Models;
 
 namespace Calrevel.Connect.Repositories.DCEngine
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using Calrevel.Connect.Repositories.Properties;
 using Calrevel.Data;
 using Calrevel.Web.Repository;
 

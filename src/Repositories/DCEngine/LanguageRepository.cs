@@ -4,8 +4,6 @@ using System.Linq;
 using Calrevel.Data;
 using Calrevel.Web.Repository;
 
-using Calrevel.Connect.Repositories.Properties;
-
 namespace Calrevel.Connect.Repositories.DCEngine
 {
     /// <summary>

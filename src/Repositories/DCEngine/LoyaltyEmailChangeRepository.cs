@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using Calrevel.Connect.BusinessProcesses;
 using Calrevel.Data;
 
 namespace Calrevel.Connect.Repositories.DCEngine

@@ -1,6 +1,5 @@
 using System;
 using Calrevel.Data;
-using Calrevel.Web.Logging;
 using Calrevel.Web.Repository;
 
 namespace Calrevel.Connect.Repositories.DCEngine

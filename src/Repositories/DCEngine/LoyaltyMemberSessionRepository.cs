@@ -9,7 +9,6 @@ using Calrevel.Connect.Loyalty;
 using Calrevel.Connect.Services;
 using Calrevel.Data;
 using Calrevel.Loyalty.Interpreter;
-using Calrevel.Web.Logging;
 
 namespace Calrevel.Connect.Repositories.DCEngine
 {
@@ -241,7 +240,7 @@ namespace Calrevel.Connect.Repositories.DCEngine
             return clubs;
         }
 
-        public IList<AdvanceBooking> GetMemberAdvanceBookings(ILoyaltyMemberContext loyaltyMemberContext, string cinemaLoyaltyCode, string cinemaOperatorCode, string movieId, string movieFormatCode)
+        public IList<Calrevel.Loyalty.Interpreter.AdvanceBooking> GetMemberAdvanceBookings(ILoyaltyMemberContext loyaltyMemberContext, string cinemaLoyaltyCode, string cinemaOperatorCode, string movieId, string movieFormatCode)
         {
             if (loyaltyMemberContext == null)
             {
@@ -252,7 +251,7 @@ namespace Calrevel.Connect.Repositories.DCEngine
                 throw new ArgumentException("loyaltyMemberContext.UserSessionId cannot be null or empty");
             }
 
-            IList<AdvanceBooking> advanceBookings = new List<AdvanceBooking>();
+            IList<Calrevel.Loyalty.Interpreter.AdvanceBooking> advanceBookings = new List<Calrevel.Loyalty.Interpreter.AdvanceBooking>();
 
             // use the member already held by the context, otherwise load it
             var loyaltyMember = loyaltyMemberContext.LoyaltyMember 

@@ -1,5 +1,4 @@
 using System;
-using Calrevel.Connect.Models;
 using Calrevel.Data;
 
 namespace Calrevel.Connect.Repositories.DCEngine

@@ -20,12 +20,12 @@ namespace Calrevel.Connect.Repositories.DbDataTypes
                 switch (dbEvent.Status)
                 {
                     case "A":
-                        cinemaEvent.Status = EventStatus.Active;
+                        cinemaEvent.Status = CinemaEvent.EventStatus.Active;
                         break;
                     case "D":
                     // Any status other than "A", null included, maps to Disabled.
                     default:
-                        cinemaEvent.Status = EventStatus.Disabled;
+                        cinemaEvent.Status = CinemaEvent.EventStatus.Deleted;
                         break;
                 }
 

@@ -5,8 +5,6 @@ namespace Calrevel.Connect.Repositories.DbDataTypes
     using System.Data;
     using System.Linq;
 
-    using Calrevel.Connect.ApplicationServices.Models;
-    using Calrevel.Web.Validation;
 
     internal class DbTicketMapper
     {

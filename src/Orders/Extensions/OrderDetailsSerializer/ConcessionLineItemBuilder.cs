@@ -1,10 +1,11 @@
 using System.Globalization;
 using System.Linq;
-using Calrevel.Connect.WebClient;
 using Calrevel.Payments.OrderList;
 
 namespace Calrevel.Connect.Orders.Extensions.OrderDetailsSerializer
 {
+  using Calrevel.Connect.WebClient;
+
   public static class ConcessionLineItemBuilder
   {
     /// <summary>

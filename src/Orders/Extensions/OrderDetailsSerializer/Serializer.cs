@@ -1,11 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
-using Calrevel.Connect.WebClient;
 using Calrevel.Payments.OrderList;
 using Calrevel.Web.Extensions;
 
 namespace Calrevel.Connect.Orders.Extensions.OrderDetailsSerializer
 {
+    using Calrevel.Connect.WebClient;
+
     /// <summary>
     /// Builds the order-details XML from an order's tickets and concessions; a null order yields an
     /// empty string rather than XML.

@@ -1,10 +1,11 @@
 using System.Globalization;
-using Calrevel.Connect.WebClient;
 using Calrevel.Payments.OrderList;
 using Calrevel.Web.Extensions;
 
 namespace Calrevel.Connect.Orders.Extensions.OrderDetailsSerializer
 {
+    using Calrevel.Connect.WebClient;
+
     /// <summary>
     /// Builds one ticket line for all tickets of one type in one session.
     /// </summary>

@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Calrevel.Connect.WebClient;
 using Calrevel.Payments.OrderList;
 
 namespace Calrevel.Connect.Orders.Extensions.OrderDetailsSerializer
 {
+    using Calrevel.Connect.WebClient;
+
     public static class TicketLineItemCollectionBuilder
     {
         /// <summary>

@@ -1,5 +1,3 @@
-using Calrevel.Loyalty.Interpreter;
-
 namespace Calrevel.Connect.Services.Responses.LoyaltyMemberPasswordReset
 {
 	/// <summary>
@@ -8,7 +6,7 @@ namespace Calrevel.Connect.Services.Responses.LoyaltyMemberPasswordReset
 	public class InitiatePasswordResetResponse
 	{
 		public LoyaltyMemberPasswordResetCode PasswordResetCode { get; set; }
-		public LoyaltyMember Member { get; set; }
+		public Calrevel.Loyalty.Interpreter.LoyaltyMember Member { get; set; }
 		public bool MemberNotFound { get; set; }
 		public bool UniqueMemberCannotBeIdentified { get; set; }
 	}

@@ -1,5 +1,3 @@
-using Calrevel.Loyalty.Interpreter;
-
 namespace Calrevel.Connect.Services.Responses.LoyaltyMemberPasswordReset
 {
     /// <summary>
@@ -7,7 +5,7 @@ namespace Calrevel.Connect.Services.Responses.LoyaltyMemberPasswordReset
     /// </summary>
     public class ValidatePasswordResetCodeResponse
     {
-        public LoyaltyMember Member { get; set; }
+        public Calrevel.Loyalty.Interpreter.LoyaltyMember Member { get; set; }
         public bool IsResetCodeValid { get; set; }
     }
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Calrevel.Loyalty.Interpreter.DataTypes;
 
 namespace Calrevel.Connect.Loyalty.Services.Responses.LoyaltyTransactionHistoryResponse
 {
@@ -12,6 +11,6 @@ namespace Calrevel.Connect.Loyalty.Services.Responses.LoyaltyTransactionHistoryR
         public string ResultDescription { get; set; }
         public string UserFriendlyResultDescription { get; set; }
 
-        public IEnumerable<MemberTransaction> MemberTransactions;
+        public IEnumerable<Calrevel.Loyalty.Interpreter.DataTypes.MemberTransaction> MemberTransactions;
     }
 }

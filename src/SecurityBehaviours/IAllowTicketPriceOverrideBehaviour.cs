@@ -1,0 +1,10 @@
+namespace Calrevel.Connect.SecurityBehaviours
+{
+    /// <summary>
+    /// Whether the client may override ticket prices.
+    /// </summary>
+    public interface IAllowTicketPriceOverrideBehaviour
+    {
+        bool HasAccess();
+    }
+}

@@ -344,12 +344,12 @@ namespace Calrevel.Connect.WebClient
         }
 
         /// <summary>
-        /// The sales server of the order's cinema, for the calls of a sale that the client library
-        /// does not carry (tickets, concessions, seats, completion, cancellation, refund).
+        /// The sales-server client of the order's cinema, for the calls of a sale (tickets,
+        /// concessions, completion, cancellation).
         /// </summary>
-        internal SalesServerStandIn Server()
+        internal VSSProxy Server()
         {
-            return SalesServerStandIn.ForAddress(Get<string>(CinemaRow(CinemaID), "Cinema_strVSSWebServiceURL"));
+            return Utility.GetVssProxy(_appId, CinemaID, ClientID);
         }
 
         private IVSSClient Client(string cinemaId)
@@ -553,7 +553,7 @@ namespace Calrevel.Connect.WebClient
                 return (int)AddRemoveOrderReturnCode.InvalidParameters;
             }
 
-            if (SalesServerStandIn.ForAddress(url).RefundBooking(calrevelTransNumber, refundConcessions) != 0)
+            if (new VSSProxy(new VSSSOAPProvider(url, -1, false)).RefundBooking(calrevelTransNumber, refundConcessions) != 0)
             {
                 outcome = "The cinema refused the refund.";
                 return (int)AddRemoveOrderReturnCode.RefundPaymentFailed;

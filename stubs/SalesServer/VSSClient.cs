@@ -67,6 +67,35 @@ namespace visVSSProxy
         }
 
         /// <summary>
+        /// The calls of a sale that the web-sales order layer makes: each answers the server's
+        /// return code, 0 when done.
+        /// </summary>
+        public int AddTickets(string tempTransactionId, int sessionId, string ticketTypeCode, int quantity, string voucherBarcode = null)
+        {
+            return Server.AddTickets(tempTransactionId, sessionId, ticketTypeCode, quantity, voucherBarcode);
+        }
+
+        public int AddConcessions(string tempTransactionId, int quantity)
+        {
+            return Server.AddConcessions(tempTransactionId, quantity);
+        }
+
+        public int CompleteTransaction(string tempTransactionId, out int transactionNumber)
+        {
+            return Server.CompleteTransaction(tempTransactionId, out transactionNumber);
+        }
+
+        public int CancelTransaction(string tempTransactionId)
+        {
+            return Server.CancelTransaction(tempTransactionId);
+        }
+
+        public int RefundBooking(int transactionNumber, bool refundConcessions)
+        {
+            return Server.RefundBooking(transactionNumber, refundConcessions);
+        }
+
+        /// <summary>
         /// The middle flag is not used by the stand-in.
         /// </summary>
         public BookingDataXmlResponse GetBookingDataXml(int bookingNumber, bool option, bool checkVoucherStatus)

@@ -64,23 +64,34 @@ namespace Calrevel.Connect.WebClient
         }
 
         /// <summary>
-        /// Values for SQL text: null as NULL, flags as 'Y' or 'N', everything else quoted.
+        /// SQL parameter values: flags as 'Y' or 'N', everything else as it is.
         /// </summary>
-        internal static string Sql(object value)
+        internal static object[] Values(IEnumerable<object> values)
         {
-            return value is bool ? ((bool)value ? "'Y'" : "'N'") : DCEngine.SQLServerStr(value);
+            return values.Select(v => v is bool ? ((bool)v ? "Y" : "N") : v).ToArray();
+        }
+
+        /// <summary>
+        /// SQL text whose {0}, {1}, ... stand for the parameters @p0, @p1, ...
+        /// </summary>
+        internal static string Parameters(string sqlFormat, int count)
+        {
+            return string.Format(sqlFormat, Enumerable.Range(0, count).Select(i => (object)("@p" + i)).ToArray());
         }
 
         internal static bool Insert(DCEngine data, string table, IDictionary<string, object> row)
         {
             return data.Exec(string.Format("INSERT INTO {0} ({1}) VALUES ({2})", table,
-                string.Join(", ", row.Keys), string.Join(", ", row.Values.Select(Sql))));
+                string.Join(", ", row.Keys), string.Join(", ", row.Keys.Select((k, i) => "@p" + i))), Values(row.Values));
         }
 
-        internal static List<Dictionary<string, object>> Rows(DCEngine data, string sql)
+        /// <summary>
+        /// The rows of SQL whose {0}, {1}, ... are the values, sent as parameters.
+        /// </summary>
+        internal static List<Dictionary<string, object>> Rows(DCEngine data, string sqlFormat, params object[] values)
         {
             var rows = new List<Dictionary<string, object>>();
-            using (var reader = data.OpenReader(sql))
+            using (var reader = data.OpenReader(Parameters(sqlFormat, values.Length), Values(values)))
             {
                 if (reader == null)
                 {
@@ -111,9 +122,9 @@ namespace Calrevel.Connect.WebClient
             List<Dictionary<string, object>> items;
             try
             {
-                items = Rows(Data, string.Format(@"SELECT C.*, C.Item_strItemDescription AS Item_strDescription, T.PTabs_strTitle, T.PTabs_strTitleAlt
+                items = Rows(Data, @"SELECT C.*, C.Item_strItemDescription AS Item_strDescription, T.PTabs_strTitle, T.PTabs_strTitleAlt
                     FROM tblConcessonItems C LEFT JOIN tblPriceTabs T ON T.PTabs_intID = C.PTabs_intID
-                    WHERE C.Cinema_strID = {0} ORDER BY C.Item_strID", Sql(cinemaId)));
+                    WHERE C.Cinema_strID = {0} ORDER BY C.Item_strID", cinemaId);
             }
             catch (Exception e)
             {
@@ -197,7 +208,7 @@ namespace Calrevel.Connect.WebClient
                 return "P";
             }
 
-            var allowUnpaid = Data.GetValue(string.Format("SELECT Cinema_strAllowUnpaidBk FROM tblCinema WHERE Cinema_strID = {0}", Sql(cinemaId)));
+            var allowUnpaid = Data.GetValue("SELECT Cinema_strAllowUnpaidBk FROM tblCinema WHERE Cinema_strID = @p0", cinemaId);
             return globalUnpaid || string.Equals(Convert.ToString(allowUnpaid), "Y", StringComparison.OrdinalIgnoreCase) ? "U" : "P";
         }
 
@@ -241,15 +252,15 @@ namespace Calrevel.Connect.WebClient
 
         public bool GetOrderHistoryEmailSent(string cinemaId, int calrevelTransNumber)
         {
-            var sent = Data.GetValue(string.Format("SELECT OrderH_strEmailConfirmationSent FROM tblOrderHistory WHERE OrderH_strCinemaId = {0} AND OrderH_intCalrevelTransNumber = {1}",
-                Sql(cinemaId), Sql(calrevelTransNumber)));
+            var sent = Data.GetValue("SELECT OrderH_strEmailConfirmationSent FROM tblOrderHistory WHERE OrderH_strCinemaId = @p0 AND OrderH_intCalrevelTransNumber = @p1",
+                cinemaId, calrevelTransNumber);
             return string.Equals(Convert.ToString(sent), "Y", StringComparison.OrdinalIgnoreCase);
         }
 
         public void UpdateOrderHistoryEmailSent(string cinemaId, int calrevelTransNumber)
         {
-            Data.Exec(string.Format("UPDATE tblOrderHistory SET OrderH_strEmailConfirmationSent = 'Y' WHERE OrderH_strCinemaId = {0} AND OrderH_intCalrevelTransNumber = {1}",
-                Sql(cinemaId), Sql(calrevelTransNumber)));
+            Data.Exec("UPDATE tblOrderHistory SET OrderH_strEmailConfirmationSent = 'Y' WHERE OrderH_strCinemaId = @p0 AND OrderH_intCalrevelTransNumber = @p1",
+                cinemaId, calrevelTransNumber);
         }
 
         public void Dispose()
@@ -283,8 +294,8 @@ namespace Calrevel.Connect.WebClient
         /// </summary>
         public static VSSProxy GetVssProxy(string appId, string cinemaId, string clientId)
         {
-            var cinema = DataServices.Rows(DataServices.Engine(appId), string.Format(
-                "SELECT Cinema_strVSSWebServiceURL, Cinema_intVSSWebServiceTimeout, Cinema_strServerName FROM tblCinema WHERE Cinema_strID = {0}", DataServices.Sql(cinemaId))).FirstOrDefault();
+            var cinema = DataServices.Rows(DataServices.Engine(appId),
+                "SELECT Cinema_strVSSWebServiceURL, Cinema_intVSSWebServiceTimeout, Cinema_strServerName FROM tblCinema WHERE Cinema_strID = {0}", cinemaId).FirstOrDefault();
             if (cinema == null)
             {
                 throw new Exception(string.Format("Cinema {0} not found.", cinemaId));

@@ -135,11 +135,6 @@ namespace Calrevel.Connect.WebClient
 
         #region Loading and saving
 
-        private static string Q(object value)
-        {
-            return DataServices.Sql(value);
-        }
-
         private static T Get<T>(Dictionary<string, object> row, string name, T defaultValue = default(T))
         {
             object value;
@@ -154,7 +149,7 @@ namespace Calrevel.Connect.WebClient
 
         private List<Dictionary<string, object>> Rows(string sqlFormat, params object[] values)
         {
-            return DataServices.Rows(_data, string.Format(sqlFormat, values.Select(Q).ToArray()));
+            return DataServices.Rows(_data, sqlFormat, values);
         }
 
         private void Load()
@@ -252,7 +247,7 @@ namespace Calrevel.Connect.WebClient
         private bool DeleteLive()
         {
             return new[] { "tblOrderTicket", "tblOrderInventory", "tblOrderDelivery", "tblOrderPayment", "tblOrder" }
-                .All(table => _data.Exec(string.Format("DELETE FROM {0} WHERE Order_strUserId = {1}", table, Q(UserId))));
+                .All(table => _data.Exec(string.Format("DELETE FROM {0} WHERE Order_strUserId = @p0", table), UserId));
         }
 
         private IEnumerable<KeyValuePair<string, Dictionary<string, object>>> AllRows()
@@ -297,7 +292,7 @@ namespace Calrevel.Connect.WebClient
                 return false;
             }
 
-            var historyId = Convert.ToInt32(_data.GetValue(string.Format("SELECT MAX(OrderH_intID) FROM tblOrderHistory WHERE OrderH_strUserId = {0}", Q(UserId))));
+            var historyId = Convert.ToInt32(_data.GetValue("SELECT MAX(OrderH_intID) FROM tblOrderHistory WHERE OrderH_strUserId = @p0", UserId));
             return AllRows().Select(r => new KeyValuePair<string, Dictionary<string, object>>(r.Key, r.Value))
                        .Concat(_payments.Select(p => new KeyValuePair<string, Dictionary<string, object>>("tblOrderPayment", p)))
                        .All(r => DataServices.Insert(_data, r.Key + "History", ToHistory(r.Value, historyId)))
@@ -545,9 +540,9 @@ namespace Calrevel.Connect.WebClient
             }
 
             var data = DataServices.Engine(appId);
-            var where = string.Format("OrderH_strCinemaId = {0} AND OrderH_intCalrevelTransNumber = {1}", Q(cinemaId), Q(calrevelTransNumber));
-            var url = DataServices.Rows(data, "SELECT Cinema_strVSSWebServiceURL FROM tblCinema WHERE Cinema_strID = " + Q(cinemaId)).Select(r => Get<string>(r, "Cinema_strVSSWebServiceURL")).FirstOrDefault();
-            if (url == null || DataServices.Rows(data, "SELECT OrderH_intID FROM tblOrderHistory WHERE " + where).Count == 0)
+            const string where = "OrderH_strCinemaId = {0} AND OrderH_intCalrevelTransNumber = {1}";
+            var url = DataServices.Rows(data, "SELECT Cinema_strVSSWebServiceURL FROM tblCinema WHERE Cinema_strID = {0}", cinemaId).Select(r => Get<string>(r, "Cinema_strVSSWebServiceURL")).FirstOrDefault();
+            if (url == null || DataServices.Rows(data, "SELECT OrderH_intID FROM tblOrderHistory WHERE " + where, cinemaId, calrevelTransNumber).Count == 0)
             {
                 outcome = "No such booking.";
                 return (int)AddRemoveOrderReturnCode.InvalidParameters;
@@ -559,7 +554,7 @@ namespace Calrevel.Connect.WebClient
                 return (int)AddRemoveOrderReturnCode.RefundPaymentFailed;
             }
 
-            return data.Exec("UPDATE tblOrderHistory SET OrderH_strCancelled = 'Y' WHERE " + where) ? 0 : (int)AddRemoveOrderReturnCode.DBUpdateFailed;
+            return data.Exec(DataServices.Parameters("UPDATE tblOrderHistory SET OrderH_strCancelled = 'Y' WHERE " + where, 2), cinemaId, calrevelTransNumber) ? 0 : (int)AddRemoveOrderReturnCode.DBUpdateFailed;
         }
 
         #endregion

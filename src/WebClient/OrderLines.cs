@@ -40,11 +40,11 @@ namespace Calrevel.Connect.WebClient
                 return existing;
             }
 
-            var row = DataServices.Rows(_order.Data, string.Format(@"SELECT s.Session_dtmDate_Time AS OrderT_dtmSessionDateTime, s.Movie_strID AS OrderT_strMovieID,
+            var row = DataServices.Rows(_order.Data, @"SELECT s.Session_dtmDate_Time AS OrderT_dtmSessionDateTime, s.Movie_strID AS OrderT_strMovieID,
                     s.Screen_strName AS OrderT_strScreenName, s.Screen_bytNum AS OrderT_intScreenNum, m.Movie_strName AS OrderT_strMovieName,
                     m.Movie_strName_2 AS OrderT_strMovieNameAlt, m.Movie_HOFilmCode AS OrderT_strFilmHOCode, m.HOPK AS OrderT_strFilmHOPK
                 FROM tblSessions s LEFT JOIN tblMovies m ON m.Movie_strID = s.Movie_strID AND m.Cinema_strID = s.Cinema_strID
-                WHERE s.Cinema_strID = {0} AND s.Session_strID = {1}", DataServices.Sql(_order.CinemaID), DataServices.Sql(sessionId.ToString()))).FirstOrDefault();
+                WHERE s.Cinema_strID = {0} AND s.Session_strID = {1}", _order.CinemaID, sessionId.ToString()).FirstOrDefault();
             return row == null ? null : AddLoaded(sessionId, row, "OrderT_");
         }
 
@@ -142,10 +142,10 @@ namespace Calrevel.Connect.WebClient
                 return result;
             }
 
-            var price = DataServices.Rows(order.Data, string.Format(@"SELECT p.Price_strTicket_Type_Description, p.Price_strTicket_Type_Description_2
+            var price = DataServices.Rows(order.Data, @"SELECT p.Price_strTicket_Type_Description, p.Price_strTicket_Type_Description_2
                 FROM vwPrices p INNER JOIN tblSessions s ON p.Cinema_strID = s.Cinema_strID AND p.Price_strGroup_Code = s.Price_strGroup_Code
                 WHERE s.Cinema_strID = {0} AND s.Session_strID = {1} AND p.Price_strTicket_Type_Code = {2}",
-                DataServices.Sql(order.CinemaID), DataServices.Sql(_session.SessionId.ToString()), DataServices.Sql(ticketData.TicketType))).FirstOrDefault();
+                order.CinemaID, _session.SessionId.ToString(), ticketData.TicketType).FirstOrDefault();
             for (var i = 0; i < ticketData.Qty; i++)
             {
                 Add(new Ticket
@@ -295,8 +295,8 @@ namespace Calrevel.Connect.WebClient
         /// </summary>
         public bool Add(ConcessionData concessionData)
         {
-            var item = DataServices.Rows(_order.Data, string.Format("SELECT Item_strItemDescription, Item_strItemDescriptionAlt FROM tblConcessonItems WHERE Item_strID = {0} AND Cinema_strID = {1}",
-                DataServices.Sql(concessionData.ItemId), DataServices.Sql(_order.CinemaID))).FirstOrDefault();
+            var item = DataServices.Rows(_order.Data, "SELECT Item_strItemDescription, Item_strItemDescriptionAlt FROM tblConcessonItems WHERE Item_strID = {0} AND Cinema_strID = {1}",
+                concessionData.ItemId, _order.CinemaID).FirstOrDefault();
             if (item == null)
             {
                 return false;

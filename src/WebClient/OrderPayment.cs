@@ -231,7 +231,7 @@ namespace Calrevel.Connect.WebClient
             string mobileMake, string mobileModel, bool sendSms, string deviceToken, string language, string alternateDeviceToken, string calrevelTransRef,
             string loyaltyCardNumber, string token, ref string outcome)
         {
-            var ok = _data.Exec("DELETE FROM tblOrderWebPaymentData WHERE OrderWP_strUserId = " + Q(UserId))
+            var ok = _data.Exec("DELETE FROM tblOrderWebPaymentData WHERE OrderWP_strUserId = @p0", UserId)
                      && DataServices.Insert(_data, "tblOrderWebPaymentData", new Dictionary<string, object>
                      {
                          { "OrderWP_strUserId", UserId }, { "OrderWP_strPaymentMethod", paymentMethod }, { "OrderWP_strBankService", bankService },
@@ -252,10 +252,10 @@ namespace Calrevel.Connect.WebClient
         public bool UpdateWebPaymentCardData(string userId, string cardNumber, out string outcome, string cardType, DateTime? cardExpiryDate,
             DateTime? cardValidFromDate, string gatewayAuthId)
         {
-            var ok = _data.Exec(string.Format(
-                "UPDATE tblOrderWebPaymentData SET OrderWP_strCardNumber = {0}, OrderWP_strCardType = {1}, OrderWP_strCardExpiryMonth = {2}, OrderWP_strCardExpiryYear = {3} WHERE OrderWP_strUserId = {4}",
-                Q(Utility.MaskCreditCardData(cardNumber)), Q(cardType), Q(cardExpiryDate == null ? null : cardExpiryDate.Value.ToString("MM")),
-                Q(cardExpiryDate == null ? null : cardExpiryDate.Value.ToString("yy")), Q(userId)));
+            var ok = _data.Exec(
+                "UPDATE tblOrderWebPaymentData SET OrderWP_strCardNumber = @p0, OrderWP_strCardType = @p1, OrderWP_strCardExpiryMonth = @p2, OrderWP_strCardExpiryYear = @p3 WHERE OrderWP_strUserId = @p4",
+                Utility.MaskCreditCardData(cardNumber), cardType, cardExpiryDate == null ? null : cardExpiryDate.Value.ToString("MM"),
+                cardExpiryDate == null ? null : cardExpiryDate.Value.ToString("yy"), userId);
             outcome = ok ? "OK" : "Could not update the web payment card data.";
             return ok;
         }
@@ -319,7 +319,7 @@ namespace Calrevel.Connect.WebClient
 
         internal static LoyaltyMember ReadMember(DCEngine data, string userSessionId)
         {
-            var row = DataServices.Rows(data, "SELECT OrderEx_strMsg, OrderEx_strMbrToBeActivated FROM tblOrderExData WHERE Order_strUserId = " + Q(userSessionId)).FirstOrDefault();
+            var row = DataServices.Rows(data, "SELECT OrderEx_strMsg, OrderEx_strMbrToBeActivated FROM tblOrderExData WHERE Order_strUserId = {0}", userSessionId).FirstOrDefault();
             if (row == null || !string.IsNullOrEmpty(Get<string>(row, "OrderEx_strMbrToBeActivated")) || string.IsNullOrEmpty(Get<string>(row, "OrderEx_strMsg")))
             {
                 return null;
@@ -372,8 +372,8 @@ namespace Calrevel.Connect.WebClient
 
             var result = ValidateLoyaltyMember(ValidateLoyaltyMemberMode.MemberIdAndClubId, new[] { member.MemberID, member.ClubID }, ref loyaltyReturnCode,
                 loyaltyViaSalesServer, loyaltyLocalSettings, false, "", "");
-            return result == 0 && loyaltyReturnCode == 0 && _data.Exec(string.Format("UPDATE tblOrderExData SET OrderEx_strMsg = {0} WHERE Order_strUserId = {1}",
-                Q(LoyaltyMemberDataSerializeXML(LoyaltyMemberData)), Q(UserId)));
+            return result == 0 && loyaltyReturnCode == 0 && _data.Exec("UPDATE tblOrderExData SET OrderEx_strMsg = @p0 WHERE Order_strUserId = @p1",
+                LoyaltyMemberDataSerializeXML(LoyaltyMemberData), UserId);
         }
 
         public int ValidateLoyaltyMember(ValidateLoyaltyMemberMode mode, string[] memberCardDetails, ref int loyaltyReturnCode, bool loyaltyViaSalesServer,

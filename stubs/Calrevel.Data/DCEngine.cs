@@ -67,6 +67,16 @@ namespace Calrevel.Data
             return Run(sql, null, command => command.ExecuteNonQuery(), ref rows);
         }
 
+        /// <summary>
+        /// Runs SQL whose values are parameters @p0, @p1, ... taken in order from values; the text
+        /// goes to the database as it is.
+        /// </summary>
+        public bool Exec(string sql, params object[] values)
+        {
+            var rows = 0;
+            return Run(sql, values, command => command.ExecuteNonQuery(), ref rows);
+        }
+
         public bool ExecSP(string procedureName, ref DCProcedureParam[] parameters, ref int rowsAffected)
         {
             return Run(procedureName, parameters, command => command.ExecuteNonQuery(), ref rowsAffected);
@@ -83,16 +93,34 @@ namespace Calrevel.Data
         }
 
         /// <summary>
+        /// GetValue for SQL with parameters @p0, @p1, ..., as Exec(sql, values) takes them.
+        /// </summary>
+        public object GetValue(string sql, params object[] values)
+        {
+            object value = null;
+            Run(sql, values, command => command.ExecuteScalar(), ref value);
+            return value is DBNull ? null : value;
+        }
+
+        /// <summary>
         /// The reader owns its connection and closes it when disposed; null when the query fails.
         /// </summary>
         public IDCDataReader OpenReader(string sql)
+        {
+            return OpenReader(sql, (object[])null);
+        }
+
+        /// <summary>
+        /// OpenReader for SQL with parameters @p0, @p1, ..., as Exec(sql, values) takes them.
+        /// </summary>
+        public IDCDataReader OpenReader(string sql, params object[] values)
         {
             NpgsqlConnection connection = null;
             try
             {
                 connection = new NpgsqlConnection(_connectionString);
                 connection.Open();
-                return new DCDataReader(Command(connection, sql, null).ExecuteReader(CommandBehavior.CloseConnection));
+                return new DCDataReader(Command(connection, sql, values).ExecuteReader(CommandBehavior.CloseConnection));
             }
             catch (Exception e)
             {
@@ -110,7 +138,7 @@ namespace Calrevel.Data
             }
         }
 
-        private bool Run<T>(string sqlOrProcedure, DCProcedureParam[] parameters, Func<NpgsqlCommand, T> run, ref T result)
+        private bool Run<T>(string sqlOrProcedure, object parameters, Func<NpgsqlCommand, T> run, ref T result)
         {
             try
             {
@@ -135,9 +163,21 @@ namespace Calrevel.Data
         /// With parameters, the text is a procedure name called with named arguments, e.g.
         /// SELECT * FROM spGetOrderExData(UserId => @p0); '@' in front of a parameter name is dropped.
         /// </summary>
-        private static NpgsqlCommand Command(NpgsqlConnection connection, string sql, DCProcedureParam[] parameters)
+        private static NpgsqlCommand Command(NpgsqlConnection connection, string sql, object arguments)
         {
             var command = connection.CreateCommand();
+            var values = arguments as object[];
+            if (values != null)
+            {
+                command.CommandText = sql;
+                for (var i = 0; i < values.Length; i++)
+                {
+                    command.Parameters.AddWithValue("p" + i, values[i] ?? DBNull.Value);
+                }
+                return command;
+            }
+
+            var parameters = arguments as DCProcedureParam[];
             if (parameters != null)
             {
                 command.CommandText = "SELECT * FROM " + sql + "("

@@ -1,0 +1,45 @@
+namespace Calrevel.Connect.Tests
+{
+    using System;
+    using System.Linq;
+    using Xunit;
+
+    [Collection("Connect")]
+    public class CinemaTests
+    {
+        private readonly ConnectFixture _fixture;
+
+        public CinemaTests(ConnectFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        [Fact]
+        public void CinemaIsReadByIdAndTheSecondReadComesFromTheCache()
+        {
+            var cinemaId = "C" + Db.NewId();
+            Db.Insert("tblCinema", new { Cinema_strID = cinemaId, Cinema_strName = "Harbour Lights", Cinema_strName_2 = "Les Feux du Port" });
+
+            var cinema = _fixture.App.CinemaService.GetById(cinemaId);
+            Assert.Equal("Harbour Lights", cinema.Name);
+            Assert.Equal("Les Feux du Port", cinema.GetDisplayName().GetTranslation(false));
+
+            Db.Execute("UPDATE tblCinema SET Cinema_strName = 'Renamed' WHERE Cinema_strID = @p0", cinemaId);
+            Assert.Equal("Harbour Lights", _fixture.App.CinemaService.GetById(cinemaId).Name);
+        }
+
+        [Fact]
+        public void CinemaRepositoryFindsOneNoneOrRefusesTwo()
+        {
+            var repository = new Repositories.DCEngine.CinemaRepository(_fixture.App.Data);
+            var cinemaId = "C" + Db.NewId();
+            Db.Insert("tblCinema", new { Cinema_strID = cinemaId, Cinema_strName = "Northgate" });
+
+            Assert.Equal("Northgate", repository.GetById(cinemaId).Name);
+            Assert.Null(repository.GetById("C-none"));
+
+            Db.Insert("tblCinema", new { Cinema_strID = cinemaId, Cinema_strName = "Northgate again" });
+            Assert.Throws<InvalidOperationException>(() => repository.GetById(cinemaId));
+        }
+    }
+}

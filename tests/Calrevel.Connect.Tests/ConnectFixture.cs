@@ -1,0 +1,47 @@
+namespace Calrevel.Connect.Tests
+{
+    using System;
+    using Calrevel.Connect.Startup;
+    using Xunit;
+
+    /// <summary>
+    /// Starts the program once for the tests, as the web host does, with the settings that ship
+    /// with it, and the system settings that every start reads.
+    /// </summary>
+    public class ConnectFixture : IDisposable
+    {
+        public ConnectFixture()
+        {
+            SetSystemSetting("DisplaySessionsByBusinessDate", "N");
+            SetSystemSetting("DefaultDisplaySessionCutOffMins", "0");
+            SetSystemSetting("LoyaltyViaSalesServer", "N");
+            if (Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM tblLoyaltyModuleConfig WHERE LMC_strApplicationId = '-'")) == 0)
+            {
+                Db.Insert("tblLoyaltyModuleConfig", new { LMC_strApplicationId = "-" });
+            }
+
+            App = ConnectApplication.Start(ConnectSettings.Load());
+        }
+
+        public ConnectApplication App { get; private set; }
+
+        /// <summary>
+        /// Writes a system setting (tblConfigure) unless it holds that value already.
+        /// </summary>
+        public static void SetSystemSetting(string name, string value)
+        {
+            Db.Execute("DELETE FROM tblConfigure WHERE Configure_strName = @p0", name);
+            Db.Insert("tblConfigure", new { Configure_strName = name, Configure_strValue = value });
+        }
+
+        public void Dispose()
+        {
+            App.Dispose();
+        }
+    }
+
+    [CollectionDefinition("Connect")]
+    public class ConnectCollection : ICollectionFixture<ConnectFixture>
+    {
+    }
+}

@@ -146,7 +146,7 @@ CREATE TABLE tblOrder (
     Order_strEmail varchar, Order_strZipCode varchar, Order_strPickupComments varchar, Order_strOrderMoved varchar,
     Order_dtmExternalPaymentFinishing timestamp, Order_dtmExternalPaymentFailsafeFinishing timestamp,
     Order_strTransIdTemp varchar, Order_strLastPromotionCode varchar, Order_intCurrentSessionId integer,
-    Order_strPaymentStarting varchar);
+    Order_strPaymentStarting varchar, Order_strCustomerMemberCode varchar, Order_strCustomerId varchar, Order_strWorkstation varchar);
 
 CREATE TABLE tblOrderHistory (
     OrderH_intID integer, OrderH_strUserId varchar, OrderH_strClientId varchar, OrderH_strClientClass varchar,
@@ -245,7 +245,7 @@ CREATE TABLE tblOrderTicket (
     OrderT_intGridSeatRowId varchar, OrderT_intGridSeatNum varchar, AreaCat_intSeq integer, MMC_strName varchar,
     OrderT_ThirdPartyMemberCardNumber varchar, OrderT_ThirdPartyMemberCardNumberHash varchar, PromotionTT_intID integer,
     OrderT_PromotionGroupNumber integer, OrderT_strFilmHOPK varchar, OrderT_strFilmHOCode varchar, CinOperator_strCode varchar,
-    OrderT_intBookingFeeOverride integer, OrderT_intTotalTicketFeeInCents integer);
+    OrderT_intBookingFeeOverride integer, OrderT_intTotalTicketFeeInCents integer, OrderT_strDiscountCode varchar, OrderT_strIsLoyaltyReward varchar, OrderT_strLoyaltyBalanceTypeId varchar);
 
 CREATE TABLE tblOrderTicketHistory (
     OrderH_intID integer, OrderTH_intTicketId integer, OrderTH_intSequence integer, OrderTH_intSessionId integer,

@@ -172,7 +172,13 @@ namespace Calrevel.Data
                 command.CommandText = sql;
                 for (var i = 0; i < values.Length; i++)
                 {
-                    command.Parameters.AddWithValue("p" + i, values[i] ?? DBNull.Value);
+                    // Text goes as an untyped value, so the database reads it as the column's type,
+                    // as it reads a quoted literal.
+                    var parameter = command.Parameters.AddWithValue("p" + i, values[i] ?? DBNull.Value);
+                    if (values[i] is string)
+                    {
+                        parameter.NpgsqlDbType = NpgsqlTypes.NpgsqlDbType.Unknown;
+                    }
                 }
                 return command;
             }

@@ -1,6 +1,8 @@
 namespace Calrevel.Connect.Tests
 {
     using System;
+    using System.Net;
+    using System.Net.Sockets;
     using Calrevel.Connect.Startup;
     using Xunit;
 
@@ -20,7 +22,13 @@ namespace Calrevel.Connect.Tests
                 Db.Insert("tblLoyaltyModuleConfig", new { LMC_strApplicationId = "-" });
             }
 
-            App = ConnectApplication.Start(ConnectSettings.Load());
+            // A free port for the OData stand-in, so that runs side by side do not collide.
+            var settings = ConnectSettings.Load();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            settings.ODataPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            App = ConnectApplication.Start(settings);
         }
 
         public ConnectApplication App { get; private set; }

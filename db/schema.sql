@@ -75,7 +75,9 @@ CREATE TABLE tblClientApiToken (ClientApiToken_strToken varchar, ClientApiToken_
 CREATE TABLE tblConcessonItems (
     Cinema_strID varchar, Item_strID varchar, Item_strDescription varchar, Item_strItemDescriptionAlt varchar,
     Item_strMasterItemCode varchar, Item_strExtendedDescription varchar, Item_strAltExtendedDescription varchar,
-    HOPK varchar, Item_intPrice integer, Class_strCode varchar);
+    HOPK varchar, Item_intPrice integer, Class_strCode varchar, PTabs_intID integer);
+
+CREATE TABLE tblPriceTabs (PTabs_intID integer, PTabs_strTitle varchar, PTabs_strTitleAlt varchar);
 
 CREATE TABLE tblConcessionItemAlternates (
     Cinema_strID varchar, Item_strID varchar, ItemAlt_strID varchar, ItemAlt_intSequence integer);

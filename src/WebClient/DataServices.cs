@@ -122,7 +122,7 @@ namespace Calrevel.Connect.WebClient
             List<Dictionary<string, object>> items;
             try
             {
-                items = Rows(Data, @"SELECT C.*, C.Item_strItemDescription AS Item_strDescription, T.PTabs_strTitle, T.PTabs_strTitleAlt
+                items = Rows(Data, @"SELECT C.*, T.PTabs_strTitle, T.PTabs_strTitleAlt
                     FROM tblConcessonItems C LEFT JOIN tblPriceTabs T ON T.PTabs_intID = C.PTabs_intID
                     WHERE C.Cinema_strID = {0} ORDER BY C.Item_strID", cinemaId);
             }

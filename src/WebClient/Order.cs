@@ -165,7 +165,7 @@ namespace Calrevel.Connect.WebClient
             CurrentSessionID = Get<string>(order, "Order_intCurrentSessionId");
             WorkstationName = Get<string>(order, "Order_strWorkstation");
             LoadLines(Rows("SELECT * FROM tblOrderTicket WHERE Order_strUserId = {0} ORDER BY OrderT_intTicketId", UserId),
-                Rows(@"SELECT O.*, C.Item_strItemDescription, C.Item_strItemDescriptionAlt FROM tblOrderInventory O
+                Rows(@"SELECT O.*, C.Item_strDescription AS Item_strItemDescription, C.Item_strItemDescriptionAlt FROM tblOrderInventory O
                     LEFT JOIN tblConcessonItems C ON C.Item_strID = O.Item_strItemId AND C.Cinema_strID = {1}
                     WHERE O.Order_strUserId = {0} ORDER BY O.OrderI_intInventoryId", UserId, CinemaID), "T", "I");
             foreach (var row in Rows("SELECT * FROM tblOrderDelivery WHERE Order_strUserId = {0}", UserId))
@@ -513,7 +513,7 @@ namespace Calrevel.Connect.WebClient
                 LoadHeader(order, "OrderH_");
                 TransIdTemp = null;
                 LoadLines(Rows("SELECT * FROM tblOrderTicketHistory WHERE OrderH_intID = {0} ORDER BY OrderTH_intTicketId", orderHistoryId),
-                    Rows(@"SELECT O.*, C.Item_strItemDescription, C.Item_strItemDescriptionAlt FROM tblOrderInventoryHistory O
+                    Rows(@"SELECT O.*, C.Item_strDescription AS Item_strItemDescription, C.Item_strItemDescriptionAlt FROM tblOrderInventoryHistory O
                         LEFT JOIN tblConcessonItems C ON C.Item_strID = O.Item_strItemId AND C.Cinema_strID = {1}
                         WHERE O.OrderH_intID = {0}", orderHistoryId, CinemaID), "TH", "IH");
                 return PersistOrder(ref outcome);

@@ -295,7 +295,7 @@ namespace Calrevel.Connect.WebClient
         /// </summary>
         public bool Add(ConcessionData concessionData)
         {
-            var item = DataServices.Rows(_order.Data, "SELECT Item_strItemDescription, Item_strItemDescriptionAlt FROM tblConcessonItems WHERE Item_strID = {0} AND Cinema_strID = {1}",
+            var item = DataServices.Rows(_order.Data, "SELECT Item_strDescription AS Item_strItemDescription, Item_strItemDescriptionAlt FROM tblConcessonItems WHERE Item_strID = {0} AND Cinema_strID = {1}",
                 concessionData.ItemId, _order.CinemaID).FirstOrDefault();
             if (item == null)
             {

@@ -20,12 +20,16 @@ namespace Calrevel.Connect.Tests
             var cinemaId = "C" + Db.NewId();
             Db.Insert("tblCinema", new { Cinema_strID = cinemaId, Cinema_strName = "Harbour Lights", Cinema_strName_2 = "Les Feux du Port" });
 
-            var cinema = _fixture.App.CinemaService.GetById(cinemaId);
-            Assert.Equal("Harbour Lights", cinema.Name);
-            Assert.Equal("Les Feux du Port", cinema.GetDisplayName().GetTranslation(false));
+            using (var app = ConnectFixture.Start(TimeSpan.FromMinutes(1)))
+            {
+                var cinema = app.CinemaService.GetById(cinemaId);
+                Assert.Equal("Harbour Lights", cinema.Name);
+                Assert.Equal("Les Feux du Port", cinema.GetDisplayName().GetTranslation(false));
 
-            Db.Execute("UPDATE tblCinema SET Cinema_strName = 'Renamed' WHERE Cinema_strID = @p0", cinemaId);
-            Assert.Equal("Harbour Lights", _fixture.App.CinemaService.GetById(cinemaId).Name);
+                Db.Execute("UPDATE tblCinema SET Cinema_strName = 'Renamed' WHERE Cinema_strID = @p0", cinemaId);
+                Assert.Equal("Harbour Lights", app.CinemaService.GetById(cinemaId).Name);
+                Assert.Equal("Renamed", _fixture.App.CinemaService.GetById(cinemaId).Name);
+            }
         }
 
         [Fact]
@@ -39,7 +43,15 @@ namespace Calrevel.Connect.Tests
             Assert.Null(repository.GetById("C-none"));
 
             Db.Insert("tblCinema", new { Cinema_strID = cinemaId, Cinema_strName = "Northgate again" });
-            Assert.Throws<InvalidOperationException>(() => repository.GetById(cinemaId));
+            try
+            {
+                Assert.Throws<InvalidOperationException>(() => repository.GetById(cinemaId));
+            }
+            finally
+            {
+                // Two cinemas under one id would break every job that indexes all cinemas by id.
+                Db.Execute("DELETE FROM tblCinema WHERE Cinema_strID = @p0", cinemaId);
+            }
         }
     }
 }

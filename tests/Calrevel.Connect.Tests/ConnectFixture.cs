@@ -22,16 +22,27 @@ namespace Calrevel.Connect.Tests
                 Db.Insert("tblLoyaltyModuleConfig", new { LMC_strApplicationId = "-" });
             }
 
-            // A free port for the OData stand-in, so that runs side by side do not collide.
+            // Every test writes its own rows, so nothing is kept in the caches between reads.
+            App = Start(TimeSpan.Zero);
+        }
+
+        public ConnectApplication App { get; private set; }
+
+        /// <summary>
+        /// Starts the program with the settings that ship with it, the caches keeping entries for
+        /// the given time, and the OData stand-in on a free port so that starts side by side do
+        /// not collide.
+        /// </summary>
+        public static ConnectApplication Start(TimeSpan cacheMaxAge)
+        {
             var settings = ConnectSettings.Load();
+            settings.CacheMaxAge = cacheMaxAge;
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             settings.ODataPort = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            App = ConnectApplication.Start(settings);
+            return ConnectApplication.Start(settings);
         }
-
-        public ConnectApplication App { get; private set; }
 
         /// <summary>
         /// Writes a system setting (tblConfigure) unless it holds that value already.

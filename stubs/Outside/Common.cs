@@ -102,7 +102,7 @@ namespace Calrevel.Common.Mail
                 }
 
                 message.Subject = request.Subject;
-                message.Body = request.Body;
+                message.Body = request.Body ?? string.Empty;
                 message.IsBodyHtml = request.Body != null && request.Body.IndexOf("<html", StringComparison.OrdinalIgnoreCase) >= 0;
                 if (request.Attachments != null)
                 {

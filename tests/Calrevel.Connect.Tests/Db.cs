@@ -12,7 +12,8 @@ namespace Calrevel.Connect.Tests
     {
         public const string ConnectionString = "Host=127.0.0.1;Database=calrevel;Username=postgres;Password=postgres";
 
-        private static int _lastId = new Random().Next(100000, 900000);
+        // Runs start a thousand numbers a second apart, so rows left by an earlier run never share an id.
+        private static int _lastId = (int)(DateTimeOffset.UtcNow.ToUnixTimeSeconds() % 2000000) * 1000;
 
         /// <summary>
         /// A number no other test of this run uses, for the ids of its own rows.

@@ -1,0 +1,220 @@
+namespace Calrevel.Connect.Tests
+{
+    using System;
+    using System.IO;
+    using System.Linq;
+    using Calrevel.Connect.Loyalty.Services.Requests.LoyaltyTransactionHistory;
+    using Calrevel.Connect.Loyalty.Services.Requests.PointsTransaction;
+    using Calrevel.Connect.LoyaltyClient;
+    using Calrevel.Connect.Services.Requests.LoyaltyMember;
+    using Calrevel.Connect.Services.Requests.LoyaltyMemberPasswordReset;
+    using Calrevel.Connect.Services.Requests.LoyaltyMemberUsernameReminder;
+    using Calrevel.Connect.Startup;
+    using Calrevel.Loyalty.Interpreter;
+    using Calrevel.Loyalty.Interpreter.RequestParameters;
+    using Xunit;
+
+    [Collection("Connect")]
+    public class LoyaltyTests
+    {
+        private static readonly string[] Settings =
+        {
+            "LoyaltyMinPasswordLength", "6", "LoyaltyMaxPasswordLength", "20", "LoyaltyMinAge", "16", "LoyaltySignInUsingEmail", "Yes",
+            "LoyaltyPasswordResetCodeExpiryInHours", "24", "SMTPServer", "localhost", "SMTPSenderConnect", "connect@example.test",
+            "SMTPSenderDisplayNameConnect", "Connect"
+        };
+
+        private readonly ConnectApplication _app;
+
+        public LoyaltyTests(ConnectFixture fixture)
+        {
+            _app = fixture.App;
+            for (var i = 0; i < Settings.Length; i += 2)
+            {
+                ConnectFixture.SetSystemSetting(Settings[i], Settings[i + 1]);
+            }
+        }
+
+        [Fact]
+        public void MemberSignsUpAndSignsInWithThePasswordButNotAWrongOne()
+        {
+            var email = NewEmail();
+            var result = _app.LoyaltyMemberSignUpService.SignUp(NewMember(email));
+            Assert.True(result.Success);
+            Assert.False(string.IsNullOrEmpty(result.LoyaltyMember.MemberID));
+
+            Assert.Equal(result.LoyaltyMember.MemberID, SignIn(email, "secret1").MemberID);
+            Assert.Null(SignIn(email, "secret2"));
+        }
+
+        [Fact]
+        public void SignUpIsRefusedWithEveryRuleTheMemberBreaks()
+        {
+            var member = NewMember(null);
+            member.Password = "abc";
+            member.DateOfBirth = DateTime.Today.AddYears(-16).AddDays(1);
+            member.SendNewsletter = true;
+
+            var errors = _app.LoyaltyMemberSignUpService.SignUp(member).ValidationErrors;
+            Assert.True(errors.UsernameRequired && errors.EmailRequiredForUsername && errors.MailingFrequencyNotSpecified);
+            Assert.True(errors.PasswordBelowMinLength && !errors.PasswordOverMaxLength);
+            Assert.Equal(6, errors.MinLength);
+            Assert.True(errors.AgeBelowMinimum);
+
+            var email = NewEmail();
+            member = NewMember(email);
+            member.Password = new string('x', 21);
+            member.DateOfBirth = DateTime.Today.AddYears(-16);
+            errors = _app.LoyaltyMemberSignUpService.SignUp(member).ValidationErrors;
+            Assert.True(errors.PasswordOverMaxLength && !errors.AgeBelowMinimum && !errors.UsernameRequired);
+            Assert.Null(SignIn(email, member.Password));
+        }
+
+        [Fact]
+        public void MemberDetailsAreReadAndUpdatedAndAnUnknownMemberIsNotFound()
+        {
+            var email = NewEmail();
+            var memberId = _app.LoyaltyMemberSignUpService.SignUp(NewMember(email)).LoyaltyMember.MemberID;
+
+            var member = Details(memberId);
+            Assert.Equal("Ada", member.FirstName);
+            Assert.Equal(email, member.Email);
+
+            member.FirstName = "Grace";
+            member.MobilePhone = "0400111222";
+            Assert.Equal("Grace", _app.LoyaltyMemberService.UpdateLoyaltyMemberDetails(new UpdateLoyaltyMemberDetailsRequest { Member = member }).Member.FirstName);
+            Assert.Equal("0400111222", Details(memberId).MobilePhone);
+
+            Assert.Null(Details("999999999"));
+            member.MemberID = "999999999";
+            Assert.Throws<Exception>(() => _app.LoyaltyMemberService.UpdateLoyaltyMemberDetails(new UpdateLoyaltyMemberDetailsRequest { Member = member }));
+            Assert.Throws<ArgumentNullException>(() => _app.LoyaltyMemberService.GetLoyaltyMemberDetails(new GetLoyaltyMemberDetailsRequest()));
+        }
+
+        [Fact]
+        public void PasswordResetCodeIsMailedAndChangesThePasswordOnlyOnce()
+        {
+            var email = NewEmail();
+            var memberId = _app.LoyaltyMemberSignUpService.SignUp(NewMember(email)).LoyaltyMember.MemberID;
+
+            var initiated = _app.LoyaltyPasswordResetService.InitiatePasswordReset(new InitiatePasswordResetRequest
+            {
+                Username = email,
+                EmailAddress = email,
+                EmailData = new LoyaltyMemberPasswordResetEmailData { InternetTicketingResetPasswordUrlFormat = "http://tickets.example/reset/{0}", InternetTicketingHomeUrl = "http://tickets.example/" }
+            });
+            var code = initiated.PasswordResetCode.ResetCode;
+            Assert.Equal(memberId, initiated.Member.MemberID);
+            Assert.Equal(1L, Db.Scalar("SELECT COUNT(*) FROM tblLoyaltyMemberPasswordResetCode WHERE LoyaltyMemberPasswordResetCode_uidResetCode = @p0", code));
+            Assert.True(MailTo(email));
+
+            var validated = _app.LoyaltyPasswordResetService.ValidatePasswordResetCode(new ValidatePasswordResetCodeRequest { ResetCode = code });
+            Assert.True(validated.IsResetCodeValid);
+            Assert.Equal(memberId, validated.Member.MemberID);
+
+            var complete = new CompletePasswordResetRequest { ResetCode = code, MembershipId = memberId, NewPassword = "newsecret" };
+            Assert.True(_app.LoyaltyPasswordResetService.CompletePasswordReset(complete).IsResetCodeValid);
+            Assert.NotNull(SignIn(email, "newsecret"));
+            Assert.Null(SignIn(email, "secret1"));
+
+            Assert.False(_app.LoyaltyPasswordResetService.ValidatePasswordResetCode(new ValidatePasswordResetCodeRequest { ResetCode = code }).IsResetCodeValid);
+            complete.NewPassword = "third1";
+            Assert.False(_app.LoyaltyPasswordResetService.CompletePasswordReset(complete).IsResetCodeValid);
+            Assert.NotNull(SignIn(email, "newsecret"));
+        }
+
+        [Fact]
+        public void PasswordResetRefusesUnknownMembersAndWrongReplacedOrExpiredCodes()
+        {
+            var reset = _app.LoyaltyPasswordResetService;
+            Assert.True(reset.InitiatePasswordReset(new InitiatePasswordResetRequest { Username = NewEmail(), EmailAddress = NewEmail() }).MemberNotFound);
+
+            var email = NewEmail();
+            var memberId = _app.LoyaltyMemberSignUpService.SignUp(NewMember(email)).LoyaltyMember.MemberID;
+            var request = new InitiatePasswordResetRequest { Username = email, EmailAddress = email };
+            var first = reset.InitiatePasswordReset(request).PasswordResetCode.ResetCode;
+            var second = reset.InitiatePasswordReset(request).PasswordResetCode.ResetCode;
+            Assert.False(reset.ValidatePasswordResetCode(new ValidatePasswordResetCodeRequest { ResetCode = first }).IsResetCodeValid);
+            Assert.False(reset.CompletePasswordReset(new CompletePasswordResetRequest { ResetCode = first, MembershipId = memberId, NewPassword = "wrong1" }).IsResetCodeValid);
+            Assert.False(reset.CompletePasswordReset(new CompletePasswordResetRequest { ResetCode = second, MembershipId = "999999999", NewPassword = "wrong1" }).IsResetCodeValid);
+            Assert.True(reset.ValidatePasswordResetCode(new ValidatePasswordResetCodeRequest { ResetCode = second }).IsResetCodeValid);
+
+            Db.Execute("UPDATE tblLoyaltyMemberPasswordResetCode SET LoyaltyMemberPasswordResetCode_dtmCreated = LOCALTIMESTAMP - INTERVAL '25 hours' WHERE LoyaltyMemberPasswordResetCode_uidResetCode = @p0", second);
+            Assert.False(reset.ValidatePasswordResetCode(new ValidatePasswordResetCodeRequest { ResetCode = second }).IsResetCodeValid);
+            Assert.False(reset.CompletePasswordReset(new CompletePasswordResetRequest { ResetCode = second, MembershipId = memberId, NewPassword = "wrong1" }).IsResetCodeValid);
+            Assert.NotNull(SignIn(email, "secret1"));
+        }
+
+        [Fact]
+        public void UsernameReminderIsMailedToTheOneMemberWithTheAddress()
+        {
+            var email = NewEmail();
+            _app.LoyaltyMemberSignUpService.SignUp(NewMember(email));
+
+            Assert.True(_app.LoyaltyUsernameReminderService.SendUsernameReminder(new SendUsernameReminderRequest { EmailAddress = email }).Success);
+            Assert.True(MailTo(email));
+
+            var unknown = NewEmail();
+            Assert.True(_app.LoyaltyUsernameReminderService.SendUsernameReminder(new SendUsernameReminderRequest { EmailAddress = unknown }).MemberNotFound);
+            Assert.False(MailTo(unknown));
+        }
+
+        [Fact]
+        public void PointsAdjustmentsChangeTheBalanceAndShowInTheHistoryButCannotOverdraw()
+        {
+            var member = _app.LoyaltyMemberSignUpService.SignUp(NewMember(NewEmail())).LoyaltyMember;
+            var points = new PointsTransactionRequest { LoyaltyMember = member, BalanceType = member.BalanceList.First(), Points = 150, Reason = "Welcome" };
+            _app.LoyaltyPointsTransactionService.ProcessPointsTransaction(points);
+            points.Points = -40;
+            _app.LoyaltyPointsTransactionService.ProcessPointsTransaction(points);
+            Assert.Equal(110m, Details(member.MemberID).BalanceList.First().PointsRemaining);
+
+            points.Points = -111;
+            Assert.Throws<Exception>(() => _app.LoyaltyPointsTransactionService.ProcessPointsTransaction(points));
+            Assert.Equal(110m, Details(member.MemberID).BalanceList.First().PointsRemaining);
+
+            var history = _app.LoyaltyTransactionHistoryService.GetTransactionHistory(new LoyaltyTransactionHistoryRequest { LoyaltyMember = member, MaxResults = 1 });
+            Assert.Equal(0, history.LoyaltyResponseCode);
+            var latest = history.MemberTransactions.Single().LineItems.Single().Points.Single();
+            Assert.Equal(40m, latest.Redeemed);
+            Assert.Equal(110m, latest.Balance);
+            Assert.Equal(2, _app.LoyaltyTransactionHistoryService.GetTransactionHistory(new LoyaltyTransactionHistoryRequest { LoyaltyMember = member }).MemberTransactions.Count());
+
+            member.MemberID = "999999999";
+            Assert.Empty(_app.LoyaltyTransactionHistoryService.GetTransactionHistory(new LoyaltyTransactionHistoryRequest { LoyaltyMember = member }).MemberTransactions);
+        }
+
+        private static string NewEmail()
+        {
+            return "member" + Db.NewId() + "@example.test";
+        }
+
+        private static LoyaltyMember NewMember(string email)
+        {
+            return new LoyaltyMember { UserName = email, Email = email, Password = "secret1", FirstName = "Ada", LastName = "Lovelace", DateOfBirth = new DateTime(1990, 5, 1) };
+        }
+
+        private LoyaltyMember Details(string memberId)
+        {
+            return _app.LoyaltyMemberService.GetLoyaltyMemberDetails(new GetLoyaltyMemberDetailsRequest { MembershipId = memberId }).Member;
+        }
+
+        /// <summary>
+        /// The member the loyalty server returns for a user name and password, as a sign-in asks for it; null when refused.
+        /// </summary>
+        private LoyaltyMember SignIn(string userName, string password)
+        {
+            var message = new MsgBuilder();
+            message.BuildReturnMember(ReturnMemberRequestParameters.FromUserNameFactory(userName, password, null, _app.ClientApplicationIdentifiers.ClientClass, ReturnMemberMode.Normal));
+            var response = _app.LoyaltyWebServiceClient.ExecuteLoyaltyRequest(new LoyaltyWebServiceClientRequest { LoyaltyRequestMessage = message });
+            var code = 0;
+            var description = "";
+            return response.LoyaltyResultCode == 0 ? MsgReader.LoadMemberData(response.LoyaltyResponseXml, ref code, ref description) : null;
+        }
+
+        private bool MailTo(string email)
+        {
+            return Directory.GetFiles(ConnectSettings.FullPath(_app.Settings.MailPickupFolder)).Any(f => File.ReadAllText(f).Contains(email));
+        }
+    }
+}

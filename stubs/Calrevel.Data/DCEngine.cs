@@ -166,7 +166,7 @@ namespace Calrevel.Data
         private static NpgsqlCommand Command(NpgsqlConnection connection, string sql, object arguments)
         {
             var command = connection.CreateCommand();
-            var values = arguments as object[];
+            var values = arguments is DCProcedureParam[] ? null : arguments as object[];
             if (values != null)
             {
                 command.CommandText = sql;

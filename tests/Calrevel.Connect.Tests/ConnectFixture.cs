@@ -30,22 +30,24 @@ namespace Calrevel.Connect.Tests
 
         /// <summary>
         /// Starts the program with the settings that ship with it, the caches keeping entries for
-        /// the given time, and the OData stand-in on a free port so that starts side by side do
-        /// not collide.
+        /// the given time, and the OData and sales-server stand-ins on a free port, so that
+        /// starts side by side do not collide.
         /// </summary>
-        public static ConnectApplication Start(TimeSpan cacheMaxAge)
+        public static ConnectApplication Start(TimeSpan cacheMaxAge, Action<ConnectSettings> configure = null)
         {
             var settings = ConnectSettings.Load();
             settings.CacheMaxAge = cacheMaxAge;
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             settings.ODataPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            settings.SalesServerUrl += "/" + settings.ODataPort;
             listener.Stop();
+            configure?.Invoke(settings);
             return ConnectApplication.Start(settings);
         }
 
         /// <summary>
-        /// Writes a system setting (tblConfigure) unless it holds that value already.
+        /// Writes a system setting (tblConfigure) in place of any value it had.
         /// </summary>
         public static void SetSystemSetting(string name, string value)
         {

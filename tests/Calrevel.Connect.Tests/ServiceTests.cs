@@ -2,16 +2,9 @@ namespace Calrevel.Connect.Tests
 {
     using System;
     using System.Linq;
-    using System.Net;
-    using System.Net.Sockets;
     using Calrevel.Connect.Deals;
-    using Calrevel.Connect.Startup;
     using Xunit;
 
-    /// <summary>
-    /// The start caches system settings for a minute, so the tests that write settings read them
-    /// through a start of their own (authentication on), made after the writes.
-    /// </summary>
     [Collection("Connect")]
     public class ServiceTests
     {
@@ -22,27 +15,17 @@ namespace Calrevel.Connect.Tests
             _fixture = fixture;
         }
 
-        private static ConnectApplication Start(string clientBehaviours = "")
-        {
-            var settings = ConnectSettings.Load();
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            settings.ODataPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            settings.SalesServerUrl += "/services";
-            settings.LoyaltyLocalSettings += "services";
-            settings.EnableAuthentication = true;
-            settings.ClientBehaviours = clientBehaviours;
-            return ConnectApplication.Start(settings);
-        }
-
         [Fact]
         public void BehavioursAreAllowedOnlyForAKnownTokenWhoseClientIsGrantedThem()
         {
             var id = Db.NewId();
             Db.Insert("tblClientApiToken", new { ClientApiToken_strToken = "T" + id, ClientApiToken_strClientId = "CL" + id });
             Db.Insert("tblClientApiToken", new { ClientApiToken_strToken = "U" + id, ClientApiToken_strClientId = "OTHER" + id });
-            using (var app = Start(string.Format(" CL{0} = EnforceClientSalesChannel|AllowTicketPriceOverride ;OTHER{0}=", id)))
+            using (var app = ConnectFixture.Start(TimeSpan.Zero, settings =>
+            {
+                settings.EnableAuthentication = true;
+                settings.ClientBehaviours = string.Format(" CL{0} = EnforceClientSalesChannel|AllowTicketPriceOverride ;OTHER{0}=", id);
+            }))
             {
                 app.ClientApiIdentityService.RequestToken = "T" + id;
                 Assert.True(app.EnforceSalesChannelBehaviour.HasAccess());
@@ -69,19 +52,14 @@ namespace Calrevel.Connect.Tests
         {
             ConnectFixture.SetSystemSetting("IT_SupportedPaymentCardTypes", "VISA|AMEX");
             ConnectFixture.SetSystemSetting("StartDayOfWeek", DateTime.Today.DayOfWeek.ToString());
-            using (var app = Start())
-            {
-                Assert.Equal(new[] { "VISA", "AMEX" }, app.ConfigurationService.GetSupportedCardTypes());
-                Assert.Equal(DateTime.Today.AddDays(7), app.ConfigurationService.NextBusinessWeekStart());
-            }
+            var configurationService = _fixture.App.ConfigurationService;
+            Assert.Equal(new[] { "VISA", "AMEX" }, configurationService.GetSupportedCardTypes());
+            Assert.Equal(DateTime.Today.AddDays(7), configurationService.NextBusinessWeekStart());
 
             ConnectFixture.SetSystemSetting("IT_SupportedPaymentCardTypes", "");
             ConnectFixture.SetSystemSetting("StartDayOfWeek", "Someday");
-            using (var app = Start())
-            {
-                Assert.Empty(app.ConfigurationService.GetSupportedCardTypes());
-                Assert.Throws<Exception>(() => app.ConfigurationService.NextBusinessWeekStart());
-            }
+            Assert.Empty(configurationService.GetSupportedCardTypes());
+            Assert.Throws<Exception>(() => configurationService.NextBusinessWeekStart());
         }
 
         [Fact]
@@ -100,20 +78,17 @@ namespace Calrevel.Connect.Tests
             }
 
             ConnectFixture.SetSystemSetting("IT_SupportedPaymentCardTypes", "VISA|AMEX");
-            using (var app = Start())
-            {
-                var fields = new PaymentFields { CardType = "VISA", CardNumber = "4111111111111111", CardName = "Ann Lee", CardCVC = "123", CardExpiryDate = DateTime.UtcNow.AddYears(1) };
-                Assert.Null(app.OrderPaymentService.ValidatePaymentFields(fields).ValidationError);
+            var app = _fixture.App;
+            var fields = new PaymentFields { CardType = "VISA", CardNumber = "4111111111111111", CardName = "Ann Lee", CardCVC = "123", CardExpiryDate = DateTime.UtcNow.AddYears(1) };
+            Assert.Null(app.OrderPaymentService.ValidatePaymentFields(fields).ValidationError);
 
-                fields.CardName = null;
-                fields.CardNumber = "4111abcd";
-                Assert.Equal(new[] { "Card Number must be a number", "Card Holder Name is required" },
-                    app.OrderPaymentService.ValidatePaymentFields(fields).ValidationError);
+            fields.CardName = null;
+            fields.CardNumber = "4111abcd";
+            Assert.Equal(new[] { "Card Number must be a number", "Card Holder Name is required" },
+                app.OrderPaymentService.ValidatePaymentFields(fields).ValidationError);
 
-                var wrong = new PaymentFields { CardType = "DINERS", CardNumber = "4111111111111111111", CardName = "1234", CardCVC = "12345", CardExpiryDate = DateTime.UtcNow.AddMonths(-2) };
-                Assert.Equal(5, app.OrderPaymentService.ValidatePaymentFields(wrong).ValidationError.Count());
-            }
-        }
+            var wrong = new PaymentFields { CardType = "DINERS", CardNumber = "4111111111111111111", CardName = "1234", CardCVC = "12345", CardExpiryDate = DateTime.UtcNow.AddMonths(-2) };
+            Assert.Equal(5, app.OrderPaymentService.ValidatePaymentFields(wrong).ValidationError.Count());        }
 
         [Fact]
         public void ConcessionItemsOfACinemaAreListedWithTheirTabsInTabOrder()
@@ -128,18 +103,15 @@ namespace Calrevel.Connect.Tests
             Db.Insert("tblConcessonItems", new { Cinema_strID = cinemaId, Item_strID = "CORN", Item_strDescription = "Popcorn", Item_intPrice = 600, PTabs_intID = (int)snacks });
             Db.Insert("tblConcessonItems", new { Cinema_strID = "C" + Db.NewId(), Item_strID = "CORN", Item_strDescription = "Elsewhere", PTabs_intID = (int)snacks });
             ConnectFixture.SetSystemSetting("LoyaltyUsesHOCodes", "NO");
-            using (var app = Start())
-            {
-                var cinema = app.CinemaService.GetById(cinemaId);
-                var items = app.ConcessionItemService.GetAllConcessionsForCinema(cinema).ToList();
-                Assert.Equal(new[] { "Cola:350:Drinks", "Popcorn:600:Snacks" }, items.Select(i => i.Description + ":" + i.PriceInCents + ":" + i.TabName));
+            var app = _fixture.App;
+            var cinema = app.CinemaService.GetById(cinemaId);
+            var items = app.ConcessionItemService.GetAllConcessionsForCinema(cinema).ToList();
+            Assert.Equal(new[] { "Cola:350:Drinks", "Popcorn:600:Snacks" }, items.Select(i => i.Description + ":" + i.PriceInCents + ":" + i.TabName));
 
-                var tabs = app.ConcessionItemService.GetConcessionsForCinemaGroupedByTabs(cinema).ToList();
-                Assert.Equal(new[] { "Snacks", "Drinks" }, tabs.Select(t => t.Name));
-                Assert.Equal("CORN", tabs[0].ConcessionItems.Single().Id);
-                Assert.Throws<ArgumentNullException>(() => app.ConcessionItemService.GetAllConcessionsForCinema(null));
-            }
-        }
+            var tabs = app.ConcessionItemService.GetConcessionsForCinemaGroupedByTabs(cinema).ToList();
+            Assert.Equal(new[] { "Snacks", "Drinks" }, tabs.Select(t => t.Name));
+            Assert.Equal("CORN", tabs[0].ConcessionItems.Single().Id);
+            Assert.Throws<ArgumentNullException>(() => app.ConcessionItemService.GetAllConcessionsForCinema(null));        }
 
         [Fact]
         public void SeasonPassDealPricesTheSessionTicketsOnTheBusinessDateOfTheSale()
@@ -152,16 +124,13 @@ namespace Calrevel.Connect.Tests
             ConnectFixture.SetSystemSetting("StartTimeOfDay", "06:00AM");
             Func<string, int, SeasonPassSale> sale = (ticketType, hour) => new SeasonPassSale(cinemaId, "SP", "EV", ticketType, day.AddDays(1).AddHours(hour),
                 new[] { new SeasonPassSessionTicket { SessionId = 1, OriginalTicketPriceInCents = 1200 } });
-            using (var app = Start())
-            {
-                var early = sale("ADULT", 3);
-                app.SeasonPassPricingService.ValidateAndApplyAnyDealPricingForSeasonPassSales(new[] { early });
-                Assert.Equal(450, early.SeasonPassSessionTickets.Single().DealTicketPriceInCents);
+            var app = _fixture.App;
+            var early = sale("ADULT", 3);
+            app.SeasonPassPricingService.ValidateAndApplyAnyDealPricingForSeasonPassSales(new[] { early });
+            Assert.Equal(450, early.SeasonPassSessionTickets.Single().DealTicketPriceInCents);
 
-                Assert.Throws<InvalidSeasonPassSaleException>(() => app.SeasonPassPricingService.ValidateAndApplyAnyDealPricingForSeasonPassSales(new[] { sale("ADULT", 7) }));
-                Assert.Throws<InvalidSeasonPassSaleException>(() => app.SeasonPassPricingService.ValidateAndApplyAnyDealPricingForSeasonPassSales(new[] { sale("CHILD", 3) }));
-                Assert.Throws<ArgumentNullException>(() => app.SeasonPassPricingService.ValidateAndApplyAnyDealPricingForSeasonPassSales(new SeasonPassSale[] { null }));
-            }
-        }
+            Assert.Throws<InvalidSeasonPassSaleException>(() => app.SeasonPassPricingService.ValidateAndApplyAnyDealPricingForSeasonPassSales(new[] { sale("ADULT", 7) }));
+            Assert.Throws<InvalidSeasonPassSaleException>(() => app.SeasonPassPricingService.ValidateAndApplyAnyDealPricingForSeasonPassSales(new[] { sale("CHILD", 3) }));
+            Assert.Throws<ArgumentNullException>(() => app.SeasonPassPricingService.ValidateAndApplyAnyDealPricingForSeasonPassSales(new SeasonPassSale[] { null }));        }
     }
 }

@@ -1,0 +1,205 @@
+namespace Calrevel.Connect.Tests
+{
+    using System;
+    using System.Linq;
+    using Calrevel.Connect.Orders;
+    using Calrevel.Connect.Refunds;
+    using Calrevel.Connect.Services;
+    using Calrevel.Connect.Services.Requests.SessionSeatLayout;
+    using Calrevel.Payments.Web;
+    using visSeatingData;
+    using Xunit;
+
+    [Collection("Connect")]
+    public class OrderTests
+    {
+        /// <summary>
+        /// The system settings that an order reads, by name and value.
+        /// </summary>
+        private static readonly string[] SystemSettings = { "LoyaltyConnectionTimeout", "30", "LoyaltyDefaultCinema", "", "LoyaltyIntegration", "N", "PrimaryDataLanguage", "en", "AlternateDataLanguage", "fr", "SendPrintAtHomeTicketWithEmail", "N", "SendBookingConfirmationEmails", "N", "PrintAtHomeSites", "", "IT_ClientClass", "WWW", "IT_ClientID", "CONNECT", "IT_AppendCinemaIdForPayments", "N" };
+        private static string _cinemaId;
+        private readonly ConnectFixture _fixture;
+
+        public OrderTests(ConnectFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        [Fact]
+        public void StartingAnOrderGetsATemporaryTransactionIdAndKeepsIt()
+        {
+            string outcome = null;
+            var order = new WebClient.Order("U" + Db.NewId(), _fixture.App.Settings.AppId, ref outcome) { CinemaID = Cinema().ID };
+            Assert.Equal("OK", outcome);
+
+            _fixture.App.OrderStartService.GenerateNewTransactionIdForOrder(order);
+            var transactionId = order.TransIdTemp;
+            Assert.False(string.IsNullOrEmpty(transactionId));
+
+            _fixture.App.OrderStartService.GenerateNewTransactionIdForOrder(order);
+            Assert.Equal(transactionId, order.TransIdTemp);
+        }
+
+        [Fact]
+        public void TicketsAddedToAnOrderAreWrittenAndReadBack()
+        {
+            var order = NewOrderWithTickets(2);
+
+            var saved = _fixture.App.OrderService.GetEntireInProgressOrder();
+            Assert.Equal(order.CinemaId, saved.CinemaId);
+            Assert.Equal(2, saved.AllTickets.Count());
+            Assert.All(saved.AllTickets, t => Assert.Equal("Adult", t.Description));
+            Assert.Equal(2500, saved.TotalPrice);
+        }
+
+        [Fact]
+        public void AddingTicketsForAnUnknownSessionOrNoTicketTypeIsRefused()
+        {
+            var cinemaId = Cinema().ID;
+            _fixture.App.UserSessionService.SetUserSessionId();
+            var order = _fixture.App.OrderService.CreateNewOrder(Cinema());
+            var tickets = new[] { new WebClient.TicketData { TicketType = "ADT", Qty = 1, TicketPriceCents = 1250 } };
+
+            var unknown = _fixture.App.OrderTicketService.AddTicketsToOrder(order, null, new Session { CinemaId = cinemaId, SessionId = "9" }, tickets);
+            Assert.True(unknown.CouldNotAddSessionToOrder);
+
+            var noType = _fixture.App.OrderTicketService.AddTicketsToOrder(order, null, NewSession(), new[] { new WebClient.TicketData { Qty = 1 } });
+            Assert.True(noType.CouldNotAddTicketsToOrder);
+            Assert.Null(_fixture.App.OrderService.GetInProgressOrder(new OrderPropertiesToLoad()));
+        }
+
+        [Fact]
+        public void SeatLayoutOfASessionShowsTheSeatsHeldInThatSessionOnly()
+        {
+            Session session = NewSession(), other = NewSession();
+            string outcome = null;
+            var order = new WebClient.Order("U" + Db.NewId(), _fixture.App.Settings.AppId, ref outcome) { CinemaID = Cinema().ID };
+            _fixture.App.OrderStartService.GenerateNewTransactionIdForOrder(order);
+            Assert.Equal(0, _fixture.App.SalesServer.SetSelectedSeats(order.TransIdTemp, int.Parse(session.SessionId), new[] { "1,A,1" }));
+
+            Func<Session, Seat> seatA1 = s => _fixture.App.SessionSeatService.GetSessionSeatLayout(
+                    new GetSessionSeatLayoutRequest { Cinema = Cinema(), Session = s, IncludeSeatNumbers = true, IncludePriority = true })
+                .SeatLayout.Areas.First(a => a.Number == 1).Rows.First(r => r.Name == "A").Seats.First(x => x.Number == "1");
+            Assert.Equal(SeatStatus.Reserved, seatA1(session).Status);
+            Assert.Equal(SeatStatus.Empty, seatA1(other).Status);
+            Assert.Throws<ArgumentException>(() => _fixture.App.SessionSeatService.GetSessionSeatLayout(new GetSessionSeatLayoutRequest { Cinema = Cinema() }));
+        }
+
+        [Fact]
+        public void CancellingAnOrderRemovesIt()
+        {
+            var order = NewOrderWithTickets(1);
+
+            Assert.Throws<ArgumentNullException>(() => _fixture.App.OrderCancellationService.CancelOrder(" "));
+            _fixture.App.OrderCancellationService.CancelOrder(order.UserSessionId);
+            Assert.Null(_fixture.App.OrderService.GetInProgressOrder(new OrderPropertiesToLoad()));
+        }
+
+        [Fact]
+        public void ExternalPaymentCompletesTheBookingOnlyOncePaid()
+        {
+            var order = NewOrderWithTickets(2);
+            var token = StartExternalPayment(order);
+
+            Assert.False(FinishPayment(token).PaymentSucceeded);
+            Assert.NotNull(_fixture.App.OrderService.GetInProgressOrder(new OrderPropertiesToLoad()));
+
+            WebVPMServiceClient.MarkTransactionPaid(token);
+            var paid = FinishPayment(token);
+            Assert.True(paid.PaymentSucceeded);
+            Assert.Null(_fixture.App.OrderService.GetInProgressOrder(new OrderPropertiesToLoad()));
+
+            var status = _fixture.App.OrderBookingStatusService.QueryOrderBookingStatus(
+                new QueryOrderBookingStatusRequest { UserSessionId = order.UserSessionId, ClientId = _fixture.App.Settings.ClientId });
+            Assert.Equal(QueryOrderBookingStatusResult.BookingCreatedAtCinema, status.Result);
+            Assert.Equal(paid.CalrevelBookingNumber, status.Order.BookingNumber);
+        }
+
+        [Fact]
+        public void CompletedBookingIsRefundedAtTheCinemaOnce()
+        {
+            var order = NewOrderWithTickets(1);
+            var token = StartExternalPayment(order);
+            WebVPMServiceClient.MarkTransactionPaid(token);
+            var bookingNumber = FinishPayment(token).CalrevelBookingNumber;
+            var booking = _fixture.App.OrderRepository.GetOrderHistory(Cinema().ID, bookingNumber);
+
+            var request = new RefundBookingRequest { CinemaId = Cinema().ID, BookingNumber = bookingNumber, RefundAmount = 1250 };
+            var payment = new WebClient.PaymentData { PaymentValueinCents = 1250 };
+            Assert.True(_fixture.App.CinemaBookingRefundService.RefundBookingAtCinema(request, booking, true, payment).Succeeded);
+            Assert.True(_fixture.App.CinemaBookingRefundService.RefundBookingAtCinema(request, booking, true, payment).RefundBookingFailed);
+            Assert.True(_fixture.App.OrderRepository.GetOrderHistory(Cinema().ID, bookingNumber).IsCancelled);
+
+            var status = _fixture.App.OrderBookingStatusService.QueryOrderBookingStatus(
+                new QueryOrderBookingStatusRequest { UserSessionId = order.UserSessionId, ClientId = _fixture.App.Settings.ClientId });
+            Assert.Equal(QueryOrderBookingStatusResult.BookingRefunded, status.Result);
+        }
+
+        /// <summary>
+        /// One cinema for these tests, on the sales-server stand-in and the hosted payment service,
+        /// with the system settings, read as the services read them: through caches that see new
+        /// rows only once they have expired.
+        /// </summary>
+        private Cinema Cinema()
+        {
+            if (_cinemaId == null)
+            {
+                for (var i = 0; i < SystemSettings.Length; i += 2)
+                {
+                    ConnectFixture.SetSystemSetting(SystemSettings[i], SystemSettings[i + 1]);
+                }
+
+                _cinemaId = "C" + Db.NewId();
+                Db.Insert("tblCinema", new { Cinema_strID = _cinemaId, Cinema_strName = "Riverside", Cinema_strVSSWebServiceURL = _fixture.App.Settings.SalesServerUrl });
+                Db.Insert("tblWebPaymentConfig", new { Cinema_strID = _cinemaId, WebPay_strCardType = "VPM", WebPay_strBankService = "CalrevelWebPay", WebPay_strActive = "Y", WebPay_strLinkPage = "http://127.0.0.1/pay" });
+            }
+
+            return _fixture.App.CinemaService.GetById(_cinemaId);
+        }
+
+        private Session NewSession()
+        {
+            var sessionId = Db.NewId().ToString();
+            Db.Insert("tblSessions", new { Cinema_strID = Cinema().ID, Session_strID = sessionId, Movie_strID = "M1", Price_strGroup_Code = "PG" + sessionId, Session_dtmDate_Time = DateTime.Today.AddDays(1) });
+            Db.Insert("vwPrices", new { Cinema_strID = Cinema().ID, Price_strGroup_Code = "PG" + sessionId, Price_strTicket_Type_Code = "ADT", Price_strTicket_Type_Description = "Adult", Price_intTicket_Price = 1250 });
+            return new Session { CinemaId = Cinema().ID, SessionId = sessionId };
+        }
+
+        /// <summary>
+        /// A new user session's order with tickets at 12.50 each, as the host adds them.
+        /// </summary>
+        private Order NewOrderWithTickets(int quantity)
+        {
+            _fixture.App.UserSessionService.SetUserSessionId();
+            var order = _fixture.App.OrderService.CreateNewOrder(Cinema());
+            var tickets = new[] { new WebClient.TicketData { TicketType = "ADT", Qty = quantity, TicketPriceCents = 1250 } };
+            var response = _fixture.App.OrderTicketService.AddTicketsToOrder(order, null, NewSession(), tickets);
+            Assert.Equal("FFFF", string.Concat(new[] { response.CouldNotCreateOrLoadOrder, response.CouldNotAddSessionToOrder, response.CouldNotAddTicketsToOrder, response.CouldNotProcessOrderValue }.Select(b => b ? "T" : "F")));
+            return order;
+        }
+
+        /// <summary>
+        /// Confirms the order for the hosted payment page; the payment token ends its address.
+        /// </summary>
+        private string StartExternalPayment(Order order)
+        {
+            var saved = _fixture.App.OrderService.GetEntireInProgressOrder();
+            var fields = new ConfirmOrderFields { Name = "Ann Lee", Email = "ann@example.com", WebRedirectPaymentMethod = "VPM" };
+            var result = _fixture.App.OrderConfirmService.StartPaymentProcess(saved, fields, new PaymentMethods(), "http://127.0.0.1/back", true, new InMemoryClientOrderVersionTracker(saved));
+            Assert.True(result.Succeeded);
+            return result.ExternallyHostedPaymentUrl.Split('=').Last();
+        }
+
+        /// <summary>
+        /// The return from the payment page, as the host handles it for the session's order.
+        /// </summary>
+        private CompleteTransFromExternalPaymentResult FinishPayment(string token)
+        {
+            var userSessionId = _fixture.App.UserSessionService.GetUserSessionId();
+            string outcome = null;
+            var webClientOrder = new WebClient.Order(userSessionId, _fixture.App.Settings.AppId, ref outcome);
+            return _fixture.App.PaymentFinishService.CompleteTransactionFromExternalPayment(
+                userSessionId, token, false, _fixture.App.OrderService.GetEntireOrder(), webClientOrder, Cinema());
+        }
+    }
+}

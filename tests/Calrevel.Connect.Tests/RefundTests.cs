@@ -1,0 +1,94 @@
+namespace Calrevel.Connect.Tests
+{
+    using System;
+    using System.Linq;
+    using Calrevel.Connect.Orders;
+    using Calrevel.Connect.Refunds;
+    using Calrevel.Payments.Web;
+    using Xunit;
+
+    [Collection("Connect")]
+    public class RefundTests
+    {
+        private static readonly string[] SystemSettings = { "LoyaltyConnectionTimeout", "30", "LoyaltyDefaultCinema", "", "LoyaltyIntegration", "N", "PrimaryDataLanguage", "en", "AlternateDataLanguage", "fr", "SendPrintAtHomeTicketWithEmail", "N", "SendBookingConfirmationEmails", "N", "PrintAtHomeSites", "", "IT_ClientClass", "WWW", "IT_ClientID", "CONNECT", "IT_AppendCinemaIdForPayments", "N" };
+        private string _cinemaId;
+        private readonly ConnectFixture _fixture;
+
+        public RefundTests(ConnectFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        [Fact]
+        public void CompletedBookingIsRefundedAndTheRefundRecorded()
+        {
+            var bookingNumber = CompletedBooking();
+            Db.Insert("tblConcessonItems", new { Cinema_strID = _cinemaId, Item_strID = "POP", Class_strCode = "F" });
+            Db.Insert("tblOrderInventoryHistory", new { OrderH_intID = Db.Scalar("SELECT OrderH_intID FROM tblOrderHistory WHERE OrderH_strCinemaId = @p0", _cinemaId), Item_strItemId = "POP", OrderIH_intInventoryId = 1, OrderIH_intSessionId = 0, OrderIH_intPriceInCents = 500, OrderIH_intQty = 1, OrderIH_intDiscountInCents = 0, OrderIH_intDiscountQty = 0 });
+
+            Assert.True(Refund(bookingNumber, new WebClient.PaymentData { CardNumber = "4111111111111111" }).Succeeded);
+            var historyId = Db.Scalar("SELECT RefundH_intID FROM tblRefundHistory WHERE RefundH_strCinemaId = @p0 AND RefundH_intCalrevelBookingNumber = @p1 AND RefundH_intRefundValueinCents = 2500 AND RefundH_strRefundCard = '************1111'", _cinemaId, bookingNumber);
+            Assert.Equal(2L, Db.Scalar("SELECT count(*) FROM tblRefundTicketHistory WHERE RefundH_intID = @p0 AND Price_strDescription = 'Adult'", historyId));
+            Assert.Equal(1L, Db.Scalar("SELECT count(*) FROM tblRefundInventoryHistory WHERE RefundH_intID = @p0 AND Item_strItemId = 'POP' AND RefundIH_intPriceinCents = 500", historyId));
+
+            var status = _fixture.App.OrderBookingStatusService.QueryOrderBookingStatus(
+                new QueryOrderBookingStatusRequest { UserSessionId = _fixture.App.UserSessionService.GetUserSessionId(), ClientId = _fixture.App.Settings.ClientId });
+            Assert.Equal(QueryOrderBookingStatusResult.BookingRefunded, status.Result);
+        }
+
+        [Fact]
+        public void SecondRefundUnknownBookingOrBookingWithoutTransactionIsRefusedUnrecorded()
+        {
+            var bookingNumber = CompletedBooking();
+            Assert.True(Refund(bookingNumber).Succeeded);
+            Assert.True(Refund(bookingNumber).RefundBookingFailed);
+
+            // The repository throws for a booking it does not find; BookingDoesNotExist is never set.
+            Assert.Throws<Exception>(() => Refund(Db.NewId()));
+
+            var noTransaction = Db.NewId();
+            Db.Insert("tblOrderHistory", new { OrderH_strUserId = "U", OrderH_strCinemaId = _cinemaId, OrderH_intCalrevelBookingNumber = noTransaction, OrderH_dtmLastUpdated = DateTime.Now, OrderH_strOrderMoved = "Y" });
+            Assert.True(Refund(noTransaction).InvalidRequestData);
+            Assert.Equal(1L, Db.Scalar("SELECT count(*) FROM tblRefundHistory WHERE RefundH_strCinemaId = @p0", _cinemaId));
+        }
+
+        private RefundBookingResponse Refund(int bookingNumber, WebClient.PaymentData payment = null)
+        {
+            return _fixture.App.BookingRefundService.RefundBooking(new RefundBookingRequest { CinemaId = _cinemaId, BookingNumber = bookingNumber, RefundAmount = 2500, PaymentInfo = payment });
+        }
+
+        /// <summary>
+        /// A booking of two tickets at 12.50 in a new cinema, paid on the hosted payment page, as
+        /// OrderTests completes one; its number.
+        /// </summary>
+        private int CompletedBooking()
+        {
+            for (var i = 0; i < SystemSettings.Length; i += 2)
+            {
+                ConnectFixture.SetSystemSetting(SystemSettings[i], SystemSettings[i + 1]);
+            }
+
+            _cinemaId = "C" + Db.NewId();
+            var sessionId = Db.NewId().ToString();
+            Db.Insert("tblCinema", new { Cinema_strID = _cinemaId, Cinema_strVSSWebServiceURL = _fixture.App.Settings.SalesServerUrl });
+            Db.Insert("tblWebPaymentConfig", new { Cinema_strID = _cinemaId, WebPay_strCardType = "VPM", WebPay_strBankService = "CalrevelWebPay", WebPay_strActive = "Y", WebPay_strLinkPage = "http://127.0.0.1/pay" });
+            Db.Insert("tblSessions", new { Cinema_strID = _cinemaId, Session_strID = sessionId, Movie_strID = "M1", Price_strGroup_Code = "PG" + sessionId, Session_dtmDate_Time = DateTime.Today.AddDays(1) });
+            Db.Insert("vwPrices", new { Cinema_strID = _cinemaId, Price_strGroup_Code = "PG" + sessionId, Price_strTicket_Type_Code = "ADT", Price_strTicket_Type_Description = "Adult", Price_intTicket_Price = 1250 });
+            var cinema = _fixture.App.CinemaService.GetById(_cinemaId);
+
+            _fixture.App.UserSessionService.SetUserSessionId();
+            var order = _fixture.App.OrderService.CreateNewOrder(cinema);
+            var tickets = new[] { new WebClient.TicketData { TicketType = "ADT", Qty = 2, TicketPriceCents = 1250 } };
+            Assert.False(_fixture.App.OrderTicketService.AddTicketsToOrder(order, null, new Session { CinemaId = _cinemaId, SessionId = sessionId }, tickets).CouldNotAddTicketsToOrder);
+            var saved = _fixture.App.OrderService.GetEntireInProgressOrder();
+            var fields = new ConfirmOrderFields { Name = "Ann Lee", Email = "ann@example.com", WebRedirectPaymentMethod = "VPM" };
+            var token = _fixture.App.OrderConfirmService.StartPaymentProcess(saved, fields, new PaymentMethods(), "http://127.0.0.1/back", true, new InMemoryClientOrderVersionTracker(saved)).ExternallyHostedPaymentUrl.Split('=').Last();
+            WebVPMServiceClient.MarkTransactionPaid(token);
+
+            string outcome = null;
+            var userSessionId = _fixture.App.UserSessionService.GetUserSessionId();
+            return _fixture.App.PaymentFinishService.CompleteTransactionFromExternalPayment(userSessionId, token, false, _fixture.App.OrderService.GetEntireOrder(),
+                new WebClient.Order(userSessionId, _fixture.App.Settings.AppId, ref outcome), cinema).CalrevelBookingNumber;
+        }
+    }
+}

@@ -75,7 +75,8 @@ CREATE TABLE tblClientApiToken (ClientApiToken_strToken varchar, ClientApiToken_
 CREATE TABLE tblConcessonItems (
     Cinema_strID varchar, Item_strID varchar, Item_strDescription varchar, Item_strItemDescriptionAlt varchar,
     Item_strMasterItemCode varchar, Item_strExtendedDescription varchar, Item_strAltExtendedDescription varchar,
-    HOPK varchar, Item_intPrice integer, Class_strCode varchar, PTabs_intID integer);
+    HOPK varchar, Item_intPrice integer, Class_strCode varchar, PTabs_intID integer, Item_strPickupRequired varchar,
+    Item_strGetBarcodeFromVGC varchar, Item_strShippingMethod varchar);
 
 CREATE TABLE tblPriceTabs (PTabs_intID integer, PTabs_strTitle varchar, PTabs_strTitleAlt varchar);
 
@@ -197,7 +198,8 @@ CREATE TABLE tblOrderInventory (
     OrderI_intLoyaltyRecognitionId integer, OrderI_intLoyaltyRecognitionSequence integer, OrderI_strPromoCode varchar,
     OrderI_strPromoRptCode varchar, OrderI_strDeliveryCode varchar, OrderI_strShippingCode varchar,
     OrderI_strPurchaseType varchar, OrderI_strItemHOPK varchar, OrderI_strGetBarcodeFromVGC varchar,
-    OrderI_strIsLoyaltyMembershipActivation varchar);
+    OrderI_strIsLoyaltyMembershipActivation varchar, OrderI_strIsGift varchar, OrderI_strHeadOfficeItemCode varchar,
+    OrderI_strOrdered varchar);
 
 CREATE TABLE tblOrderInventoryHistory (
     OrderH_intID integer, Item_strItemId varchar, Item_strItemDescription varchar, OrderIH_intInventoryId integer,
@@ -207,7 +209,8 @@ CREATE TABLE tblOrderInventoryHistory (
     OrderIH_intLoyaltyRecognitionId integer, OrderIH_intLoyaltyRecognitionSequence integer, OrderIH_strPromoCode varchar,
     OrderIH_strPromoRptCode varchar, OrderIH_strDeliveryCode varchar, OrderIH_strShippingCode varchar,
     OrderIH_strPurchaseType varchar, OrderIH_strItemHOPK varchar, OrderIH_strGetBarcodeFromVGC varchar,
-    OrderIH_strIsLoyaltyMembershipActivation varchar);
+    OrderIH_strIsLoyaltyMembershipActivation varchar, OrderH_strUserId varchar, OrderIH_strIsGift varchar,
+    OrderIH_strHeadOfficeItemCode varchar, OrderIH_strOrdered varchar);
 
 CREATE TABLE tblOrderInventoryPrintHistory (
     OrderIPH_intInventoryPrintId integer, OrderH_intId integer, Item_strItemId varchar, OrderIH_intItemSequence integer,

@@ -419,10 +419,9 @@ namespace Calrevel.Connect.Services
                 webClientOrder.WorkstationName = _clientApplicationIdentifiers.WorkstationName;
             }
 
-            // A session id appears once per concession, so a session with several concessions is
-            // rebuilt several times; each pass clears and re-adds the same lines, leaving the
-            // final result unchanged.
-            foreach (var sessionId in order.AllConcessions.Select(c => c.SessionId))
+            // Each session is rebuilt once: rebuilding the gift store remaps its concessions to new
+            // delivery codes, which a second pass would not find among the order's deliveries.
+            foreach (var sessionId in order.AllConcessions.Select(c => c.SessionId).Distinct())
             {
                 UpdateConcessionsOnOrder(order, sessionId, webClientOrder);
             }

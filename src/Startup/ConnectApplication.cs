@@ -37,6 +37,7 @@ using Calrevel.Loyalty.Interpreter.MessageParsers;
 using Calrevel.Loyalty.StandIn;
 using Calrevel.OData.StandIn;
 using Calrevel.PricingPlatform.PricingEngine;
+using Calrevel.Rest.StandIn;
 using Calrevel.Web;
 using Calrevel.Web.Caching;
 using Calrevel.Web.Data;
@@ -66,6 +67,8 @@ namespace Calrevel.Connect.Startup
         private static bool _mapperInitialized;
 
         private readonly string _previousPickupDirectory;
+        private AddressServiceStandIn _addressServer;
+        private TicketingServiceStandIn _ticketingServer;
         private bool _disposed;
 
         private ConnectApplication(ConnectSettings settings)
@@ -105,6 +108,9 @@ namespace Calrevel.Connect.Startup
             {
                 ODataServer.Stop();
             }
+
+            _addressServer?.Stop();
+            _ticketingServer?.Stop();
 
             SmtpEmailClient.PickupDirectory = _previousPickupDirectory;
         }
@@ -156,6 +162,10 @@ namespace Calrevel.Connect.Startup
             ODataServer = new ODataServerStandIn(settings.ConnectionString, settings.ODataPort);
             ODataServer.Start();
             DataServiceContext = new DataServiceContext(ODataServer.BaseUri) { MergeOption = MergeOption.NoTracking };
+            _addressServer = new AddressServiceStandIn(settings.Addresses, settings.AddressServicePort);
+            _addressServer.Start();
+            _ticketingServer = new TicketingServiceStandIn(SalesServer, settings.TicketingServicePort);
+            _ticketingServer.Start();
 
             SalesServerCommunicationSettings = new SalesServerCommunicationSettings();
             VSSProxyFactory = new VSSProxyFactory(ClientApplicationIdentifiers, SalesServerCommunicationSettings);
@@ -414,6 +424,8 @@ namespace Calrevel.Connect.Startup
                 DynamicTicketAvailabilityService, DateTimeProvider);
             SeasonPassPricingService = new SeasonPassPricingService(SeasonPassDealTypeRepository, CurrencySettings, BusinessDaySettings);
             CinemaBookingService = new CinemaBookingService();
+            AddressService = new AddressService(_addressServer.BaseUri, new JsonWebClient(), AddressModuleConfigRepository);
+            RestSessionSeatDataService = new RestSessionSeatDataService(new JsonWebClient(), _ticketingServer.BaseUri, _ticketingServer.BaseUri);
 
             // Loyalty members.
             LoyaltyMemberUserSessionCacheService = new LoyaltyMemberUserSessionCacheService(LoyaltyCommunicationSettings, LoyaltyMemberSessionRepository,
@@ -773,6 +785,8 @@ namespace Calrevel.Connect.Startup
         public ISimilarSessionTicketPriceGroupingService SimilarSessionTicketPriceGroupingService { get; private set; }
         public ISeasonPassPricingService SeasonPassPricingService { get; private set; }
         public ICinemaBookingService CinemaBookingService { get; private set; }
+        public IAddressService AddressService { get; private set; }
+        public ISessionSeatDataService RestSessionSeatDataService { get; private set; }
 
         // Services: loyalty
         public ILoyaltyMemberUserSessionCacheService LoyaltyMemberUserSessionCacheService { get; private set; }

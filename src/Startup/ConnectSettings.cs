@@ -29,6 +29,7 @@ namespace Calrevel.Connect.Startup
             SalesServerSeatPlan = "";
             SalesServerAreaSummary = "";
             ODataPort = 8765;
+            Addresses = "";
             MailPickupFolder = "Mail";
             LogFile = "";
             CacheMaxAge = TimeSpan.FromSeconds(60);
@@ -69,6 +70,16 @@ namespace Calrevel.Connect.Startup
 
         /// <summary>The port of the OData stand-in on 127.0.0.1.</summary>
         public int ODataPort { get; set; }
+
+        /// <summary>
+        /// The ports of the address-validation and REST ticketing stand-ins on 127.0.0.1; 0 takes a
+        /// free port.
+        /// </summary>
+        public int AddressServicePort { get; set; }
+        public int TicketingServicePort { get; set; }
+
+        /// <summary>The addresses the address-validation stand-in knows: "Address1|Address2|Suburb|City|State|ZipCode;...".</summary>
+        public string Addresses { get; set; }
 
         public string MailPickupFolder { get; set; }
 
@@ -122,6 +133,9 @@ namespace Calrevel.Connect.Startup
             Read(values, "SalesServerSeatPlan", v => settings.SalesServerSeatPlan = v);
             Read(values, "SalesServerAreaSummary", v => settings.SalesServerAreaSummary = v);
             Read(values, "ODataPort", v => settings.ODataPort = int.Parse(v, CultureInfo.InvariantCulture));
+            Read(values, "AddressServicePort", v => settings.AddressServicePort = int.Parse(v, CultureInfo.InvariantCulture));
+            Read(values, "TicketingServicePort", v => settings.TicketingServicePort = int.Parse(v, CultureInfo.InvariantCulture));
+            Read(values, "Addresses", v => settings.Addresses = v);
             Read(values, "MailPickupFolder", v => settings.MailPickupFolder = v);
             Read(values, "LogFile", v => settings.LogFile = v);
             Read(values, "CacheMaxAgeSeconds", v => settings.CacheMaxAge = TimeSpan.FromSeconds(double.Parse(v, CultureInfo.InvariantCulture)));

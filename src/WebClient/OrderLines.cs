@@ -447,12 +447,13 @@ namespace Calrevel.Connect.WebClient
             return new Dictionary<string, object>
             {
                 { "Order_strUserId", userId }, { "OrderI_intInventoryId", InventoryId }, { "OrderI_intItemSequence", InventoryId }, { "Item_strItemId", ItemId },
+                { "Item_strItemDescription", Item_strItemDescription },
                 { "OrderI_intSessionId", SessionId }, { "OrderI_intPriceInCents", PriceInCents }, { "OrderI_intQty", Qty },
                 { "OrderI_intDiscountInCents", discounted > 0 ? PriceInCents - DiscountPrice : 0 }, { "OrderI_intDiscountQty", discounted },
                 { "OrderI_strDiscRptCode", DiscountReportCode }, { "OrderI_decDiscLtyPointsCost", DiscountLtyPointsCost },
                 { "OrderI_intLoyaltyRecognitionId", int.TryParse(RecognitionId, out recognitionId) ? recognitionId : (int?)null },
                 { "OrderI_intLoyaltyRecognitionSequence", LoyaltyRecognitionSequence }, { "OrderI_strPromoCode", PromoCode }, { "OrderI_strPromoRptCode", PromoReportCode },
-                { "OrderI_strDeliveryCode", DeliveryCode }, { "OrderI_strIsGift", IsGift }, { "OrderI_strGetBarcodeFromVGC", GetBarcodeFromVGC },
+                { "OrderI_strDeliveryCode", DeliveryCode }, { "OrderI_strIsGift", IsGift }, { "OrderI_strPurchaseType", IsGift ? "G" : "B" }, { "OrderI_strGetBarcodeFromVGC", GetBarcodeFromVGC },
                 { "OrderI_strIsLoyaltyMembershipActivation", IsLoyaltyMembershipActivation }, { "OrderI_strHeadOfficeItemCode", HeadOfficeItemCode },
                 { "OrderI_strOrdered", Ordered }
             };

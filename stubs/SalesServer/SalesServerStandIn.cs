@@ -144,6 +144,28 @@ namespace visVSSSoap
             }
         }
 
+        public int RemoveTickets(string tempTransactionId, int sessionId, string ticketTypeCode, int quantity)
+        {
+            lock (_lock)
+            {
+                var transaction = Open(tempTransactionId);
+                if (transaction == null)
+                {
+                    return 4;
+                }
+                var line = transaction.Tickets.FirstOrDefault(t => t.SessionId == sessionId.ToString() && t.TicketTypeCode == ticketTypeCode && t.Quantity >= quantity);
+                if (line == null || quantity <= 0)
+                {
+                    return 1;
+                }
+                if ((line.Quantity -= quantity) == 0)
+                {
+                    transaction.Tickets.Remove(line);
+                }
+                return 0;
+            }
+        }
+
         public int AddConcessions(string tempTransactionId, int quantity)
         {
             lock (_lock)

@@ -1,8 +1,11 @@
 // Replacement for the maker's web framework (Calrevel.Web): logging, validation results and the
-// JSON web client contract that src/ uses.
+// JSON web client that src/ uses.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
 using System.Web.Script.Serialization;
 
 namespace Calrevel.Web
@@ -90,6 +93,57 @@ namespace Calrevel.Web
     public interface IJsonWebClient
     {
         T MakeServiceRequest<T>(string uri, object request, string method = "POST");
+    }
+
+    /// <summary>
+    /// Sends the request as a JSON body with the method to the uri and reads the JSON answer into
+    /// T; an HTTP error status throws WebException. A type of T's assembly without a parameterless
+    /// constructor (as Calrevel.Connect.Seat) is made through its one constructor, its parameters
+    /// taken by name from the JSON object.
+    /// </summary>
+    public class JsonWebClient : IJsonWebClient
+    {
+        public T MakeServiceRequest<T>(string uri, object request, string method = "POST")
+        {
+            string answer;
+            using (var client = new WebClient { Encoding = Encoding.UTF8 })
+            {
+                client.Headers[HttpRequestHeader.ContentType] = "application/json";
+                answer = client.UploadString(uri, method, request.ToJson());
+            }
+
+            var serializer = new JavaScriptSerializer();
+            serializer.RegisterConverters(new[] { new ConstructorConverter(typeof(T).Assembly.GetTypes()
+                .Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && t.GetConstructor(Type.EmptyTypes) == null && t.GetConstructors().Length == 1)) });
+            return serializer.Deserialize<T>(answer);
+        }
+
+        private class ConstructorConverter : JavaScriptConverter
+        {
+            private readonly Type[] _types;
+
+            public ConstructorConverter(IEnumerable<Type> types)
+            {
+                _types = types.ToArray();
+            }
+
+            public override IEnumerable<Type> SupportedTypes
+            {
+                get { return _types; }
+            }
+
+            public override object Deserialize(IDictionary<string, object> dictionary, Type type, JavaScriptSerializer serializer)
+            {
+                var values = new Dictionary<string, object>(dictionary, StringComparer.OrdinalIgnoreCase);
+                var constructor = type.GetConstructors()[0];
+                return constructor.Invoke(constructor.GetParameters().Select(p => serializer.ConvertToType(values.GetValueOrDefault(p.Name), p.ParameterType)).ToArray());
+            }
+
+            public override IDictionary<string, object> Serialize(object obj, JavaScriptSerializer serializer)
+            {
+                throw new NotSupportedException();
+            }
+        }
     }
 
     public static class JsonExtensions

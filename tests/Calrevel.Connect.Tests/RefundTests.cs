@@ -5,6 +5,7 @@ namespace Calrevel.Connect.Tests
     using Calrevel.Connect.Orders;
     using Calrevel.Connect.Refunds;
     using Calrevel.Payments.Web;
+    using ceTe.DynamicPDF.PageElements;
     using Xunit;
 
     [Collection("Connect")]
@@ -50,6 +51,23 @@ namespace Calrevel.Connect.Tests
             Db.Insert("tblOrderHistory", new { OrderH_strUserId = "U", OrderH_strCinemaId = _cinemaId, OrderH_intCalrevelBookingNumber = noTransaction, OrderH_dtmLastUpdated = DateTime.Now, OrderH_strOrderMoved = "Y" });
             Assert.True(Refund(noTransaction).InvalidRequestData);
             Assert.Equal(1L, Db.Scalar("SELECT count(*) FROM tblRefundHistory WHERE RefundH_strCinemaId = @p0", _cinemaId));
+        }
+
+        [Fact]
+        public void CompletedBookingPrintsAtHomeAsAPdf()
+        {
+            var settings = new[] { "TicketFeeDisplayMode", "", "BaseCulture", "en-GB", "OverrideBaseCultureCurrencySymbol", "", "TimeDisplayFormat", "HH:mm",
+                "LongDateDisplayFormat", "d MMMM yyyy", "RowSeatSeparator", "-", "CinemaSpecificFromEmailAddress", "NO", "SendPassesWithEmail", "NO", "ConfirmationEmailCopyAddress", "" };
+            for (var i = 0; i < settings.Length; i += 2)
+            {
+                ConnectFixture.SetSystemSetting(settings[i], settings[i + 1]);
+            }
+
+            var bookingNumber = CompletedBooking();
+            var document = _fixture.App.OrderEmailService.GetPrintAtHomeDocument(_fixture.App.OrderService.GetEntireOrder(), true);
+
+            Assert.Contains(bookingNumber.ToString(), document.Pages.SelectMany(p => p.Elements.OfType<Label>()).Select(l => l.Text));
+            Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(document.Draw(), 0, 4));
         }
 
         private RefundBookingResponse Refund(int bookingNumber, WebClient.PaymentData payment = null)

@@ -12,11 +12,24 @@ namespace Calrevel.Connect.Tests
     /// </summary>
     public class ConnectFixture : IDisposable
     {
+        /// <summary>
+        /// The system settings, by name and value, that the start and an order read.
+        /// </summary>
+        private static readonly string[] SystemSettings =
+        {
+            "DisplaySessionsByBusinessDate", "N", "DefaultDisplaySessionCutOffMins", "0", "LoyaltyViaSalesServer", "N", "LoyaltyUsesHOCodes", "NO",
+            "LoyaltyConnectionTimeout", "30", "LoyaltyDefaultCinema", "", "LoyaltyIntegration", "N", "PrimaryDataLanguage", "en", "AlternateDataLanguage", "fr",
+            "SendPrintAtHomeTicketWithEmail", "N", "SendBookingConfirmationEmails", "N", "PrintAtHomeSites", "", "IT_ClientClass", "WWW", "IT_ClientID", "CONNECT",
+            "IT_AppendCinemaIdForPayments", "N"
+        };
+
         public ConnectFixture()
         {
-            SetSystemSetting("DisplaySessionsByBusinessDate", "N");
-            SetSystemSetting("DefaultDisplaySessionCutOffMins", "0");
-            SetSystemSetting("LoyaltyViaSalesServer", "N");
+            for (var i = 0; i < SystemSettings.Length; i += 2)
+            {
+                SetSystemSetting(SystemSettings[i], SystemSettings[i + 1]);
+            }
+
             if (Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM tblLoyaltyModuleConfig WHERE LMC_strApplicationId = '-'")) == 0)
             {
                 Db.Insert("tblLoyaltyModuleConfig", new { LMC_strApplicationId = "-" });

@@ -13,10 +13,6 @@ namespace Calrevel.Connect.Tests
     [Collection("Connect")]
     public class OrderTests
     {
-        /// <summary>
-        /// The system settings that an order reads, by name and value.
-        /// </summary>
-        private static readonly string[] SystemSettings = { "LoyaltyConnectionTimeout", "30", "LoyaltyDefaultCinema", "", "LoyaltyIntegration", "N", "PrimaryDataLanguage", "en", "AlternateDataLanguage", "fr", "SendPrintAtHomeTicketWithEmail", "N", "SendBookingConfirmationEmails", "N", "PrintAtHomeSites", "", "IT_ClientClass", "WWW", "IT_ClientID", "CONNECT", "IT_AppendCinemaIdForPayments", "N" };
         private static string _cinemaId;
         private readonly ConnectFixture _fixture;
 
@@ -136,19 +132,12 @@ namespace Calrevel.Connect.Tests
         }
 
         /// <summary>
-        /// One cinema for these tests, on the sales-server stand-in and the hosted payment service,
-        /// with the system settings, read as the services read them: through caches that see new
-        /// rows only once they have expired.
+        /// One cinema for these tests, on the sales-server stand-in and the hosted payment service.
         /// </summary>
         private Cinema Cinema()
         {
             if (_cinemaId == null)
             {
-                for (var i = 0; i < SystemSettings.Length; i += 2)
-                {
-                    ConnectFixture.SetSystemSetting(SystemSettings[i], SystemSettings[i + 1]);
-                }
-
                 _cinemaId = "C" + Db.NewId();
                 Db.Insert("tblCinema", new { Cinema_strID = _cinemaId, Cinema_strName = "Riverside", Cinema_strVSSWebServiceURL = _fixture.App.Settings.SalesServerUrl });
                 Db.Insert("tblWebPaymentConfig", new { Cinema_strID = _cinemaId, WebPay_strCardType = "VPM", WebPay_strBankService = "CalrevelWebPay", WebPay_strActive = "Y", WebPay_strLinkPage = "http://127.0.0.1/pay" });

@@ -11,7 +11,6 @@ namespace Calrevel.Connect.Tests
     [Collection("Connect")]
     public class RefundTests
     {
-        private static readonly string[] SystemSettings = { "LoyaltyConnectionTimeout", "30", "LoyaltyDefaultCinema", "", "LoyaltyIntegration", "N", "PrimaryDataLanguage", "en", "AlternateDataLanguage", "fr", "SendPrintAtHomeTicketWithEmail", "N", "SendBookingConfirmationEmails", "N", "PrintAtHomeSites", "", "IT_ClientClass", "WWW", "IT_ClientID", "CONNECT", "IT_AppendCinemaIdForPayments", "N" };
         private string _cinemaId;
         private readonly ConnectFixture _fixture;
 
@@ -81,11 +80,6 @@ namespace Calrevel.Connect.Tests
         /// </summary>
         private int CompletedBooking()
         {
-            for (var i = 0; i < SystemSettings.Length; i += 2)
-            {
-                ConnectFixture.SetSystemSetting(SystemSettings[i], SystemSettings[i + 1]);
-            }
-
             _cinemaId = "C" + Db.NewId();
             var sessionId = Db.NewId().ToString();
             Db.Insert("tblCinema", new { Cinema_strID = _cinemaId, Cinema_strVSSWebServiceURL = _fixture.App.Settings.SalesServerUrl });

@@ -32,9 +32,13 @@ namespace Calrevel.Web.Email
     {
         private readonly DirectoryInfo _folder;
 
+        /// <summary>
+        /// A folder written with Windows separators ("Templates\\Email\\") is read with this
+        /// system's separator.
+        /// </summary>
         public TextFileTemplateProvider(DirectoryInfo folder)
         {
-            _folder = folder;
+            _folder = new DirectoryInfo(folder.FullName.Replace('\\', Path.DirectorySeparatorChar));
         }
 
         public TextFileTemplateProvider(string folder)

@@ -34,6 +34,14 @@ namespace Calrevel.Connect.Tests
 
             _fixture.App.OrderStartService.GenerateNewTransactionIdForOrder(order);
             Assert.Equal(transactionId, order.TransIdTemp);
+
+            // The sales server refuses to register a client without an id: the order gets no id.
+            using (var app = ConnectFixture.Start(TimeSpan.Zero, settings => settings.ClientId = ""))
+            {
+                var refused = new WebClient.Order("U" + Db.NewId(), app.Settings.AppId, ref outcome) { CinemaID = Cinema().ID };
+                app.OrderStartService.GenerateNewTransactionIdForOrder(refused);
+                Assert.True(string.IsNullOrEmpty(refused.TransIdTemp));
+            }
         }
 
         [Fact]

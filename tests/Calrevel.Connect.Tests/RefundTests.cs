@@ -1,9 +1,11 @@
 namespace Calrevel.Connect.Tests
 {
     using System;
+    using System.IO;
     using System.Linq;
     using Calrevel.Connect.Orders;
     using Calrevel.Connect.Refunds;
+    using Calrevel.Connect.Startup;
     using Calrevel.Payments.Web;
     using ceTe.DynamicPDF.PageElements;
     using Xunit;
@@ -53,20 +55,51 @@ namespace Calrevel.Connect.Tests
         }
 
         [Fact]
-        public void CompletedBookingPrintsAtHomeAsAPdf()
+        public void CompletedBookingPrintsAtHomeAsAPdfAndIsConfirmedByEmail()
         {
             var settings = new[] { "TicketFeeDisplayMode", "", "BaseCulture", "en-GB", "OverrideBaseCultureCurrencySymbol", "", "TimeDisplayFormat", "HH:mm",
-                "LongDateDisplayFormat", "d MMMM yyyy", "RowSeatSeparator", "-", "CinemaSpecificFromEmailAddress", "NO", "SendPassesWithEmail", "NO", "ConfirmationEmailCopyAddress", "" };
+                "LongDateDisplayFormat", "d MMMM yyyy", "RowSeatSeparator", "-", "CinemaSpecificFromEmailAddress", "NO", "SendPassesWithEmail", "NO", "ConfirmationEmailCopyAddress", "",
+                "SMTPServer", "localhost", "SMTPSenderConnect", "connect@example.test", "SMTPSenderDisplayNameConnect", "Connect" };
             for (var i = 0; i < settings.Length; i += 2)
             {
                 ConnectFixture.SetSystemSetting(settings[i], settings[i + 1]);
             }
 
             var bookingNumber = CompletedBooking();
-            var document = _fixture.App.OrderEmailService.GetPrintAtHomeDocument(_fixture.App.OrderService.GetEntireOrder(), true);
+            var order = _fixture.App.OrderService.GetEntireOrder();
+            var document = _fixture.App.OrderEmailService.GetPrintAtHomeDocument(order, true);
 
             Assert.Contains(bookingNumber.ToString(), document.Pages.SelectMany(p => p.Elements.OfType<Label>()).Select(l => l.Text));
             Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(document.Draw(), 0, 4));
+
+            Db.Insert("tblSessionAreaCategories", new { Cinema_strID = _cinemaId, Session_strID = order.Sessions.Single().Id.ToString(), AreaCat_strCode = "A", AreaCat_strSeatAllocationOn = "N" });
+            var pickup = ConnectSettings.FullPath(_fixture.App.Settings.MailPickupFolder);
+            var before = Directory.GetFiles(pickup).Length;
+            ConnectFixture.SetSystemSetting("SendBookingConfirmationEmails", "YES");
+            try
+            {
+                Assert.True(_fixture.App.OrderEmailService.SendConfirmationEmail(order));
+            }
+            finally
+            {
+                ConnectFixture.SetSystemSetting("SendBookingConfirmationEmails", "N");
+            }
+
+            Assert.Equal(before + 1, Directory.GetFiles(pickup).Length);
+            Assert.Contains(Directory.GetFiles(pickup), f => File.ReadAllText(f).Contains("To: ann@example.com"));
+        }
+
+        [Fact]
+        public void CompletedBookingGetsAPassForEachSession()
+        {
+            CompletedBooking();
+            var order = _fixture.App.OrderService.GetEntireOrder();
+            using (var app = ConnectFixture.Start(TimeSpan.Zero, settings => settings.PassTypes = "EVENT"))
+            {
+                var pass = app.PassGenerationService.GetPassesForOrder("EVENT", order, false).Single();
+                Assert.Equal(string.Format("EVENT_{0}_{1}", order.BookingId, order.Sessions.Single().Id), pass.FileName);
+                Assert.Throws<ArgumentException>(() => app.PassGenerationService.GetPassesForOrder("SEASON", order, false));
+            }
         }
 
         private RefundBookingResponse Refund(int bookingNumber, WebClient.PaymentData payment = null)

@@ -114,6 +114,17 @@ namespace Calrevel.Connect.Tests
             Assert.Throws<ArgumentNullException>(() => app.ConcessionItemService.GetAllConcessionsForCinema(null));        }
 
         [Fact]
+        public void ConcessionPrintStreamIsRenderedAsAPdfAndAnEmptyOneIsNot()
+        {
+            var printing = _fixture.App.ConcessionPrintingService;
+            var pdf = printing.GetBinaryPdfForConcessionPrintStream(new ConcessionPrintStream { PrintStream = "VOUCHER~Popcorn~1234", ItemCode = "POP", CinemaId = "1" });
+
+            Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
+            Assert.Contains("Popcorn", System.Text.Encoding.ASCII.GetString(pdf));
+            Assert.Null(printing.GetBinaryPdfForConcessionPrintStream(new ConcessionPrintStream { PrintStream = " " }));
+        }
+
+        [Fact]
         public void SeasonPassDealPricesTheSessionTicketsOnTheBusinessDateOfTheSale()
         {
             var cinemaId = "C" + Db.NewId();

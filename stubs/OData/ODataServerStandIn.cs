@@ -13,11 +13,12 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
+using Calrevel.Rest.StandIn;
 using Npgsql;
 
 namespace Calrevel.OData.StandIn
 {
-    public class ODataServerStandIn
+    public class ODataServerStandIn : LoopbackServer
     {
         private const string DataNs = "http://schemas.microsoft.com/ado/2007/08/dataservices";
         private const string MetadataNs = DataNs + "/metadata";
@@ -48,44 +49,16 @@ namespace Calrevel.OData.StandIn
                 AND p.Price_strGroup_Code = s.Price_strGroup_Code AND a.STPA_strIsAvailable = 'Y') AS HasDynamicPricing";
 
         private readonly string _connectionString;
-        private readonly HttpListener _listener = new HttpListener();
 
         public ODataServerStandIn(string connectionString, int port)
+            : base(port)
         {
             _connectionString = connectionString;
-            BaseUri = new Uri(string.Format(CultureInfo.InvariantCulture, "http://127.0.0.1:{0}/", port));
-            _listener.Prefixes.Add(BaseUri.ToString());
         }
 
-        public Uri BaseUri { get; private set; }
-
-        public void Start()
+        protected override void Handle(HttpListenerContext context)
         {
-            _listener.Start();
-            new Thread(Listen) { IsBackground = true }.Start();
-        }
-
-        public void Stop()
-        {
-            _listener.Close();
-        }
-
-        private void Listen()
-        {
-            while (true)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    // Stop closed the listener.
-                    return;
-                }
-                ThreadPool.QueueUserWorkItem(_ => Answer(context));
-            }
+            ThreadPool.QueueUserWorkItem(_ => Answer(context));
         }
 
         private void Answer(HttpListenerContext context)

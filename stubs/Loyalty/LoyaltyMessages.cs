@@ -146,6 +146,13 @@ namespace Calrevel.Loyalty.Interpreter
         private static readonly Dictionary<Type, XmlSerializer> Serializers = new Dictionary<Type, XmlSerializer>();
 
         public int ResultCode { get; set; }
+
+        /// <summary>
+        /// The outcome for the member a request carried, where it differs from the request's own
+        /// result: a request handled (0) whose member was refused (3, the user name is taken).
+        /// </summary>
+        public int? MemberResultCode { get; set; }
+
         public string ResultDescription { get; set; }
         public string UserFriendlyResultDescription { get; set; }
         public LoyaltyMember Member { get; set; }
@@ -233,6 +240,7 @@ namespace Calrevel.Loyalty.Interpreter
             }
 
             var response = Read(xml, ref resultCode, ref message);
+            resultCode = response == null ? resultCode : response.MemberResultCode ?? resultCode;
             return response == null ? null : response.Member;
         }
 

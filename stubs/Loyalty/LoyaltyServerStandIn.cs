@@ -188,9 +188,16 @@ namespace Calrevel.Loyalty.StandIn
         private LoyaltyResponse ActivateMember(LoyaltyMember member, bool useEmailAsUsername, string userName, bool updatePreferences)
         {
             member.UserName = useEmailAsUsername ? member.Email : userName ?? member.UserName;
+            if (!string.IsNullOrEmpty(member.MemberID) && !_members.ContainsKey(member.MemberID))
+            {
+                return Result(1, "Member not found");
+            }
+
             if (!string.IsNullOrEmpty(member.UserName) && _members.Values.Any(m => m.MemberID != member.MemberID && Same(member.UserName, m.UserName)))
             {
-                return Result(3, "Username already exists");
+                var taken = Result(0, "Username already exists");
+                taken.MemberResultCode = 3;
+                return taken;
             }
 
             LoyaltyMember stored;
@@ -201,12 +208,9 @@ namespace Calrevel.Loyalty.StandIn
                 member.ExpiryDate = member.ExpiryDate == default(DateTime) ? DateTime.Today.AddYears(1) : member.ExpiryDate;
                 member.BalanceList = BalanceTypes.Select(b => new BalanceType { BalanceTypeID = b.BalanceTypeID, Name = b.Name, IsDefault = b.IsDefault }).ToList();
             }
-            else if (!_members.TryGetValue(member.MemberID, out stored))
-            {
-                return Result(1, "Member not found");
-            }
             else
             {
+                stored = _members[member.MemberID];
                 member.Password = string.IsNullOrEmpty(member.Password) ? stored.Password : member.Password;
                 member.CardNumber = stored.CardNumber;
                 member.ExpiryDate = stored.ExpiryDate;

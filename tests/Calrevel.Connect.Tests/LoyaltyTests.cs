@@ -45,6 +45,10 @@ namespace Calrevel.Connect.Tests
 
             Assert.Equal(result.LoyaltyMember.MemberID, SignIn(email, "secret1").MemberID);
             Assert.Null(SignIn(email, "secret2"));
+
+            var again = _app.LoyaltyMemberSignUpService.SignUp(NewMember(email));
+            Assert.False(again.Success);
+            Assert.True(again.UsernameAlreadyExists);
         }
 
         [Fact]

@@ -74,7 +74,7 @@ namespace Calrevel.Connect.Tests
 
             Db.Insert("tblSessionAreaCategories", new { Cinema_strID = _cinemaId, Session_strID = order.Sessions.Single().Id.ToString(), AreaCat_strCode = "A", AreaCat_strSeatAllocationOn = "N" });
             var pickup = ConnectSettings.FullPath(_fixture.App.Settings.MailPickupFolder);
-            var before = Directory.GetFiles(pickup).Length;
+            var before = Directory.GetFiles(pickup);
             ConnectFixture.SetSystemSetting("SendBookingConfirmationEmails", "YES");
             try
             {
@@ -85,8 +85,11 @@ namespace Calrevel.Connect.Tests
                 ConnectFixture.SetSystemSetting("SendBookingConfirmationEmails", "N");
             }
 
-            Assert.Equal(before + 1, Directory.GetFiles(pickup).Length);
-            Assert.Contains(Directory.GetFiles(pickup), f => File.ReadAllText(f).Contains("To: ann@example.com"));
+            var mail = File.ReadAllText(Directory.GetFiles(pickup).Except(before).Single());
+            Assert.Contains("To: ann@example.com", mail);
+            var body = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(mail.Substring(mail.IndexOf("\r\n\r\n", StringComparison.Ordinal))));
+            Assert.Contains("Booking " + bookingNumber, body);
+            Assert.Contains("2 x Adult", body);
         }
 
         [Fact]

@@ -97,6 +97,7 @@ namespace Calrevel.Connect.Tests
             var cinemaId = "C" + id;
             short snacks = (short)(id % 30000), drinks = (short)(snacks + 1);
             Db.Insert("tblCinema", new { Cinema_strID = cinemaId, Cinema_strName = "Quayside" });
+            Db.Execute("DELETE FROM tblPriceTabs WHERE PTabs_intID IN (@p0, @p1)", (int)snacks, (int)drinks);
             Db.Insert("tblPriceTabs", new { PTabs_intID = (int)drinks, PTabs_strTitle = "Drinks" });
             Db.Insert("tblPriceTabs", new { PTabs_intID = (int)snacks, PTabs_strTitle = "Snacks" });
             Db.Insert("tblConcessonItems", new { Cinema_strID = cinemaId, Item_strID = "COLA", Item_strDescription = "Cola", Item_intPrice = 350, PTabs_intID = (int)drinks });

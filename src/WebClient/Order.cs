@@ -327,17 +327,6 @@ namespace Calrevel.Connect.WebClient
 
         #region Sales server
 
-        private Dictionary<string, object> CinemaRow(string cinemaId)
-        {
-            var cinema = Rows("SELECT Cinema_strVSSWebServiceURL, Cinema_intVSSWebServiceTimeout, Cinema_strServerName FROM tblCinema WHERE Cinema_strID = {0}", cinemaId).FirstOrDefault();
-            if (cinema == null)
-            {
-                throw new Exception(string.Format("Cinema {0} not found.", cinemaId));
-            }
-
-            return cinema;
-        }
-
         /// <summary>
         /// The sales-server client of the order's cinema, for the calls of a sale (tickets,
         /// concessions, completion, cancellation).
@@ -349,13 +338,7 @@ namespace Calrevel.Connect.WebClient
 
         private IVSSClient Client(string cinemaId)
         {
-            var cinema = CinemaRow(cinemaId);
-            var timeout = Get<int>(cinema, "Cinema_intVSSWebServiceTimeout");
-            return new VSSClient(new VSSProxy(new VSSSOAPProvider(Get<string>(cinema, "Cinema_strVSSWebServiceURL"), timeout > 0 ? timeout : -1, false))
-            {
-                ClientId = ClientID,
-                ServerName = Get<string>(cinema, "Cinema_strServerName")
-            });
+            return new VSSClient(Utility.GetVssProxy(_appId, cinemaId, ClientID));
         }
 
         /// <summary>

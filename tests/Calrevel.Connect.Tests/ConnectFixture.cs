@@ -1,8 +1,6 @@
 namespace Calrevel.Connect.Tests
 {
     using System;
-    using System.Net;
-    using System.Net.Sockets;
     using Calrevel.Connect.Startup;
     using Xunit;
 
@@ -43,18 +41,15 @@ namespace Calrevel.Connect.Tests
 
         /// <summary>
         /// Starts the program with the settings that ship with it, the caches keeping entries for
-        /// the given time, and the OData and sales-server stand-ins on a free port, so that
-        /// starts side by side do not collide.
+        /// the given time, and the OData stand-in on a free port (0) and the sales-server stand-in
+        /// at an address of its own, so that starts side by side do not collide.
         /// </summary>
         public static ConnectApplication Start(TimeSpan cacheMaxAge, Action<ConnectSettings> configure = null)
         {
             var settings = ConnectSettings.Load();
             settings.CacheMaxAge = cacheMaxAge;
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            settings.ODataPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            settings.SalesServerUrl += "/" + settings.ODataPort;
-            listener.Stop();
+            settings.ODataPort = 0;
+            settings.SalesServerUrl += "/" + Db.NewId();
             configure?.Invoke(settings);
             return ConnectApplication.Start(settings);
         }

@@ -103,7 +103,7 @@ namespace Calrevel.Connect.Tests
         public void ExternalPaymentCompletesTheBookingOnlyOncePaid()
         {
             var order = NewOrderWithTickets(2);
-            var token = StartExternalPayment(order);
+            var token = Booking.StartExternalPayment(_fixture.App);
 
             Assert.False(FinishPayment(token).PaymentSucceeded);
             Assert.NotNull(_fixture.App.OrderService.GetInProgressOrder(new OrderPropertiesToLoad()));
@@ -123,7 +123,7 @@ namespace Calrevel.Connect.Tests
         public void CompletedBookingIsRefundedAtTheCinemaOnce()
         {
             var order = NewOrderWithTickets(1);
-            var token = StartExternalPayment(order);
+            var token = Booking.StartExternalPayment(_fixture.App);
             WebVPMServiceClient.MarkTransactionPaid(token);
             var bookingNumber = FinishPayment(token).CalrevelBookingNumber;
             var booking = _fixture.App.OrderRepository.GetOrderHistory(Cinema().ID, bookingNumber);
@@ -144,59 +144,23 @@ namespace Calrevel.Connect.Tests
         /// </summary>
         private Cinema Cinema()
         {
-            if (_cinemaId == null)
-            {
-                _cinemaId = "C" + Db.NewId();
-                Db.Insert("tblCinema", new { Cinema_strID = _cinemaId, Cinema_strName = "Riverside", Cinema_strVSSWebServiceURL = _fixture.App.Settings.SalesServerUrl });
-                Db.Insert("tblWebPaymentConfig", new { Cinema_strID = _cinemaId, WebPay_strCardType = "VPM", WebPay_strBankService = "CalrevelWebPay", WebPay_strActive = "Y", WebPay_strLinkPage = "http://127.0.0.1/pay" });
-            }
-
+            _cinemaId = _cinemaId ?? Booking.NewCinema(_fixture.App).ID;
             return _fixture.App.CinemaService.GetById(_cinemaId);
         }
 
         private Session NewSession()
         {
-            var sessionId = Db.NewId().ToString();
-            Db.Insert("tblSessions", new { Cinema_strID = Cinema().ID, Session_strID = sessionId, Movie_strID = "M1", Price_strGroup_Code = "PG" + sessionId, Session_dtmDate_Time = DateTime.Today.AddDays(1) });
-            Db.Insert("vwPrices", new { Cinema_strID = Cinema().ID, Price_strGroup_Code = "PG" + sessionId, Price_strTicket_Type_Code = "ADT", Price_strTicket_Type_Description = "Adult", Price_intTicket_Price = 1250 });
-            return new Session { CinemaId = Cinema().ID, SessionId = sessionId };
+            return Booking.NewSession(Cinema().ID);
         }
 
-        /// <summary>
-        /// A new user session's order with tickets at 12.50 each, as the host adds them.
-        /// </summary>
         private Order NewOrderWithTickets(int quantity)
         {
-            _fixture.App.UserSessionService.SetUserSessionId();
-            var order = _fixture.App.OrderService.CreateNewOrder(Cinema());
-            var tickets = new[] { new WebClient.TicketData { TicketType = "ADT", Qty = quantity, TicketPriceCents = 1250 } };
-            var response = _fixture.App.OrderTicketService.AddTicketsToOrder(order, null, NewSession(), tickets);
-            Assert.Equal("FFFF", string.Concat(new[] { response.CouldNotCreateOrLoadOrder, response.CouldNotAddSessionToOrder, response.CouldNotAddTicketsToOrder, response.CouldNotProcessOrderValue }.Select(b => b ? "T" : "F")));
-            return order;
+            return Booking.NewOrderWithTickets(_fixture.App, Cinema(), quantity);
         }
 
-        /// <summary>
-        /// Confirms the order for the hosted payment page; the payment token ends its address.
-        /// </summary>
-        private string StartExternalPayment(Order order)
-        {
-            var saved = _fixture.App.OrderService.GetEntireInProgressOrder();
-            var fields = new ConfirmOrderFields { Name = "Ann Lee", Email = "ann@example.com", WebRedirectPaymentMethod = "VPM" };
-            var result = _fixture.App.OrderConfirmService.StartPaymentProcess(saved, fields, new PaymentMethods(), "http://127.0.0.1/back", true, new InMemoryClientOrderVersionTracker(saved));
-            Assert.True(result.Succeeded);
-            return result.ExternallyHostedPaymentUrl.Split('=').Last();
-        }
-
-        /// <summary>
-        /// The return from the payment page, as the host handles it for the session's order.
-        /// </summary>
         private CompleteTransFromExternalPaymentResult FinishPayment(string token)
         {
-            var userSessionId = _fixture.App.UserSessionService.GetUserSessionId();
-            string outcome = null;
-            var webClientOrder = new WebClient.Order(userSessionId, _fixture.App.Settings.AppId, ref outcome);
-            return _fixture.App.PaymentFinishService.CompleteTransactionFromExternalPayment(
-                userSessionId, token, false, _fixture.App.OrderService.GetEntireOrder(), webClientOrder, Cinema());
+            return Booking.FinishPayment(_fixture.App, token, Cinema());
         }
     }
 }

@@ -111,32 +111,16 @@ namespace Calrevel.Connect.Tests
         }
 
         /// <summary>
-        /// A booking of two tickets at 12.50 in a new cinema, paid on the hosted payment page, as
-        /// OrderTests completes one; its number.
+        /// A booking of two tickets at 12.50 in a new cinema, paid on the hosted payment page; its number.
         /// </summary>
         private int CompletedBooking()
         {
-            _cinemaId = "C" + Db.NewId();
-            var sessionId = Db.NewId().ToString();
-            Db.Insert("tblCinema", new { Cinema_strID = _cinemaId, Cinema_strVSSWebServiceURL = _fixture.App.Settings.SalesServerUrl });
-            Db.Insert("tblWebPaymentConfig", new { Cinema_strID = _cinemaId, WebPay_strCardType = "VPM", WebPay_strBankService = "CalrevelWebPay", WebPay_strActive = "Y", WebPay_strLinkPage = "http://127.0.0.1/pay" });
-            Db.Insert("tblSessions", new { Cinema_strID = _cinemaId, Session_strID = sessionId, Movie_strID = "M1", Price_strGroup_Code = "PG" + sessionId, Session_dtmDate_Time = DateTime.Today.AddDays(1) });
-            Db.Insert("vwPrices", new { Cinema_strID = _cinemaId, Price_strGroup_Code = "PG" + sessionId, Price_strTicket_Type_Code = "ADT", Price_strTicket_Type_Description = "Adult", Price_intTicket_Price = 1250 });
-            var cinema = _fixture.App.CinemaService.GetById(_cinemaId);
-
-            _fixture.App.UserSessionService.SetUserSessionId();
-            var order = _fixture.App.OrderService.CreateNewOrder(cinema);
-            var tickets = new[] { new WebClient.TicketData { TicketType = "ADT", Qty = 2, TicketPriceCents = 1250 } };
-            Assert.False(_fixture.App.OrderTicketService.AddTicketsToOrder(order, null, new Session { CinemaId = _cinemaId, SessionId = sessionId }, tickets).CouldNotAddTicketsToOrder);
-            var saved = _fixture.App.OrderService.GetEntireInProgressOrder();
-            var fields = new ConfirmOrderFields { Name = "Ann Lee", Email = "ann@example.com", WebRedirectPaymentMethod = "VPM" };
-            var token = _fixture.App.OrderConfirmService.StartPaymentProcess(saved, fields, new PaymentMethods(), "http://127.0.0.1/back", true, new InMemoryClientOrderVersionTracker(saved)).ExternallyHostedPaymentUrl.Split('=').Last();
+            var cinema = Booking.NewCinema(_fixture.App);
+            _cinemaId = cinema.ID;
+            Booking.NewOrderWithTickets(_fixture.App, cinema, 2);
+            var token = Booking.StartExternalPayment(_fixture.App);
             WebVPMServiceClient.MarkTransactionPaid(token);
-
-            string outcome = null;
-            var userSessionId = _fixture.App.UserSessionService.GetUserSessionId();
-            return _fixture.App.PaymentFinishService.CompleteTransactionFromExternalPayment(userSessionId, token, false, _fixture.App.OrderService.GetEntireOrder(),
-                new WebClient.Order(userSessionId, _fixture.App.Settings.AppId, ref outcome), cinema).CalrevelBookingNumber;
+            return Booking.FinishPayment(_fixture.App, token, cinema).CalrevelBookingNumber;
         }
     }
 }

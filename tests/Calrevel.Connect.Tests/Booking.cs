@@ -1,0 +1,72 @@
+namespace Calrevel.Connect.Tests
+{
+    using System;
+    using System.Linq;
+    using Calrevel.Connect.Services;
+    using Calrevel.Connect.Startup;
+    using Xunit;
+
+    /// <summary>
+    /// The steps of a sale as the web host takes them, for the tests that need an order or a booking.
+    /// </summary>
+    internal static class Booking
+    {
+        /// <summary>
+        /// A new cinema on the sales-server stand-in and the hosted payment service.
+        /// </summary>
+        public static Cinema NewCinema(ConnectApplication app)
+        {
+            var cinemaId = "C" + Db.NewId();
+            Db.Insert("tblCinema", new { Cinema_strID = cinemaId, Cinema_strName = "Riverside", Cinema_strVSSWebServiceURL = app.Settings.SalesServerUrl });
+            Db.Insert("tblWebPaymentConfig", new { Cinema_strID = cinemaId, WebPay_strCardType = "VPM", WebPay_strBankService = "CalrevelWebPay", WebPay_strActive = "Y", WebPay_strLinkPage = "http://127.0.0.1/pay" });
+            return app.CinemaService.GetById(cinemaId);
+        }
+
+        /// <summary>
+        /// A session tomorrow at the cinema, with an adult ticket at 12.50.
+        /// </summary>
+        public static Session NewSession(string cinemaId)
+        {
+            var sessionId = Db.NewId().ToString();
+            Db.Insert("tblSessions", new { Cinema_strID = cinemaId, Session_strID = sessionId, Movie_strID = "M1", Price_strGroup_Code = "PG" + sessionId, Session_dtmDate_Time = DateTime.Today.AddDays(1) });
+            Db.Insert("vwPrices", new { Cinema_strID = cinemaId, Price_strGroup_Code = "PG" + sessionId, Price_strTicket_Type_Code = "ADT", Price_strTicket_Type_Description = "Adult", Price_intTicket_Price = 1250 });
+            return new Session { CinemaId = cinemaId, SessionId = sessionId };
+        }
+
+        /// <summary>
+        /// A new user session's order with tickets at 12.50 each for a new session, as the host adds them.
+        /// </summary>
+        public static Order NewOrderWithTickets(ConnectApplication app, Cinema cinema, int quantity)
+        {
+            app.UserSessionService.SetUserSessionId();
+            var order = app.OrderService.CreateNewOrder(cinema);
+            var tickets = new[] { new WebClient.TicketData { TicketType = "ADT", Qty = quantity, TicketPriceCents = 1250 } };
+            var response = app.OrderTicketService.AddTicketsToOrder(order, null, NewSession(cinema.ID), tickets);
+            Assert.Equal("FFFF", string.Concat(new[] { response.CouldNotCreateOrLoadOrder, response.CouldNotAddSessionToOrder, response.CouldNotAddTicketsToOrder, response.CouldNotProcessOrderValue }.Select(b => b ? "T" : "F")));
+            return order;
+        }
+
+        /// <summary>
+        /// Confirms the session's order for the hosted payment page; the payment token ends its address.
+        /// </summary>
+        public static string StartExternalPayment(ConnectApplication app)
+        {
+            var saved = app.OrderService.GetEntireInProgressOrder();
+            var fields = new ConfirmOrderFields { Name = "Ann Lee", Email = "ann@example.com", WebRedirectPaymentMethod = "VPM" };
+            var result = app.OrderConfirmService.StartPaymentProcess(saved, fields, new PaymentMethods(), "http://127.0.0.1/back", true, new InMemoryClientOrderVersionTracker(saved));
+            Assert.True(result.Succeeded);
+            return result.ExternallyHostedPaymentUrl.Split('=').Last();
+        }
+
+        /// <summary>
+        /// The return from the payment page, as the host handles it for the session's order.
+        /// </summary>
+        public static CompleteTransFromExternalPaymentResult FinishPayment(ConnectApplication app, string token, Cinema cinema)
+        {
+            var userSessionId = app.UserSessionService.GetUserSessionId();
+            string outcome = null;
+            var webClientOrder = new WebClient.Order(userSessionId, app.Settings.AppId, ref outcome);
+            return app.PaymentFinishService.CompleteTransactionFromExternalPayment(userSessionId, token, false, app.OrderService.GetEntireOrder(), webClientOrder, cinema);
+        }
+    }
+}

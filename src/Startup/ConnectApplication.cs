@@ -545,14 +545,8 @@ namespace Calrevel.Connect.Startup
         /// </summary>
         private static IDictionary<string, string> ParseDelimitedParams(string delimParams)
         {
-            var parameters = new Dictionary<string, string>();
-            var parts = (delimParams ?? "").TrimStart('|').Split('|');
-            for (var index = 0; index + 1 < parts.Length; index += 2)
-            {
-                parameters[parts[index]] = parts[index + 1].Replace("^~^", "|");
-            }
-
-            return parameters;
+            return StringUtilities.GetDictionaryFromPipeDelimitedList((delimParams ?? "").Trim('|'))
+                .ToDictionary(p => p.Key, p => visVSSProxy.Utilities.SalesServerSafeString(p.Value));
         }
 
         private static IDictionary<string, IEnumerable<string>> ParseClientBehaviours(string clientBehaviours)

@@ -18,10 +18,6 @@ namespace Calrevel.Connect.Services
     {
         private readonly DataServiceContext _dataServiceContext;
 
-        /// <summary>
-        /// The base class gets null in place of one of its dependencies, so any base behaviour that
-        /// needs it cannot be used through this type.
-        /// </summary>
         public ODataMovieService(DataServiceContext dataServiceContext,
                                  IScheduledFilmRepository movieRepository,
                                  IFilmRepository filmRepository,
@@ -30,6 +26,7 @@ namespace Calrevel.Connect.Services
                                  IFilmPersonService filmPersonService,
                                  ICinemaService cinemaService,
                                  IReadOnlyRepository<FilmGenre> filmCategoryRepository,
+                                 ISalesProfileService salesProfileService,
                                  IPropertyLoader<ScheduledFilm> moviePropertyLoader,
                                  IConfigurationService configurationService,
                                  IScheduledFilmSessionService scheduledFilmSessionService,
@@ -44,7 +41,7 @@ namespace Calrevel.Connect.Services
                                         filmPersonService,
                                         cinemaService,
                                         filmCategoryRepository,
-                                        null,
+                                        salesProfileService,
                                         moviePropertyLoader,
                                         configurationService,
                                         scheduledFilmSessionService,

@@ -472,7 +472,7 @@ namespace Calrevel.Connect.Startup
                 FilmGenreRepository, SalesProfileService, new DataServicePropertyLoader<ScheduledFilm>(), ConfigurationService, ScheduledFilmSessionService,
                 BusinessDayService, ScheduledFilmSessionTimeRangeRepository, SessionDisplaySettings, CinemaTimeQueryService);
             ODataMovieService = new ODataMovieService(DataServiceContext, ScheduledFilmRepository, FilmRepository, SessionService, CinemaRepository,
-                FilmPersonService, CinemaService, FilmGenreRepository, new DataServicePropertyLoader<ScheduledFilm>(), ConfigurationService,
+                FilmPersonService, CinemaService, FilmGenreRepository, SalesProfileService, new DataServicePropertyLoader<ScheduledFilm>(), ConfigurationService,
                 ScheduledFilmSessionService, SessionDisplaySettings, BusinessDayService, ScheduledFilmSessionTimeRangeRepository, CinemaTimeQueryService);
             SeasonPassDealService = new SeasonPassDealService(MovieService, CinemaEventService);
             LoyaltyMemberSignUpService = new LoyaltyMemberSignUpService(LoyaltyMemberCreationService, LoyaltyMemberValidationService, UserSessionService,

@@ -7,6 +7,7 @@ namespace Calrevel.Connect.Tests
     using System.Reflection;
     using Calrevel.Connect.Films.Services.Requests;
     using Calrevel.Connect.Services;
+    using Calrevel.Connect.Services.Requests.Movie;
     using Calrevel.Web.Language;
     using Xunit;
 
@@ -105,13 +106,29 @@ namespace Calrevel.Connect.Tests
         [Fact]
         public void ODataListsNowShowingAndComingSoonFilmsAndNothingForACinemaWithoutFilms()
         {
-            var films = _fixture.App.ODataMovieService.GetNowShowing(_fixture.App.CinemaService.GetById(_cinemaId)).ToList();
+            var cinema = _fixture.App.CinemaService.GetById(_cinemaId);
+            var films = _fixture.App.ODataMovieService.GetNowShowing(cinema).ToList();
             var film = Assert.Single(films);
             Assert.Equal(_showing, film.ScheduledFilmId);
             Assert.Equal(new[] { "1", "2", "4" }, film.Sessions.Select(s => s.SessionId).OrderBy(id => id));
 
             Assert.Contains(_fixture.App.ODataMovieService.GetComingSoon(null).ToList(), f => f.ScheduledFilmId == _comingSoon && f.CinemaId == null);
             Assert.Empty(_fixture.App.ODataMovieService.GetNowShowing(new Cinema { ID = "C" + Db.NewId() }));
+
+            // A second film on sale, and a third whose sales profile opens its sales only tomorrow.
+            string second = "F" + Db.NewId(), notYet = "F" + Db.NewId();
+            var profile = Db.NewId();
+            AddFilm(second, "Day Train", null);
+            AddFilm(notYet, "Late Train", null);
+            AddSession("6", second, DateTime.Today.AddDays(1).AddHours(14), ";WWW;");
+            AddSession("7", notYet, DateTime.Today.AddDays(3).AddHours(14), ";WWW;");
+            Db.Insert("tblMovieSalesProfile", new { Cinema_strID = _cinemaId, MovieSalesProfile_intID = profile, Movie_strCode = notYet, SalesProfile_intID = profile });
+            Db.Insert("tblSalesProfile", new { Cinema_strID = _cinemaId, SalesProfile_intID = profile, AdvBookRule_intID = profile });
+            Db.Insert("tblAdvanceBookingRule", new { Cinema_strID = _cinemaId, AdvBookRule_intID = profile });
+            Db.Insert("tblAdvanceBookingDate", new { Cinema_strID = _cinemaId, MovieSalesProfile_intID = profile, SalesChl_strShortCode = "WWW", dtmAdvanceBookingDate = DateTime.Now.AddDays(1), dtmAdvanceBookingDateUtc = DateTime.UtcNow.AddDays(1) });
+
+            var searched = _fixture.App.ODataMovieService.SearchScheduledFilms(new SearchScheduledFilmsRequest { CinemaFilter = cinema }).ToList();
+            Assert.Equal(new[] { _showing + " 1 2", second + " 6" }, searched.Select(f => f.ScheduledFilmId + " " + string.Join(" ", f.Sessions.Select(s => s.SessionId))).OrderBy(f => f));
         }
 
         [Fact]

@@ -53,5 +53,21 @@ namespace Calrevel.Connect.Tests
                 Db.Execute("DELETE FROM tblCinema WHERE Cinema_strID = @p0", cinemaId);
             }
         }
+
+        [Fact]
+        public void ActiveEventIsFoundAndAnUnknownOrEndedOneIsNotNorIsASeasonPassDealOfIt()
+        {
+            string active = "E" + Db.NewId(), ended = "E" + Db.NewId();
+            Db.Insert("tblEvent", new { Event_strCode = active, Event_strName = "Festival", Event_strStatus = "A" });
+            Db.Insert("tblEvent", new { Event_strCode = ended, Event_strName = "Last Week", Event_strStatus = "A", Event_dtmEndDate = DateTime.Now.AddDays(-2) });
+            ConnectFixture.SetSystemSetting("DisplayGiftStores", "NO");
+            var events = _fixture.App.CinemaEventService;
+
+            Assert.Equal("Festival", events.GetActiveEventById(active, null).Name);
+            Assert.Null(events.GetActiveEventById(ended, null));
+            Assert.Null(events.GetActiveEventById("E-none", null));
+            var refused = Assert.Throws<Exception>(() => _fixture.App.SeasonPassDealService.GetNowShowingFilmsForSeasonPassDeal(new SeasonPassDeal { CinemaEventCode = "E-none" }));
+            Assert.Equal("Cinema event for season pass deal could not be found.", refused.Message);
+        }
     }
 }

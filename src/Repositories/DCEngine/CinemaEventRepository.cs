@@ -111,12 +111,12 @@ namespace Calrevel.Connect.Repositories.DCEngine
         }
 
         /// <summary>
-        /// This loads all current events and throws unless exactly one event has the ID. An event
-        /// whose end date lies outside the 13-hour window is therefore not found.
+        /// This loads all current events and gives null when none has the ID. An event whose end
+        /// date lies outside the 13-hour window is therefore not found.
         /// </summary>
         public CinemaEvent GetById(string id)
         {
-            return GetAll().Single(e => e.ID == id);
+            return GetAll().SingleOrDefault(e => e.ID == id);
         }
     }
 }

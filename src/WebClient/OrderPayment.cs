@@ -274,22 +274,6 @@ namespace Calrevel.Connect.WebClient
             return Enumerable.Empty<WalletCard>();
         }
 
-        /// <summary>
-        /// The order as XML: the additional details, then one line per ticket type and per item.
-        /// </summary>
-        public string SerializeOrderDetails(Dictionary<string, string> additionalOrderDetails, bool isPrimaryLanguage)
-        {
-            var tickets = Sessions.SelectMany(s => s.Tickets.GroupBy(t => t.TicketType).Select(g => new XElement("ticket",
-                new XAttribute("sessionid", s.SessionId), new XAttribute("code", g.Key), new XAttribute("qty", g.Count()),
-                new XAttribute("valueeach", g.First().FinalPrice / 100m),
-                new XAttribute("description", (isPrimaryLanguage ? g.First().Description : g.First().AltDescription) ?? ""))));
-            var items = Concessions.GroupBy(c => c.ItemId).Select(g => new XElement("item", new XAttribute("code", g.Key), new XAttribute("qty", g.Sum(c => c.Qty)),
-                new XAttribute("valueeach", g.First().PriceInCents / 100m),
-                new XAttribute("description", (isPrimaryLanguage ? g.First().Item_strItemDescription : g.First().Item_strItemDescriptionAlt) ?? "")));
-            return new XElement("orderdetails", (additionalOrderDetails ?? new Dictionary<string, string>()).Select(d => new XElement(d.Key, d.Value)),
-                tickets, items).ToString(SaveOptions.DisableFormatting);
-        }
-
         #endregion
 
         #region Loyalty member

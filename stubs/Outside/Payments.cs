@@ -176,6 +176,14 @@ namespace Calrevel.Payments.Web
             Get(token).IsPaid = true;
         }
 
+        /// <summary>
+        /// For tests only: the order content stored for the transaction of this token.
+        /// </summary>
+        public static string GetOrderContentXml(string token)
+        {
+            return Get(token).OrderContentXml;
+        }
+
         private static StoredTransaction Get(string token)
         {
             StoredTransaction transaction;

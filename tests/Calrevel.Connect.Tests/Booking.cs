@@ -18,7 +18,8 @@ namespace Calrevel.Connect.Tests
         {
             var cinemaId = "C" + Db.NewId();
             Db.Insert("tblCinema", new { Cinema_strID = cinemaId, Cinema_strName = "Riverside", Cinema_strVSSWebServiceURL = app.Settings.SalesServerUrl });
-            Db.Insert("tblWebPaymentConfig", new { Cinema_strID = cinemaId, WebPay_strCardType = "VPM", WebPay_strBankService = "CalrevelWebPay", WebPay_strActive = "Y", WebPay_strLinkPage = "http://127.0.0.1/pay" });
+            Db.Insert("tblWebPaymentConfig", new { Cinema_strID = cinemaId, WebPay_strCardType = "VPM", WebPay_strBankService = "CalrevelWebPay", WebPay_strActive = "Y", WebPay_strLinkPage = "http://127.0.0.1/pay",
+                WebPay_strControlSettings = "INCL_ORDERCONTENT|Y" });
             return app.CinemaService.GetById(cinemaId);
         }
 

@@ -2,6 +2,7 @@ namespace Calrevel.Connect.Tests
 {
     using System;
     using System.Linq;
+    using System.Xml.Linq;
     using Calrevel.Connect.Orders;
     using Calrevel.Connect.Refunds;
     using Calrevel.Connect.Services;
@@ -103,8 +104,17 @@ namespace Calrevel.Connect.Tests
         public void ExternalPaymentCompletesTheBookingOnlyOncePaid()
         {
             var order = NewOrderWithTickets(2);
+            Db.Insert("tblConcessonItems", new { Cinema_strID = Cinema().ID, Item_strID = "CORN", Item_strDescription = "Popcorn", Item_intPrice = 600, PTabs_intID = 1 });
+            var saved = _fixture.App.OrderService.GetEntireInProgressOrder();
+            saved.Sessions.Single().Concessions.Add(_fixture.App.OrderConcessionService.Map(_fixture.App.ConcessionItemService.GetAllConcessionsForCinema(Cinema()).Single(), 3));
+            Assert.True(_fixture.App.OrderConcessionService.SaveConcessionsAddedToOrder(saved, saved.Sessions.Single().Id));
             var token = Booking.StartExternalPayment(_fixture.App);
 
+            // The order content stored for the payment page is the order-details serializer's list: a line per ticket type and per item.
+            var lines = XElement.Parse(WebVPMServiceClient.GetOrderContentXml(token)).Elements("Line")
+                .Select(l => l.Elements("Property").ToDictionary(p => (string)p.Attribute("Name"), p => p.Value));
+            Assert.Equal(new[] { "ADT 2 12.5", "CORN 3 6" }, lines.Select(l => l.ContainsKey("TicketType")
+                ? l["TicketType"] + " " + l["NumberOfTickets"] + " " + l["TicketValue"] : l["Item_strItemId"] + " " + l["TransI_decNoOfItems"] + " " + l["TransI_curValueEach"]));
             Assert.False(FinishPayment(token).PaymentSucceeded);
             Assert.NotNull(_fixture.App.OrderService.GetInProgressOrder(new OrderPropertiesToLoad()));
 

@@ -1,11 +1,21 @@
 -- Rows the example reads: one cinema whose sales server is the stand-in the start registers, one film
 -- with two sessions from tomorrow, its ticket prices, and the system settings every start reads.
-INSERT INTO tblConfigure (Configure_strName, Configure_strValue) VALUES
+-- Loaded again, or after the tests, it replaces its rows and adds no second copy of a row the program reads singly.
+WITH setting (Configure_strName, Configure_strValue) AS (VALUES
     ('DisplaySessionsByBusinessDate', 'N'), ('DefaultDisplaySessionCutOffMins', '0'), ('LoyaltyViaSalesServer', 'N'),
     ('GroupSessionsByAttributes', 'N'), ('DefaultShowtimeGrouping', 'CalendarDay'), ('LoyaltyConnectionTimeout', '30'),
     ('LoyaltyDefaultCinema', '1'), ('MaxTicketsPerOrder', '10'), ('EnableThirdPartyMemberTicketsWithoutLoyaltyLogin', 'N'),
-    ('CheckForPriceSchemes', 'N');
+    ('CheckForPriceSchemes', 'N')),
+    replaced AS (DELETE FROM tblConfigure WHERE Configure_strName IN (SELECT Configure_strName FROM setting))
+INSERT INTO tblConfigure (Configure_strName, Configure_strValue) SELECT * FROM setting;
+DELETE FROM tblLoyaltyModuleConfig WHERE LMC_strApplicationId = '-';
 INSERT INTO tblLoyaltyModuleConfig (LMC_strApplicationId) VALUES ('-');
+DELETE FROM tblCinema WHERE Cinema_strID = '1';
+DELETE FROM tblFilm WHERE Film_strCode = 'F1';
+DELETE FROM tblMovies WHERE Cinema_strID = '1';
+DELETE FROM tblSessions WHERE Cinema_strID = '1';
+DELETE FROM vwPrices WHERE Cinema_strID = '1';
+DELETE FROM tblSessionAreaCategories WHERE Cinema_strID = '1';
 INSERT INTO tblCinema (Cinema_strID, Cinema_strName, Cinema_strVSSWebServiceURL) VALUES
     ('1', 'Harbour Lights', 'http://127.0.0.1:8701/salesserver');
 INSERT INTO tblFilm (Film_strCode, Film_strTitle, Film_strHOFilmCode, Film_intDuration, Film_dtmOpeningDate) VALUES

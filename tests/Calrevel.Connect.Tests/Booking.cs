@@ -1,6 +1,7 @@
 namespace Calrevel.Connect.Tests
 {
     using System;
+    using System.IO;
     using System.Linq;
     using Calrevel.Connect.Services;
     using Calrevel.Connect.Startup;
@@ -23,12 +24,12 @@ namespace Calrevel.Connect.Tests
         }
 
         /// <summary>
-        /// A session tomorrow at the cinema, with an adult ticket at 12.50.
+        /// A session of the film (M1 unless given) tomorrow at the cinema, with an adult ticket at 12.50.
         /// </summary>
-        public static Session NewSession(string cinemaId)
+        public static Session NewSession(string cinemaId, string filmId = "M1")
         {
             var sessionId = Db.NewId().ToString();
-            Db.Insert("tblSessions", new { Cinema_strID = cinemaId, Session_strID = sessionId, Movie_strID = "M1", Price_strGroup_Code = "PG" + sessionId, Session_dtmDate_Time = DateTime.Today.AddDays(1) });
+            Db.Insert("tblSessions", new { Cinema_strID = cinemaId, Session_strID = sessionId, Movie_strID = filmId, Price_strGroup_Code = "PG" + sessionId, Session_dtmDate_Time = DateTime.Today.AddDays(1) });
             Db.Insert("vwPrices", new { Cinema_strID = cinemaId, Price_strGroup_Code = "PG" + sessionId, Price_strTicket_Type_Code = "ADT", Price_strTicket_Type_Description = "Adult", Price_intTicket_Price = 1250 });
             return new Session { CinemaId = cinemaId, SessionId = sessionId };
         }
@@ -67,6 +68,45 @@ namespace Calrevel.Connect.Tests
             string outcome = null;
             var webClientOrder = new WebClient.Order(userSessionId, app.Settings.AppId, ref outcome);
             return app.PaymentFinishService.CompleteTransactionFromExternalPayment(userSessionId, token, false, app.OrderService.GetEntireOrder(), webClientOrder, cinema);
+        }
+
+        /// <summary>
+        /// Writes the system settings that the print-at-home document and the e-mails read.
+        /// </summary>
+        public static void SetMailSettings()
+        {
+            var settings = new[] { "TicketFeeDisplayMode", "", "BaseCulture", "en-GB", "OverrideBaseCultureCurrencySymbol", "", "TimeDisplayFormat", "HH:mm",
+                "LongDateDisplayFormat", "d MMMM yyyy", "RowSeatSeparator", "-", "CinemaSpecificFromEmailAddress", "NO", "SendPassesWithEmail", "NO", "ConfirmationEmailCopyAddress", "",
+                "SMTPServer", "localhost", "SMTPSenderConnect", "connect@example.test", "SMTPSenderDisplayNameConnect", "Connect" };
+            for (var i = 0; i < settings.Length; i += 2)
+            {
+                ConnectFixture.SetSystemSetting(settings[i], settings[i + 1]);
+            }
+        }
+
+        /// <summary>
+        /// The lines of the one mail that sending leaves in the pickup folder, its headers then its
+        /// body, sent with the mail settings and booking confirmations on.
+        /// </summary>
+        public static string[] MailLines(ConnectApplication app, Action send)
+        {
+            SetMailSettings();
+            var pickup = ConnectSettings.FullPath(app.Settings.MailPickupFolder);
+            var before = Directory.GetFiles(pickup);
+            ConnectFixture.SetSystemSetting("SendBookingConfirmationEmails", "YES");
+            try
+            {
+                send();
+            }
+            finally
+            {
+                ConnectFixture.SetSystemSetting("SendBookingConfirmationEmails", "N");
+            }
+
+            var mail = File.ReadAllText(Directory.GetFiles(pickup).Except(before).Single());
+            var headersEnd = mail.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+            var body = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(mail.Substring(headersEnd)));
+            return (mail.Substring(0, headersEnd) + "\n" + body).Replace("\r\n", "\n").Split('\n');
         }
     }
 }

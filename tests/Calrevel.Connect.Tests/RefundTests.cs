@@ -1,11 +1,9 @@
 namespace Calrevel.Connect.Tests
 {
     using System;
-    using System.IO;
     using System.Linq;
     using Calrevel.Connect.Orders;
     using Calrevel.Connect.Refunds;
-    using Calrevel.Connect.Startup;
     using Calrevel.Payments.Web;
     using ceTe.DynamicPDF.PageElements;
     using Xunit;
@@ -57,14 +55,7 @@ namespace Calrevel.Connect.Tests
         [Fact]
         public void CompletedBookingPrintsAtHomeAsAPdfAndIsConfirmedByEmail()
         {
-            var settings = new[] { "TicketFeeDisplayMode", "", "BaseCulture", "en-GB", "OverrideBaseCultureCurrencySymbol", "", "TimeDisplayFormat", "HH:mm",
-                "LongDateDisplayFormat", "d MMMM yyyy", "RowSeatSeparator", "-", "CinemaSpecificFromEmailAddress", "NO", "SendPassesWithEmail", "NO", "ConfirmationEmailCopyAddress", "",
-                "SMTPServer", "localhost", "SMTPSenderConnect", "connect@example.test", "SMTPSenderDisplayNameConnect", "Connect" };
-            for (var i = 0; i < settings.Length; i += 2)
-            {
-                ConnectFixture.SetSystemSetting(settings[i], settings[i + 1]);
-            }
-
+            Booking.SetMailSettings();
             var bookingNumber = CompletedBooking();
             var order = _fixture.App.OrderService.GetEntireOrder();
             var document = _fixture.App.OrderEmailService.GetPrintAtHomeDocument(order, true);
@@ -73,23 +64,10 @@ namespace Calrevel.Connect.Tests
             Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(document.Draw(), 0, 4));
 
             Db.Insert("tblSessionAreaCategories", new { Cinema_strID = _cinemaId, Session_strID = order.Sessions.Single().Id.ToString(), AreaCat_strCode = "A", AreaCat_strSeatAllocationOn = "N" });
-            var pickup = ConnectSettings.FullPath(_fixture.App.Settings.MailPickupFolder);
-            var before = Directory.GetFiles(pickup);
-            ConnectFixture.SetSystemSetting("SendBookingConfirmationEmails", "YES");
-            try
-            {
-                Assert.True(_fixture.App.OrderEmailService.SendConfirmationEmail(order));
-            }
-            finally
-            {
-                ConnectFixture.SetSystemSetting("SendBookingConfirmationEmails", "N");
-            }
-
-            var mail = File.ReadAllText(Directory.GetFiles(pickup).Except(before).Single());
-            Assert.Contains("To: ann@example.com", mail);
-            var body = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(mail.Substring(mail.IndexOf("\r\n\r\n", StringComparison.Ordinal))));
-            Assert.Contains("Booking " + bookingNumber, body);
-            Assert.Contains("2 x Adult", body);
+            var lines = Booking.MailLines(_fixture.App, () => Assert.True(_fixture.App.OrderEmailService.SendConfirmationEmail(order)));
+            Assert.Contains("To: ann@example.com", lines);
+            Assert.Contains(lines, l => l.StartsWith("Booking " + bookingNumber));
+            Assert.Contains(lines, l => l.StartsWith("Tickets: 2 x Adult"));
         }
 
         [Fact]

@@ -80,8 +80,6 @@ namespace Calrevel.Connect.Services
 			_printAtHomeSettings = printAtHomeSettings;
 		}
 
-		private bool _confirmationEmailSucceeded;
-
         /// <summary>
         /// Picks the confirmation email by purchase type. A purchase type not handled in the switch
         /// returns false without sending anything.
@@ -176,11 +174,11 @@ namespace Calrevel.Connect.Services
 		}
 
 		/// <summary>
-		/// Sends the booking email and records the result in a field shared by the whole instance.
-		/// Concurrent calls on one instance overwrite each other's result.
+		/// Sends the booking email and returns whether it was sent.
 		/// </summary>
 		private bool SendBookingConfirmationEmail(Order order, bool reprint = false)
 		{
+			bool confirmationEmailSucceeded;
 			using (var emailAttachmentBuilder = new ConfirmationEmail(order, _cinemaService, _configurationService, _passManagementService, _passGenerationService, _formattingService, 
                         _logger, _attributeService, _sessionRepository, _clientApplicationIdentifiers, _cinemaDisplaySettings, _orderTranslationsLoader, _cinemaTranslationsLoader, _attributeTranslationsLoader,
                         _orderTicketService, _userLanguageService, _orderPrintStreamRepository, _cinemaOperatorRepository, _printAtHomeSettings, _databaseConnectionIdentifiers.AppId))
@@ -188,15 +186,15 @@ namespace Calrevel.Connect.Services
 			    // The per-ticket print format is passed to the builder's reprint-per-ticket
 			    // option.
 			    var reprintPerTicket = (_printAtHomeSettings.BookingPrintFormat == PrintFormat.PerTicket);
-			    _confirmationEmailSucceeded = emailAttachmentBuilder.SendConfirmationEmail(reprint: reprint, isTicketStream: reprintPerTicket, ticketFeeDisplayMode: _configurationService.TicketFeeDisplayMode);
+			    confirmationEmailSucceeded = emailAttachmentBuilder.SendConfirmationEmail(reprint: reprint, isTicketStream: reprintPerTicket, ticketFeeDisplayMode: _configurationService.TicketFeeDisplayMode);
 		    }
 
-		    if (!_confirmationEmailSucceeded)
+		    if (!confirmationEmailSucceeded)
 			{
 				_logger.LogMessage(string.Format("Warning: Booking confirmation email failed to send for order with user session id: {0}", order.UserSessionId));
 			}
 
-			return _confirmationEmailSucceeded;
+			return confirmationEmailSucceeded;
 		}
 
 		private void SendOnlineShopConfirmationEmail(Order order)
@@ -230,16 +228,15 @@ namespace Calrevel.Connect.Services
 				}
 
 				//Send confirmation email
-				_confirmationEmailSucceeded = _giftStoreEmailService.SendGiftStoreEmail(order, deliveryMethod, cinema);
+				var confirmationEmailSucceeded = _giftStoreEmailService.SendGiftStoreEmail(order, deliveryMethod, cinema);
 
 				// update the histories database table with the information from this order. flag if it has been emailed to the customer's address or not
-				_orderRepository.UpdateOrderHistoryEmailSent(order, _confirmationEmailSucceeded);
+				_orderRepository.UpdateOrderHistoryEmailSent(order, confirmationEmailSucceeded);
 			}
 			catch (Exception ex)
 			{
 				// Any exception, including one from the history update after a successful send,
-				// marks the email as failed.
-				_confirmationEmailSucceeded = false;
+				// is logged as a failed email.
 				_logger.LogMessage("Failed to send gift store confirmation email.");
 				_logger.LogException(ex);
 			}

@@ -171,7 +171,7 @@ namespace Calrevel.Connect.Startup
             VSSProxyFactory = new VSSProxyFactory(ClientApplicationIdentifiers, SalesServerCommunicationSettings);
             VSSClientFactory = new VSSClientFactory(VSSProxyFactory);
             MemberTransactionResponseParser = new MemberTransactionResponseParser();
-            CardWalletClient = new CardWalletClient();
+            CardWalletClient = WebClient.Order.CardWalletClient = new CardWalletClient();
             PassManagementService = new Calrevel.PassManagement.Service(
                 StringUtilities.GetStringListFromPipeDelimitedString(settings.PassTypes),
                 StringUtilities.GetStringListFromPipeDelimitedString(settings.AlwaysEmailedPassTypes));
@@ -534,9 +534,6 @@ namespace Calrevel.Connect.Startup
             OrderConfirmService = new OrderConfirmService(WebPaymentConfigRepository, ConfigurationService, ClientApplicationConfigurationService,
                 OrderRepository, Logger, BaseDataRepository, LoyaltyMemberSessionRepository, LoyaltyMemberService, CinemaPaymentSettings,
                 PrintAtHomeSettings, LanguageRepository, ConcessionSaleSettings, CinemaRepository);
-            PaymentFinishService = new PaymentFinishService(CinemaService, ClientApplicationConfigurationService, ConfigurationService, OrderRepository,
-                OrderWebPaymentDataRepository, WebPaymentConfigRepository, FormattingService, OrderEmailService, Logger, PrintAtHomeSettings,
-                ClientApplicationIdentifiers, CinemaPaymentSettings);
         }
 
         /// <summary>
@@ -855,6 +852,19 @@ namespace Calrevel.Connect.Startup
         public IOrderEmailService OrderEmailService { get; private set; }
         public IOrderPaymentService OrderPaymentService { get; private set; }
         public IOrderConfirmService OrderConfirmService { get; private set; }
-        public PaymentFinishService PaymentFinishService { get; private set; }
+
+        /// <summary>
+        /// A new instance each time it is read, as the web API made one per request: it keeps the
+        /// state of the one order it finishes in fields.
+        /// </summary>
+        public PaymentFinishService PaymentFinishService
+        {
+            get
+            {
+                return new PaymentFinishService(CinemaService, ClientApplicationConfigurationService, ConfigurationService, OrderRepository,
+                    OrderWebPaymentDataRepository, WebPaymentConfigRepository, FormattingService, OrderEmailService, Logger, PrintAtHomeSettings,
+                    ClientApplicationIdentifiers, CinemaPaymentSettings);
+            }
+        }
     }
 }

@@ -210,17 +210,16 @@ namespace Calrevel.Connect.WebClient
         }
 
         /// <summary>
-        /// Card balance and other card queries need the cinema's payment module, which this library
-        /// cannot reach: the request fails (-1) with the reason in PAYMENT_ERROR_DESCRIPTION.
+        /// Card balance and other card queries go to the payment module of the order's cinema
+        /// through its sales server: 0, or the server's return code with the reason in
+        /// PAYMENT_ERROR_CODE and PAYMENT_ERROR_DESCRIPTION.
         /// </summary>
         public int CalrevelPaymentRequest(string requestType, long amountInCents, string workstationName, string cardNumber, ref string paymentStatus,
             string cardExpiryMonth, string cardExpiryYear, string cardIssueNumber, string cardValidFromMonth, string cardValidFromYear, bool returnParams,
             ref Hashtable otherParams, string requestedParams, ref string printStream)
         {
             otherParams = otherParams ?? new Hashtable();
-            otherParams["PAYMENT_ERROR_CODE"] = "NO_PAYMENT_MODULE";
-            otherParams["PAYMENT_ERROR_DESCRIPTION"] = "No payment module is reachable for " + requestType + ".";
-            return (int)flagResponse.CONTACTSTOREFAIL;
+            return Server().PaymentRequest(requestType, cardNumber, otherParams);
         }
 
         /// <summary>
@@ -261,8 +260,12 @@ namespace Calrevel.Connect.WebClient
         }
 
         /// <summary>
-        /// This library keeps no card wallet: a signed-in member's saved cards are held by the card
-        /// wallet service, so the order itself lists none.
+        /// The card wallet client that holds the members' saved cards; the start sets it.
+        /// </summary>
+        public static CardWalletClient CardWalletClient { get; set; }
+
+        /// <summary>
+        /// The saved cards of the signed-in member, from the card wallet client.
         /// </summary>
         public IEnumerable<WalletCard> GetCardWallet()
         {
@@ -271,7 +274,7 @@ namespace Calrevel.Connect.WebClient
                 throw new SecureLoyaltyLoginRequiredException("To use a card wallet, a loyalty member must be signed in.");
             }
 
-            return Enumerable.Empty<WalletCard>();
+            return CardWalletClient.GetCards(LoyaltyMemberData.MemberID, UidStorageType.Token);
         }
 
         /// <summary>

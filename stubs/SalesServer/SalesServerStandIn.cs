@@ -14,8 +14,9 @@
 //
 // Return codes of the methods that return int, and ReturnCode of responses: 0 done,
 // 1 bad arguments, 2 client not registered, 3 no such booking, 4 no such open transaction or tab,
-// 5 no loyalty server connected, 6 seat not available.
+// 5 no loyalty server connected, 6 seat not available, 7 no such gift card.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -53,6 +54,7 @@ namespace visVSSSoap
         private readonly List<DynamicTicketPrice> _dynamicTicketStock = new List<DynamicTicketPrice>();
         private readonly Dictionary<string, Voucher> _vouchers = new Dictionary<string, Voucher>();
         private readonly Dictionary<string, long?> _memberCards = new Dictionary<string, long?>();
+        private readonly Dictionary<string, GiftCard> _giftCards = new Dictionary<string, GiftCard>();
         private int _lastTempTransactionId, _lastTransactionNumber, _lastBookingNumber, _lastTabCode;
 
         public SalesServerStandIn(string seatPlan = DefaultSeatPlan, string areaSummary = DefaultAreaSummary)
@@ -120,6 +122,17 @@ namespace visVSSSoap
             lock (_lock)
             {
                 _memberCards[providerName + "|" + cardNumber] = approvedPriceInCents;
+            }
+        }
+
+        /// <summary>
+        /// A gift card the cinema's payment module knows, with its balance and expiry.
+        /// </summary>
+        public void AddGiftCard(string cardNumber, long balanceInCents, DateTime expiry)
+        {
+            lock (_lock)
+            {
+                _giftCards[cardNumber] = new GiftCard { BalanceInCents = balanceInCents, Expiry = expiry };
             }
         }
 
@@ -547,6 +560,28 @@ namespace visVSSSoap
             }
         }
 
+        /// <summary>
+        /// A card query of the cinema's payment module: a gift card's CARD_BALANCE (cents) and
+        /// CARD_EXPIRY (yyyyMMdd) go to otherParams; an unknown card gives PAYMENT_ERROR_CODE and
+        /// PAYMENT_ERROR_DESCRIPTION.
+        /// </summary>
+        internal int PaymentRequest(string requestType, string cardNumber, Hashtable otherParams)
+        {
+            lock (_lock)
+            {
+                GiftCard card;
+                if (cardNumber == null || !_giftCards.TryGetValue(cardNumber, out card))
+                {
+                    otherParams["PAYMENT_ERROR_CODE"] = "UNKNOWN_CARD";
+                    otherParams["PAYMENT_ERROR_DESCRIPTION"] = "No gift card " + cardNumber + " for " + requestType + ".";
+                    return 7;
+                }
+                otherParams["CARD_BALANCE"] = card.BalanceInCents;
+                otherParams["CARD_EXPIRY"] = card.Expiry.ToString("yyyyMMdd");
+                return 0;
+            }
+        }
+
         internal ExecuteLoyaltyRequestResponse ExecuteLoyaltyRequest(string requestType, string delimParams, object dataItems)
         {
             var loyaltyServer = LoyaltyServer;
@@ -629,6 +664,12 @@ namespace visVSSSoap
             public string TicketTypeCode;
             public int Quantity;
             public string VoucherBarcode;
+        }
+
+        private class GiftCard
+        {
+            public long BalanceInCents;
+            public DateTime Expiry;
         }
 
         private class Voucher

@@ -1,6 +1,7 @@
 // Stand-in for the maker's sales-server client (visVSSProxy: IVSSClient, VSSClient, VSSProxy,
 // Utilities; visVSSSoap: VSSSOAPProvider). Instead of SOAP, the provider hands every call to the
 // in-memory SalesServerStandIn registered for the cinema's sales-server URL.
+using System.Collections;
 using System.Collections.Generic;
 using visVSSDataContract;
 using visVSSProxy.Bookings;
@@ -93,6 +94,15 @@ namespace visVSSProxy
         public int RefundBooking(int transactionNumber, bool refundConcessions)
         {
             return Server.RefundBooking(transactionNumber, refundConcessions);
+        }
+
+        /// <summary>
+        /// A card query of the cinema's payment module; the values asked for, or the error, come
+        /// back in otherParams.
+        /// </summary>
+        public int PaymentRequest(string requestType, string cardNumber, Hashtable otherParams)
+        {
+            return Server.PaymentRequest(requestType, cardNumber, otherParams);
         }
 
         /// <summary>

@@ -2,8 +2,11 @@ namespace Calrevel.Connect.Tests
 {
     using System;
     using System.Linq;
+    using Calrevel.Connect.Loyalty.Services.Requests.PointsTransaction;
     using Calrevel.Connect.Services;
+    using Calrevel.Connect.Services.Requests.LoyaltyMember;
     using Calrevel.Connect.Startup;
+    using Calrevel.Loyalty.Interpreter;
     using Xunit;
 
     /// <summary>
@@ -44,6 +47,20 @@ namespace Calrevel.Connect.Tests
             var response = app.OrderTicketService.AddTicketsToOrder(order, null, NewSession(cinema.ID), tickets);
             Assert.Equal("FFFF", string.Concat(new[] { response.CouldNotCreateOrLoadOrder, response.CouldNotAddSessionToOrder, response.CouldNotAddTicketsToOrder, response.CouldNotProcessOrderValue }.Select(b => b ? "T" : "F")));
             return order;
+        }
+
+        /// <summary>
+        /// A new loyalty member holding the points, signed in to the user session as the host keeps
+        /// the member the loyalty server returns.
+        /// </summary>
+        public static LoyaltyMember SignInNewMember(ConnectApplication app, decimal points)
+        {
+            var member = app.LoyaltyMemberCreationService.CreateMemberInLoyaltySystem(new LoyaltyMember { Email = "member" + Db.NewId() + "@example.test", FirstName = "Ann" }).LoyaltyMember;
+            app.LoyaltyPointsTransactionService.ProcessPointsTransaction(new PointsTransactionRequest { LoyaltyMember = member, BalanceType = member.BalanceList.First(), Points = points, Reason = "Welcome" });
+            var userSessionId = app.UserSessionService.GetUserSessionId();
+            app.LoyaltyMemberUserSessionCacheService.UpdateLoyaltyMemberSessionCache(new UpdateLoyaltyMemberSessionCacheRequest { UserSessionId = userSessionId, LoyaltyMemberMsgXml = LoyaltyResponse.ToXml(member) });
+            app.LoyaltyMemberUserSessionCacheService.RefreshLoyaltyMemberInSessionCache(userSessionId);
+            return member;
         }
 
         /// <summary>

@@ -2,10 +2,12 @@ namespace Calrevel.Connect.Tests
 {
     using System;
     using System.Linq;
+    using Calrevel.Connect.Loyalty;
     using Calrevel.Connect.Orders;
     using Calrevel.Connect.Refunds;
     using Calrevel.Connect.Services;
     using Calrevel.Connect.Services.Requests.SessionSeatLayout;
+    using Calrevel.Loyalty.Interpreter;
     using Calrevel.Payments.Web;
     using visSeatingData;
     using Xunit;
@@ -117,6 +119,46 @@ namespace Calrevel.Connect.Tests
                 new QueryOrderBookingStatusRequest { UserSessionId = order.UserSessionId, ClientId = _fixture.App.Settings.ClientId });
             Assert.Equal(QueryOrderBookingStatusResult.BookingCreatedAtCinema, status.Result);
             Assert.Equal(paid.CalrevelBookingNumber, status.Order.BookingNumber);
+        }
+
+        [Fact]
+        public void EachMembersPaymentResultHoldsOnlyThatMembersBalance()
+        {
+            ConnectFixture.SetSystemSetting("LoyaltyTimeoutInSeconds", "30");
+            ConnectFixture.SetSystemSetting("LoyaltyIntegration", "YES");
+            try
+            {
+                foreach (var points in new[] { 10m, 20m })
+                {
+                    NewOrderWithTickets(1);
+                    Booking.SignInNewMember(_fixture.App, points);
+                    var token = Booking.StartExternalPayment(_fixture.App);
+                    WebVPMServiceClient.MarkTransactionPaid(token);
+                    Assert.Equal(points, FinishPayment(token).LoyaltyPointsBalanceUpdates.Single().PreviousPointsAmount);
+                }
+            }
+            finally
+            {
+                ConnectFixture.SetSystemSetting("LoyaltyIntegration", "N");
+            }
+        }
+
+        [Fact]
+        public void CardWalletListsTheSignedInMembersSavedCardsAndRefusesAGuest()
+        {
+            var order = NewOrderWithTickets(1);
+            string outcome = null;
+            Assert.Throws<SecureLoyaltyLoginRequiredException>(() => new WebClient.Order(order.UserSessionId, _fixture.App.Settings.AppId, ref outcome).GetCardWallet());
+
+            var member = Booking.SignInNewMember(_fixture.App, 0);
+            foreach (var token in new[] { "A", "B" })
+            {
+                _fixture.App.CardWalletClient.AddCard(member.MemberID, new WebClient.WalletCard { AccessToken = token + member.MemberID }, "P" + token);
+            }
+
+            ConnectFixture.SetSystemSetting("IT_AllowCardWalletPayments", "YES");
+            var saved = _fixture.App.OrderService.GetEntireInProgressOrder(new LoyaltyMemberContext(order.UserSessionId, member.MemberID));
+            Assert.Equal(new[] { "A", "B" }.Select(t => t + member.MemberID), _fixture.App.CardWalletService.GetCardWalletsForOrder(saved).Select(c => c.AccessToken));
         }
 
         [Fact]

@@ -3,6 +3,8 @@ namespace Calrevel.Connect.Tests
     using System;
     using System.Linq;
     using Calrevel.Connect.Deals;
+    using Calrevel.Connect.Services;
+    using visVSSSoap;
     using Xunit;
 
     [Collection("Connect")]
@@ -113,6 +115,24 @@ namespace Calrevel.Connect.Tests
             Assert.Equal(new[] { "Snacks", "Drinks" }, tabs.Select(t => t.Name));
             Assert.Equal("CORN", tabs[0].ConcessionItems.Single().Id);
             Assert.Throws<ArgumentNullException>(() => app.ConcessionItemService.GetAllConcessionsForCinema(null));        }
+
+        [Fact]
+        public void GiftCardsGiveTheirOwnBalanceAndExpiryAndAnUnknownCardFails()
+        {
+            // The query goes to the first cinema's sales server: the cinemas other tests left
+            // without one get the fixture's.
+            var app = _fixture.App;
+            Booking.NewCinema(app);
+            Db.Execute("UPDATE tblCinema SET Cinema_strVSSWebServiceURL = @p0 WHERE COALESCE(Cinema_strVSSWebServiceURL, '') = ''", app.Settings.SalesServerUrl);
+            var salesServer = SalesServerStandIn.ForAddress(app.CinemaRepository.GetAll().First().SalesServerWebServiceUrl);
+            var id = Db.NewId();
+            salesServer.AddGiftCard("G1" + id, 2500, new DateTime(2030, 6, 30));
+            salesServer.AddGiftCard("G2" + id, 75, new DateTime(2031, 1, 31));
+
+            Func<string, GiftCardBalanceResponse> balance = card => app.GiftCardService.GetGiftCardBalance(new GiftCardDetails { CardNumber = card + id });
+            Assert.Equal(new[] { "2500 2030-06-30", "75 2031-01-31" }, new[] { "G1", "G2" }.Select(balance).Select(b => b.BalanceInCents + " " + b.CardExpiry.Value.ToString("yyyy-MM-dd")));
+            Assert.False(balance("G3").Succeeded);
+        }
 
         [Fact]
         public void ConcessionPrintStreamIsRenderedAsAPdfAndAnEmptyOneIsNot()

@@ -165,6 +165,12 @@ namespace Calrevel.Connect.WebClient
                 return PersistOrder(ref outcome) ? 0 : (int)flagResponse.SERVERERROR;
             }
 
+            if (!ActivatePendingMember(request))
+            {
+                outcome = "The order was booked but the member waiting for activation could not be activated at the loyalty server.";
+                return (int)flagResponse.POSTPAYMENTERROR;
+            }
+
             if ((request.GetPrintData && !SavePrintStream(request.PrintTickets)) || !MoveToHistory())
             {
                 outcome = "The order was booked but could not be recorded. Consult the DCEngine error log for details.";
@@ -413,6 +419,38 @@ namespace Calrevel.Connect.WebClient
 
             LoyaltyMemberData = member;
             return 0;
+        }
+
+        /// <summary>
+        /// Activates the member that a membership purchase left waiting for the order to complete
+        /// (tblOrderExData), and keeps the member that comes back as the session's member, no longer
+        /// waiting. True when none waits.
+        /// </summary>
+        private bool ActivatePendingMember(ActionCalrevelPaymentRequest request)
+        {
+            var pending = DataServices.Rows(_data, "SELECT OrderEx_strMbrToBeActivated FROM tblOrderExData WHERE Order_strUserId = {0}", UserId)
+                .Select(r => Get<string>(r, "OrderEx_strMbrToBeActivated")).FirstOrDefault();
+            if (string.IsNullOrEmpty(pending))
+            {
+                return true;
+            }
+
+            int resultCode = 0;
+            string description = null;
+            var message = new MsgBuilder();
+            message.BuildActivateMember(MsgReader.LoadMemberData(pending, ref resultCode, ref description), false, "");
+            LoyaltyMember member;
+            try
+            {
+                member = MsgReader.LoadMemberData(SendLoyaltyRequest(message, request.LoyaltyViaSalesServer, request.LoyaltyLocalSettings), ref resultCode, ref description);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+            LoyaltyMemberData = member;
+            return member != null && PersistOrderExData(LoyaltyMemberDataSerializeXML(member), true, null, "", "");
         }
 
         /// <summary>

@@ -182,8 +182,9 @@ namespace Calrevel.Loyalty.StandIn
         }
 
         /// <summary>
-        /// Creates the member when it has no MemberID, else updates it. The server keeps its own
-        /// card number, expiry, balances and gift card; a blank password keeps the old one.
+        /// Creates the member when it has no MemberID, in the club of the program whose activation
+        /// item the member bought (MemberItemId), else updates it. The server keeps its own card
+        /// number, expiry, balances and gift card; a blank password keeps the old one.
         /// </summary>
         private LoyaltyResponse ActivateMember(LoyaltyMember member, bool useEmailAsUsername, string userName, bool updatePreferences)
         {
@@ -207,6 +208,7 @@ namespace Calrevel.Loyalty.StandIn
                 member.CardNumber = string.IsNullOrEmpty(member.CardNumber) ? "6000" + member.MemberID : member.CardNumber;
                 member.ExpiryDate = member.ExpiryDate == default(DateTime) ? DateTime.Today.AddYears(1) : member.ExpiryDate;
                 member.BalanceList = BalanceTypes.Select(b => new BalanceType { BalanceTypeID = b.BalanceTypeID, Name = b.Name, IsDefault = b.IsDefault }).ToList();
+                member.ClubID = ReferenceData.Programs.Where(p => p.ActivateItemId == member.MemberItemId).Select(p => p.ClubId).FirstOrDefault() ?? member.ClubID;
             }
             else
             {

@@ -12,6 +12,8 @@ namespace Calrevel.Connect.Tests
     using Calrevel.Connect.Startup;
     using Calrevel.Loyalty.Interpreter;
     using Calrevel.Loyalty.Interpreter.RequestParameters;
+    using Calrevel.Payments.Web;
+    using Npgsql;
     using Xunit;
 
     [Collection("Connect")]
@@ -21,7 +23,8 @@ namespace Calrevel.Connect.Tests
         {
             "LoyaltyMinPasswordLength", "6", "LoyaltyMaxPasswordLength", "20", "LoyaltyMinAge", "16", "LoyaltySignInUsingEmail", "Yes",
             "LoyaltyPasswordResetCodeExpiryInHours", "24", "SMTPServer", "localhost", "SMTPSenderConnect", "connect@example.test",
-            "SMTPSenderDisplayNameConnect", "Connect"
+            "SMTPSenderDisplayNameConnect", "Connect", "LoyaltyHomePageUrl", "http://tickets.example/", "LoyaltyActivationPageUrl", "http://tickets.example/activate/{0}/{1}",
+            "SendLoyaltySignUpConfirmationEmails", "N", "BaseCulture", "en-GB", "OverrideBaseCultureCurrencySymbol", "", "LongDateDisplayFormat", "d MMMM yyyy"
         };
 
         private readonly ConnectApplication _app;
@@ -188,6 +191,48 @@ namespace Calrevel.Connect.Tests
             Assert.Empty(_app.LoyaltyTransactionHistoryService.GetTransactionHistory(new LoyaltyTransactionHistoryRequest { LoyaltyMember = member }).MemberTransactions);
         }
 
+        [Fact]
+        public void PaidMembershipMakesTheBuyerAMemberOfItsClubAndMailsThePurchaseConfirmation()
+        {
+            using (var app = ConnectFixture.Start(TimeSpan.FromSeconds(60)))
+            using (var connection = new NpgsqlConnection(Db.ConnectionString + ";Pooling=false"))
+            {
+                // Side-by-side runs take turns with the one gift store, as ConcessionOrderTests do.
+                connection.Open();
+                new NpgsqlCommand("SELECT pg_advisory_lock(7301)", connection).ExecuteScalar();
+                var cinema = Booking.NewCinema(app, true);
+                Db.Insert("tblConcessonItems", new { Cinema_strID = cinema.ID, Item_strID = "GOLD", Item_strDescription = "Gold membership", Item_intPrice = 4500, PTabs_intID = 1 });
+                try
+                {
+                    app.LoyaltyServer.ReferenceData.Clubs.Add(new LoyaltyReferenceData.ClubData { Id = "G", Name = "Gold club" });
+                    app.LoyaltyServer.ReferenceData.Programs.Add(new LoyaltyReferenceData.ProgramData { Id = "1", ClubId = "G", Name = "Gold", ActivateItemId = "GOLD" });
+                    var program = app.MembershipProgramService.GetAllMembershipPrograms().Single();
+                    app.MembershipProgramExtendedPropertyLoader.LoadExtendedProperties(program);
+                    app.UserSessionService.SetUserSessionId();
+                    var email = NewEmail();
+                    Assert.True(app.LoyaltyMemberSignUpService.SignUp(program, NewMember(email), "en").RequiresPaymentToComplete);
+
+                    var token = Booking.StartExternalPayment(app);
+                    WebVPMServiceClient.MarkTransactionPaid(token);
+                    var pickup = ConnectSettings.FullPath(app.Settings.MailPickupFolder);
+                    var before = Directory.GetFiles(pickup);
+                    Assert.True(Booking.FinishPayment(app, token, cinema).PaymentSucceeded);
+                    var member = SignIn(email, "secret1", app);
+                    Assert.Equal("G", member.ClubID);
+
+                    var mail = File.ReadAllText(Directory.GetFiles(pickup).Except(before).Single());
+                    var body = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(mail.Substring(mail.IndexOf("\r\n\r\n", StringComparison.Ordinal))));
+                    Assert.Contains("Subject: Your Gold club membership", mail);
+                    Assert.Contains("Card: " + member.CardNumber + ", valid until", body);
+                    Assert.Contains("total £45.00", body);
+                }
+                finally
+                {
+                    Db.Execute("UPDATE tblCinema SET Cinema_strIsGiftStore = 'N' WHERE Cinema_strID = @p0", cinema.ID);
+                }
+            }
+        }
+
         private static string NewEmail()
         {
             return "member" + Db.NewId() + "@example.test";
@@ -206,11 +251,11 @@ namespace Calrevel.Connect.Tests
         /// <summary>
         /// The member the loyalty server returns for a user name and password, as a sign-in asks for it; null when refused.
         /// </summary>
-        private LoyaltyMember SignIn(string userName, string password)
+        private LoyaltyMember SignIn(string userName, string password, ConnectApplication app = null)
         {
             var message = new MsgBuilder();
-            message.BuildReturnMember(ReturnMemberRequestParameters.FromUserNameFactory(userName, password, null, _app.ClientApplicationIdentifiers.ClientClass, ReturnMemberMode.Normal));
-            var response = _app.LoyaltyWebServiceClient.ExecuteLoyaltyRequest(new LoyaltyWebServiceClientRequest { LoyaltyRequestMessage = message });
+            message.BuildReturnMember(ReturnMemberRequestParameters.FromUserNameFactory(userName, password, null, (app ?? _app).ClientApplicationIdentifiers.ClientClass, ReturnMemberMode.Normal));
+            var response = (app ?? _app).LoyaltyWebServiceClient.ExecuteLoyaltyRequest(new LoyaltyWebServiceClientRequest { LoyaltyRequestMessage = message });
             var code = 0;
             var description = "";
             return response.LoyaltyResultCode == 0 ? MsgReader.LoadMemberData(response.LoyaltyResponseXml, ref code, ref description) : null;

@@ -11,6 +11,7 @@ using Calrevel.Connect.WebClient.Services.Requests;
 using Calrevel.Data;
 using Calrevel.Loyalty.Client;
 using Calrevel.Loyalty.Interpreter;
+using Calrevel.Loyalty.Interpreter.DataTypes;
 using Calrevel.Loyalty.Interpreter.RequestParameters;
 using visVSSProxy;
 
@@ -137,7 +138,8 @@ namespace Calrevel.Connect.WebClient
                 }
 
                 int transNumber;
-                var bookingNumber = Server().CompleteTransaction(TransIdTemp, out transNumber);
+                var member = LoyaltyMemberData;
+                var bookingNumber = Server().CompleteTransaction(TransIdTemp, out transNumber, member == null ? null : member.MemberID, member == null ? null : LoyaltySale());
                 if (bookingNumber == 0)
                 {
                     outcome = "The cinema could not complete the transaction.";
@@ -179,6 +181,28 @@ namespace Calrevel.Connect.WebClient
 
             outcome = "OK";
             return 0;
+        }
+
+        /// <summary>
+        /// The sale as the loyalty server records it for the member: the cinema's loyalty code and a
+        /// line for each ticket and item sold.
+        /// </summary>
+        private MemberTransaction LoyaltySale()
+        {
+            int loyaltyCinemaId;
+            var loyaltyCode = Convert.ToString(_data.GetValue("SELECT Cinema_strLoyaltyCode FROM tblCinema WHERE Cinema_strID = @p0", CinemaID));
+            return new MemberTransaction
+            {
+                LoyaltyCinemaId = int.TryParse(loyaltyCode, out loyaltyCinemaId) ? loyaltyCinemaId : (int?)null,
+                LineItems = Sessions.SelectMany(s => s.Tickets.Select(t => new MemberTransactionLineItem
+                {
+                    Item = new LoyaltyItem { Name = t.Description }, IsBoxOfficeItem = true, MovieCode = s.FilmCode, MovieName = s.FilmTitle,
+                    MovieNameAlt = s.AltFilmTitle, SessionDate = s.SessionTime, BoxOfficeValue = t.FinalPrice / 100m
+                })).Concat(Concessions.SelectMany(c => Enumerable.Range(0, c.Qty).Select(i => new MemberTransactionLineItem
+                {
+                    Item = new LoyaltyItem { Name = c.Item_strItemDescription }, IsConcessionItem = true, ConcessionsValue = c.LineValue / 100m / c.Qty
+                }))).ToList()
+            };
         }
 
         private static string PaymentStatus(Dictionary<string, object> payment)

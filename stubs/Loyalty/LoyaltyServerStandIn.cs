@@ -1,7 +1,8 @@
 // Stand-in for the loyalty server: keeps members (cards, passwords, points balances), their
 // transactions, manual rewards, ratings and messages in memory and answers the requests that
-// MsgBuilder and the message builders make, in LoyaltyResponse XML. LoyaltyRequest hands a request to
-// the stand-in started under the name its ClientSettings (src's LoyaltyLocalSettings) gives.
+// MsgBuilder and the message builders make, and the sales server's report of a member's sale
+// (TransSale), in LoyaltyResponse XML. LoyaltyRequest hands a request to the stand-in started
+// under the name its ClientSettings (src's LoyaltyLocalSettings) gives.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -125,6 +126,11 @@ namespace Calrevel.Loyalty.StandIn
                     var transactions = _transactions.Where(t => t.Key == memberId && t.Value.TransactionDate >= from && t.Value.TransactionDate <= to)
                         .Select(t => t.Value).OrderByDescending(t => t.TransactionDate);
                     return new LoyaltyResponse { Transactions = transactions.Take(p("MaxResults") == null ? int.MaxValue : int.Parse(p("MaxResults"))).ToList() };
+                case "TransSale":
+                    var sale = LoyaltyResponse.FromXml<MemberTransaction>(p("Transaction"));
+                    sale.TransactionId = ++_lastId;
+                    _transactions.Add(new KeyValuePair<string, MemberTransaction>(memberId, sale));
+                    return new LoyaltyResponse();
                 case "TransPts":
                     return TransferPoints(member, p("BalanceTypeId"), decimal.Parse(p("Points"), CultureInfo.InvariantCulture),
                         Date(p("TransactionDate")) ?? DateTime.Now, p("Reason") ?? p("TransactionType"));

@@ -21,6 +21,8 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml.Serialization;
+using Calrevel.Loyalty.Interpreter;
+using Calrevel.Loyalty.Interpreter.DataTypes;
 using Calrevel.SalesServer.Client;
 using Calrevel.SalesServer.Client.Seating;
 using visSeatingData;
@@ -216,9 +218,10 @@ namespace visVSSSoap
 
         /// <summary>
         /// Turns the open transaction into a booking; returns the booking number, or 0 when the
-        /// transaction is unknown, already complete or empty.
+        /// transaction is unknown, already complete or empty. The sale of a loyalty member (its
+        /// cinema and lines) is recorded at the loyalty server with the transaction number.
         /// </summary>
-        public int CompleteTransaction(string tempTransactionId, out int transactionNumber)
+        public int CompleteTransaction(string tempTransactionId, out int transactionNumber, string loyaltyMemberId = null, MemberTransaction loyaltySale = null)
         {
             lock (_lock)
             {
@@ -229,6 +232,12 @@ namespace visVSSSoap
                     return 0;
                 }
                 transaction.TransactionNumber = transactionNumber = ++_lastTransactionNumber;
+                if (loyaltyMemberId != null && LoyaltyServer != null)
+                {
+                    loyaltySale.CalrevelTransactionId = transactionNumber;
+                    loyaltySale.TransactionDate = DateTime.Now;
+                    LoyaltyServer("TransSale", "|MemberId|" + loyaltyMemberId + "|Transaction|" + LoyaltyResponse.ToXml(loyaltySale).Replace("|", "^~^") + "|", null);
+                }
                 return transaction.BookingNumber = ++_lastBookingNumber;
             }
         }

@@ -2,6 +2,7 @@
 // Utilities; visVSSSoap: VSSSOAPProvider). Instead of SOAP, the provider hands every call to the
 // in-memory SalesServerStandIn registered for the cinema's sales-server URL.
 using System.Collections.Generic;
+using Calrevel.Loyalty.Interpreter.DataTypes;
 using visVSSDataContract;
 using visVSSProxy.Bookings;
 using visVSSProxy.DataTypes;
@@ -80,9 +81,9 @@ namespace visVSSProxy
             return Server.AddConcessions(tempTransactionId, quantity);
         }
 
-        public int CompleteTransaction(string tempTransactionId, out int transactionNumber)
+        public int CompleteTransaction(string tempTransactionId, out int transactionNumber, string loyaltyMemberId = null, MemberTransaction loyaltySale = null)
         {
-            return Server.CompleteTransaction(tempTransactionId, out transactionNumber);
+            return Server.CompleteTransaction(tempTransactionId, out transactionNumber, loyaltyMemberId, loyaltySale);
         }
 
         public int CancelTransaction(string tempTransactionId)

@@ -12,12 +12,14 @@ namespace Calrevel.Connect.Tests
     internal static class Booking
     {
         /// <summary>
-        /// A new cinema on the sales-server stand-in and the hosted payment service; a gift store when asked.
+        /// A new cinema on the sales-server stand-in, the hosted payment service and the loyalty server
+        /// (its number its loyalty code); a gift store when asked.
         /// </summary>
         public static Cinema NewCinema(ConnectApplication app, bool giftStore = false)
         {
-            var cinemaId = "C" + Db.NewId();
-            Db.Insert("tblCinema", new { Cinema_strID = cinemaId, Cinema_strName = "Riverside", Cinema_strVSSWebServiceURL = app.Settings.SalesServerUrl, Cinema_strIsGiftStore = giftStore ? "Y" : "N" });
+            var number = Db.NewId().ToString();
+            var cinemaId = "C" + number;
+            Db.Insert("tblCinema", new { Cinema_strID = cinemaId, Cinema_strName = "Riverside", Cinema_strVSSWebServiceURL = app.Settings.SalesServerUrl, Cinema_strIsGiftStore = giftStore ? "Y" : "N", Cinema_strLoyaltyCode = number });
             Db.Insert("tblWebPaymentConfig", new { Cinema_strID = cinemaId, WebPay_strCardType = "VPM", WebPay_strBankService = "CalrevelWebPay", WebPay_strActive = "Y", WebPay_strLinkPage = "http://127.0.0.1/pay" });
             return app.CinemaService.GetById(cinemaId);
         }

@@ -3,7 +3,9 @@ namespace Calrevel.Connect.Tests
     using System;
     using System.IO;
     using System.Linq;
+    using Calrevel.Connect.Bookings.Services.Requests;
     using Calrevel.Connect.Loyalty.Services.Requests.LoyaltyTransactionHistory;
+    using Calrevel.Connect.Loyalty.Services.Requests.UpcomingBookings;
     using Calrevel.Connect.Loyalty.Services.Requests.PointsTransaction;
     using Calrevel.Connect.LoyaltyClient;
     using Calrevel.Connect.Services.Requests.LoyaltyMember;
@@ -230,6 +232,37 @@ namespace Calrevel.Connect.Tests
                 {
                     Db.Execute("UPDATE tblCinema SET Cinema_strIsGiftStore = 'N' WHERE Cinema_strID = @p0", cinema.ID);
                 }
+            }
+        }
+
+        [Fact]
+        public void MembersBookingIsListedWithItsValueCinemaAndTicketsAndAsUpcomingButAGuestsIsNot()
+        {
+            using (var app = ConnectFixture.Start(TimeSpan.FromSeconds(60)))
+            {
+                var cinema = Booking.NewCinema(app);
+                Db.Insert("tblMovies", new { Cinema_strID = cinema.ID, Movie_strID = "M1", Movie_strName = "Harbour Lights" });
+                var member = app.LoyaltyMemberSignUpService.SignUp(NewMember(NewEmail())).LoyaltyMember;
+                foreach (var signedIn in new[] { member, null })
+                {
+                    Booking.NewOrderWithTickets(app, cinema, 2);
+                    if (signedIn != null)
+                    {
+                        var session = new UpdateLoyaltyMemberSessionCacheRequest { UserSessionId = app.UserSessionService.GetUserSessionId(), LoyaltyMemberMsgXml = LoyaltyResponse.ToXml(signedIn) };
+                        app.LoyaltyMemberUserSessionCacheService.UpdateLoyaltyMemberSessionCache(session);
+                    }
+
+                    var token = Booking.StartExternalPayment(app);
+                    WebVPMServiceClient.MarkTransactionPaid(token);
+                    Assert.True(Booking.FinishPayment(app, token, cinema).PaymentSucceeded);
+                }
+
+                var booking = app.LoyaltyBookingService.GetLoyaltyBookings(new GetLoyaltyBookingsRequest { LoyaltyMember = member }).Single();
+                Assert.Equal(cinema.ID + ":2500", booking.CinemaId + ":" + booking.TotalPurchaseValueInCents);
+                Assert.Equal("Adult:2:1250", string.Join(",", booking.Sessions.SelectMany(s => s.Tickets).Select(t => t.Description + ":" + t.Quantity + ":" + t.PriceInCents)));
+                var history = app.LoyaltyTransactionHistoryService.GetTransactionHistory(new LoyaltyTransactionHistoryRequest { LoyaltyMember = member });
+                var upcoming = app.LoyaltyUpcomingBookingService.GetUpcomingBookings(new GetUpcomingBookingsRequest { MemberTransactions = history.MemberTransactions });
+                Assert.Equal(booking.CalrevelTransactionId, upcoming.Single().CalrevelTransactionId);
             }
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for the loyalty server: keeps members (cards, passwords, points balances), their
 // transactions, manual rewards, ratings and messages in memory and answers the requests that
-// MsgBuilder and the message builders make, in LoyaltyResponse XML. LoyaltyRequest hands a request to
-// the stand-in started under the name its ClientSettings (src's LoyaltyLocalSettings) gives.
+// MsgBuilder and the message builders make, and the sales server's report of a member's sale
+// (TransSale), in LoyaltyResponse XML. LoyaltyRequest hands a request to the stand-in started
+// under the name its ClientSettings (src's LoyaltyLocalSettings) gives.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -125,6 +126,11 @@ namespace Calrevel.Loyalty.StandIn
                     var transactions = _transactions.Where(t => t.Key == memberId && t.Value.TransactionDate >= from && t.Value.TransactionDate <= to)
                         .Select(t => t.Value).OrderByDescending(t => t.TransactionDate);
                     return new LoyaltyResponse { Transactions = transactions.Take(p("MaxResults") == null ? int.MaxValue : int.Parse(p("MaxResults"))).ToList() };
+                case "TransSale":
+                    var sale = LoyaltyResponse.FromXml<MemberTransaction>(p("Transaction"));
+                    sale.TransactionId = ++_lastId;
+                    _transactions.Add(new KeyValuePair<string, MemberTransaction>(memberId, sale));
+                    return new LoyaltyResponse();
                 case "TransPts":
                     return TransferPoints(member, p("BalanceTypeId"), decimal.Parse(p("Points"), CultureInfo.InvariantCulture),
                         Date(p("TransactionDate")) ?? DateTime.Now, p("Reason") ?? p("TransactionType"));
@@ -182,8 +188,9 @@ namespace Calrevel.Loyalty.StandIn
         }
 
         /// <summary>
-        /// Creates the member when it has no MemberID, else updates it. The server keeps its own
-        /// card number, expiry, balances and gift card; a blank password keeps the old one.
+        /// Creates the member when it has no MemberID, in the club of the program whose activation
+        /// item the member bought (MemberItemId), else updates it. The server keeps its own card
+        /// number, expiry, balances and gift card; a blank password keeps the old one.
         /// </summary>
         private LoyaltyResponse ActivateMember(LoyaltyMember member, bool useEmailAsUsername, string userName, bool updatePreferences)
         {
@@ -207,6 +214,7 @@ namespace Calrevel.Loyalty.StandIn
                 member.CardNumber = string.IsNullOrEmpty(member.CardNumber) ? "6000" + member.MemberID : member.CardNumber;
                 member.ExpiryDate = member.ExpiryDate == default(DateTime) ? DateTime.Today.AddYears(1) : member.ExpiryDate;
                 member.BalanceList = BalanceTypes.Select(b => new BalanceType { BalanceTypeID = b.BalanceTypeID, Name = b.Name, IsDefault = b.IsDefault }).ToList();
+                member.ClubID = ReferenceData.Programs.Where(p => p.ActivateItemId == member.MemberItemId).Select(p => p.ClubId).FirstOrDefault() ?? member.ClubID;
             }
             else
             {

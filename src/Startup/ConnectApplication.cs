@@ -237,8 +237,8 @@ namespace Calrevel.Connect.Startup
             AreaCategoryRepository = new Db.AreaCategoryRepository(Data);
             PlayThroughSessionRepository = new Db.PlayThroughSessionRepository(Data);
             SeatPlanRepository = new CachingSeatPlanRepository(new Db.SeatPlanRepository(Data), new MemoryCache<IEnumerable<SeatPlanData>>(), maxAge);
-            TicketRepository = new CachingTicketRepository(new Db.TicketRepository(Data),
-                new MemoryCache<IEnumerable<SessionTicketType>>(), maxAge, new MemoryCache<SessionTicketType>());
+            // Not cached: the ticket services change the ticket types they read (surcharges, contract prices), so each read loads its own.
+            TicketRepository = new Db.TicketRepository(Data);
             WebClientSessionTicketTypeRepository = new Repositories.WebClientRepositories.WebClientSessionTicketTypeRepository(TicketRepository, SessionRepository);
             TicketPriceFeeRepository = new Db.TicketPriceFeeRepository(Data);
             TicketPromotionRepository = new Db.TicketPromotionRepository(Data);

@@ -1,4 +1,5 @@
 using System.Linq;
+using Calrevel.Connect.Configuration.Ticketing;
 using Calrevel.Connect.Repositories;
 using Calrevel.Connect.Services;
 using Calrevel.Web.Utilities;
@@ -7,7 +8,8 @@ namespace Calrevel.Connect.Startup
 {
     /// <summary>
     /// The client application's configuration: its identity and database from the start's settings,
-    /// every other value from the system setting of the member's name.
+    /// the ticket limits and rules from the ticket settings classes, every other value from the system
+    /// setting of the member's name, or of the name the other settings classes read it under.
     /// </summary>
     public class ClientApplicationConfigurationService : IClientApplicationConfigurationService
     {
@@ -15,14 +17,19 @@ namespace Calrevel.Connect.Startup
         private readonly IClientApplicationIdentifiers _clientApplicationIdentifiers;
         private readonly IDatabaseConnectionIdentifiers _databaseConnectionIdentifiers;
         private readonly string _dbConnectionString;
+        private readonly ITicketOrderLimitClientSettings _ticketOrderLimitClientSettings;
+        private readonly ITicketValidationClientSettings _ticketValidationClientSettings;
 
         public ClientApplicationConfigurationService(IConfigurationRepository configurationRepository, IClientApplicationIdentifiers clientApplicationIdentifiers,
-            IDatabaseConnectionIdentifiers databaseConnectionIdentifiers, string dbConnectionString)
+            IDatabaseConnectionIdentifiers databaseConnectionIdentifiers, string dbConnectionString,
+            ITicketOrderLimitClientSettings ticketOrderLimitClientSettings, ITicketValidationClientSettings ticketValidationClientSettings)
         {
             _configurationRepository = configurationRepository;
             _clientApplicationIdentifiers = clientApplicationIdentifiers;
             _databaseConnectionIdentifiers = databaseConnectionIdentifiers;
             _dbConnectionString = dbConnectionString;
+            _ticketOrderLimitClientSettings = ticketOrderLimitClientSettings;
+            _ticketValidationClientSettings = ticketValidationClientSettings;
         }
 
         public string ClientClass
@@ -57,7 +64,7 @@ namespace Calrevel.Connect.Startup
 
         public bool EnableManualSeatSelection
         {
-            get { return Setting<bool>("EnableManualSeatSelection"); }
+            get { return Setting<bool>("IT_AllowManualSeatSelection"); }
         }
 
         public bool ForceSeatSelection
@@ -72,32 +79,32 @@ namespace Calrevel.Connect.Startup
 
         public int MaxTicketsPerOrder
         {
-            get { return Setting<int>("MaxTicketsPerOrder"); }
+            get { return _ticketOrderLimitClientSettings.MaxTicketsPerOrder; }
         }
 
         public int MaxDynamicallyPricedTicketsPerOrder
         {
-            get { return Setting<int>("MaxDynamicallyPricedTicketsPerOrder"); }
+            get { return _ticketOrderLimitClientSettings.MaxDynamicallyPricedTicketsPerOrder; }
         }
 
         public bool EnablePaymentBasedTicketValidation
         {
-            get { return Setting<bool>("EnablePaymentBasedTicketValidation"); }
+            get { return _ticketValidationClientSettings.EnabledPaymentBasedTicketValidation; }
         }
 
         public int MaxPaymentBasedTicketsPerOrder
         {
-            get { return Setting<int>("MaxPaymentBasedTicketsPerOrder"); }
+            get { return _ticketOrderLimitClientSettings.MaxPaymentBasedTicketsPerOrder; }
         }
 
         public bool RestrictPaymentBasedTicketTypesSelected
         {
-            get { return Setting<bool>("RestrictPaymentBasedTicketTypesSelected"); }
+            get { return _ticketValidationClientSettings.RestrictPaymentBasedTicketTypesSelected; }
         }
 
         public bool AllowTicketsForMultipleAreas
         {
-            get { return Setting<bool>("AllowTicketsForMultipleAreas"); }
+            get { return _ticketValidationClientSettings.AllowTicketsForMultipleAreas; }
         }
 
         public int MaxConcessionsPerOrder
@@ -170,12 +177,12 @@ namespace Calrevel.Connect.Startup
 
         public bool AllowResetOfSignInDetails
         {
-            get { return Setting<bool>("AllowResetOfSignInDetails"); }
+            get { return Setting<bool>("LoyaltyAllowLoginReset"); }
         }
 
         public bool LoyaltyRequiresActivation
         {
-            get { return Setting<bool>("LoyaltyRequiresActivation"); }
+            get { return Setting<bool>("IT_LoyaltyRequiresActivation"); }
         }
 
         public bool LoyaltyMembershipOptOut

@@ -313,7 +313,7 @@ namespace Calrevel.Connect.Startup
             DisabledPricingPlatformSettings = new DisabledPricingPlatformSettings();
             LoyaltyActivationPurchaseEmailUrls = new LoyaltyActivationPurchaseEmailUrls(ConfigurationRepository);
             ClientApplicationConfigurationService = new ClientApplicationConfigurationService(ConfigurationRepository,
-                ClientApplicationIdentifiers, DatabaseConnectionIdentifiers, settings.ConnectionString);
+                ClientApplicationIdentifiers, DatabaseConnectionIdentifiers, settings.ConnectionString, TicketOrderLimitClientSettings, TicketValidationClientSettings);
 
             // Security behaviours.
             SecurityBehaviourAuthorizer = new SecurityBehaviourAuthorizer(ClientApiIdentityService, ApiAuthorizationService, SecuritySettings);

@@ -8,7 +8,8 @@ namespace Calrevel.Data
 {
     /// <summary>
     /// Reads by name ignore case. A database NULL reads as null or as the given default; the getters
-    /// without a default throw InvalidCastException on NULL, except GetString, which gives null.
+    /// without a default throw InvalidCastException on NULL, except GetString and GetDateTime, which
+    /// give null (a NULL date read into a nullable stays null).
     /// </summary>
     public interface IDCDataReader : IDataReader
     {
@@ -30,7 +31,7 @@ namespace Calrevel.Data
 
         byte GetByte(string name);
 
-        DateTime GetDateTime(string name);
+        dynamic GetDateTime(string name);
 
         decimal GetDecimal(string name, decimal valueIfNull);
     }
@@ -62,7 +63,7 @@ namespace Calrevel.Data
 
         public byte GetByte(string name) => Convert.ToByte(NotNull(name), CultureInfo.InvariantCulture);
 
-        public DateTime GetDateTime(string name) => Convert.ToDateTime(NotNull(name), CultureInfo.InvariantCulture);
+        public dynamic GetDateTime(string name) => Value(name) is object value ? Convert.ToDateTime(value, CultureInfo.InvariantCulture) : (DateTime?)null;
 
         public decimal GetDecimal(string name, decimal valueIfNull) => Convert.ToDecimal(Value(name) ?? valueIfNull, CultureInfo.InvariantCulture);
 

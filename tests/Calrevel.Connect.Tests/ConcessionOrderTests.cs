@@ -100,6 +100,29 @@ namespace Calrevel.Connect.Tests
             }
         }
 
+        [Fact]
+        public void MembersPercentPromotionsApplyToTheirItemsWithTimesOfDayOrWithout()
+        {
+            var app = _fixture.App;
+            var cinemaId = NewCinema();
+            var sessionId = Db.NewId().ToString();
+            Db.Insert("tblSessions", new { Cinema_strID = cinemaId, Session_strID = sessionId, Price_strGroup_Code = "PG", Session_dtmDate_Time = DateTime.Today.AddDays(1), CinOperator_strCode = "O1" });
+            Db.Insert("tblSessionAreaCategories", new { Cinema_strID = cinemaId, Session_strID = sessionId, AreaCat_strCode = "A" });
+            var member = new Calrevel.Loyalty.Interpreter.LoyaltyMember();
+            // The same start and end time stands for the whole day; a promotion without times runs from midnight to 23:59.
+            foreach (var promotion in new[] { new { Code = "TIMED", Item = "CORN", Discount = 10m, Time = (DateTime?)DateTime.Today }, new { Code = "ANYTIME", Item = "MUG", Discount = 50m, Time = (DateTime?)null } })
+            {
+                Db.Insert("tblPromotionHeader", new { Cinema_strID = cinemaId, PromotionH_strCode = promotion.Code, PromotionH_strLoyaltyRecogCode = "R" + promotion.Code, CinOperator_strCode = "O1", PromotionH_dtmStartTime = promotion.Time, PromotionH_dtmEndTime = promotion.Time });
+                Db.Insert("tblPromotionDetails", new { Cinema_strID = cinemaId, PromotionH_strCode = promotion.Code, Item_strItemId = promotion.Item, PromotionD_decDiscount = promotion.Discount });
+                member.Recognitions.Add(new Calrevel.Loyalty.Interpreter.Discount { RecognitionID = member.Recognitions.Count.ToString(), CalrevelID = "R" + promotion.Code, QtyAvailable = 1 });
+            }
+
+            Db.Execute("UPDATE tblPromotionHeader SET PromotionH_strSunday = 'Y', PromotionH_strMonday = 'Y', PromotionH_strTuesday = 'Y', PromotionH_strWednesday = 'Y', PromotionH_strThursday = 'Y', PromotionH_strFriday = 'Y', PromotionH_strSaturday = 'Y' WHERE Cinema_strID = @p0", cinemaId);
+            var items = app.ConcessionItemService.GetAllConcessionsForCinema(app.CinemaService.GetById(cinemaId)).Where(i => i.Id == "CORN" || i.Id == "MUG").ToList();
+            app.ConcessionPromotionService.ApplyPromotionsToConcessions(items, member, cinemaId, sessionId);
+            Assert.Equal(new[] { "CORN:540:TIMED", "MUG:450:ANYTIME" }, items.Select(i => i.Id + ":" + i.PromotionPrice + ":" + i.PromotionCode).OrderBy(s => s));
+        }
+
         /// <summary>
         /// A cinema on the sales-server stand-in, selling popcorn, a shipped mug, an e-card and a
         /// gift box for pickup, with a postal delivery method.

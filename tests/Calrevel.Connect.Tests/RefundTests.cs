@@ -45,8 +45,7 @@ namespace Calrevel.Connect.Tests
             Assert.True(Refund(bookingNumber).Succeeded);
             Assert.True(Refund(bookingNumber).RefundBookingFailed);
 
-            // The repository throws for a booking it does not find; BookingDoesNotExist is never set.
-            Assert.Throws<Exception>(() => Refund(Db.NewId()));
+            Assert.True(Refund(Db.NewId()).BookingDoesNotExist);
 
             var noTransaction = Db.NewId();
             Db.Insert("tblOrderHistory", new { OrderH_strUserId = "U", OrderH_strCinemaId = _cinemaId, OrderH_intCalrevelBookingNumber = noTransaction, OrderH_dtmLastUpdated = DateTime.Now, OrderH_strOrderMoved = "Y" });

@@ -56,7 +56,7 @@ namespace Calrevel.Connect.Repositories.DCEngine
         }
 
         /// <summary>
-        /// Throws both on query failure and when no history row matches. If more than one row
+        /// Throws on query failure; no matching history row gives null. If more than one row
         /// matches, only the current row of the list is mapped.
         /// </summary>
         public Order GetOrderHistory(string cinemaId, int calrevelBookingNumber)
@@ -81,7 +81,7 @@ namespace Calrevel.Connect.Repositories.DCEngine
             {
                 if (orderHistoryDataList.RowCount == 0)
                 {
-                    throw new Exception(string.Format("Failed to find any rows from tblOrderHistory using CinemaId: {0}, Calrevel Booking Number: {1}", cinemaId, calrevelBookingNumber));
+                    return null;
                 }
 
                 LoadFromOrderDcList(order: order, orderDataList: orderHistoryDataList, isHistory: true);
@@ -91,8 +91,7 @@ namespace Calrevel.Connect.Repositories.DCEngine
         }
 
         /// <summary>
-        /// Unlike GetOrderHistory, no match returns null instead of throwing, so callers must check
-        /// for null.
+        /// As with GetOrderHistory, no match returns null, so callers must check for null.
         /// </summary>
         public Order GetOrderHistoryByCalrevelTransactionNumber(string cinemaId, int calrevelTransactionNumber)
         {

@@ -378,8 +378,7 @@ namespace Calrevel.Connect.Services
             // payment and booking are already done.
             try
             {
-                _orderEmailService.SendConfirmationEmail(_order, false);
-                _confirmationEmailSucceeded = true;
+                _confirmationEmailSucceeded = _orderEmailService.SendConfirmationEmail(_order, false);
             }
             catch (Exception exception)
             {

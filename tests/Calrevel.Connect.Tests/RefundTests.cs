@@ -14,6 +14,7 @@ namespace Calrevel.Connect.Tests
     public class RefundTests
     {
         private string _cinemaId;
+        private bool _confirmationEmailSent;
         private readonly ConnectFixture _fixture;
 
         public RefundTests(ConnectFixture fixture)
@@ -65,6 +66,7 @@ namespace Calrevel.Connect.Tests
             }
 
             var bookingNumber = CompletedBooking();
+            Assert.True(_confirmationEmailSent);
             var order = _fixture.App.OrderService.GetEntireOrder();
             var document = _fixture.App.OrderEmailService.GetPrintAtHomeDocument(order, true);
 
@@ -89,6 +91,10 @@ namespace Calrevel.Connect.Tests
             var body = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(mail.Substring(mail.IndexOf("\r\n\r\n", StringComparison.Ordinal))));
             Assert.Contains("Booking " + bookingNumber, body);
             Assert.Contains("2 x Adult", body);
+
+            ConnectFixture.SetSystemSetting("SMTPSenderConnect", "");
+            CompletedBooking();
+            Assert.False(_confirmationEmailSent);
         }
 
         [Fact]
@@ -119,7 +125,9 @@ namespace Calrevel.Connect.Tests
             Booking.NewOrderWithTickets(_fixture.App, cinema, 2);
             var token = Booking.StartExternalPayment(_fixture.App);
             WebVPMServiceClient.MarkTransactionPaid(token);
-            return Booking.FinishPayment(_fixture.App, token, cinema).CalrevelBookingNumber;
+            var result = Booking.FinishPayment(_fixture.App, token, cinema);
+            _confirmationEmailSent = result.ConfirmationEmailSent;
+            return result.CalrevelBookingNumber;
         }
     }
 }

@@ -89,8 +89,7 @@ namespace Calrevel.Connect.Services
                                     })
                     .Add(f => f.LoyaltyCardNumber, new InputFieldMetadata
                                     {
-                                        IsDisplayed = true,
-                                        IsRequired = true,
+                                        IsDisplayed = AllowLoyaltyCardNumberEntry && (object)loyaltyMember == null,
                                         LabelText = ConfirmOrder.LoyaltyCardNumber
                                     });
 

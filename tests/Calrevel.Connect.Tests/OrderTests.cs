@@ -100,6 +100,22 @@ namespace Calrevel.Connect.Tests
         }
 
         [Fact]
+        public void AGuestConfirmsWithoutACardNumberOfferedOnlyWhenNoMemberIsSignedIn()
+        {
+            foreach (var setting in new[] { "DisplayPhoneField", "RequirePhoneField", "DisplaySendSMSFields", "DisplayPickupCommentsField", "RequirePickupCommentsField",
+                         "DisplayTermsAndConditionsAgreementField", "DisplayNameField", "RequireNameField", "DisplayEmailField", "RequireEmailField", "EnableLoyaltyCardNumberEntryOnPaymentConfirm" })
+            {
+                ConnectFixture.SetSystemSetting("IT_" + setting, setting.Contains("Name") || setting.Contains("Email") || setting.Contains("Loyalty") ? "YES" : "NO");
+            }
+
+            var service = _fixture.App.ConfirmOrderFieldConfigurationService;
+            Func<Calrevel.Loyalty.Interpreter.LoyaltyMember, bool> cardOffered = member => service.GetConfirmOrderFieldsMetadata(member).Single(f => f.Key == "LoyaltyCardNumber").Value.IsDisplayed;
+            Assert.Null(service.GetConfirmOrderFieldsMetadata(null).Validate(new ConfirmOrderFields { Name = "Ann Lee", Email = "ann@example.com" }).ValidationError);
+            Assert.True(cardOffered(null));
+            Assert.False(cardOffered(new Calrevel.Loyalty.Interpreter.LoyaltyMember()));
+        }
+
+        [Fact]
         public void ExternalPaymentCompletesTheBookingOnlyOncePaid()
         {
             var order = NewOrderWithTickets(2);

@@ -90,6 +90,7 @@ namespace Calrevel.Connect.WebClient
         public string CurrentSessionID { get; set; }
         public bool UserSelectedSeating { get; set; }
         public DateTime? LastUpdated { get; private set; }
+        public bool PaymentStarting { get; private set; }
         public int CalrevelTransNumber { get; private set; }
         public int CalrevelBookingNumber { get; private set; }
         public string CalrevelBookingId { get; private set; }
@@ -163,6 +164,7 @@ namespace Calrevel.Connect.WebClient
             LoadHeader(order, "Order_");
             _initiated = Get(order, "Order_dtmInitiated", _initiated);
             CurrentSessionID = Get<string>(order, "Order_intCurrentSessionId");
+            PaymentStarting = Get<string>(order, "Order_strPaymentStarting") == "Y";
             WorkstationName = Get<string>(order, "Order_strWorkstation");
             LoadLines(Rows("SELECT * FROM tblOrderTicket WHERE Order_strUserId = {0} ORDER BY OrderT_intTicketId", UserId),
                 Rows(@"SELECT O.*, C.Item_strDescription AS Item_strItemDescription, C.Item_strItemDescriptionAlt FROM tblOrderInventory O
@@ -275,6 +277,7 @@ namespace Calrevel.Connect.WebClient
             {
                 row.Add("Order_intCurrentSessionId", string.IsNullOrEmpty(CurrentSessionID) ? null : CurrentSessionID);
                 row.Add("Order_strWorkstation", WorkstationName);
+                row.Add("Order_strPaymentStarting", PaymentStarting);
             }
 
             return row;

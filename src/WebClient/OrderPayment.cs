@@ -101,8 +101,8 @@ namespace Calrevel.Connect.WebClient
         /// <summary>
         /// Completes the sale at the cinema. The payments, with those already recorded, must cover the
         /// order value unless it is an unpaid booking. The first phase of a split payment stops once
-        /// the cinema has booked it; otherwise the order, its payments and its print stream go to the
-        /// history tables.
+        /// the cinema has booked it, the order marked as its payment started; otherwise the order,
+        /// its payments and its print stream go to the history tables.
         /// </summary>
         private int Complete(ActionCalrevelPaymentRequest request, PaymentData[] payments, ref string outcome)
         {
@@ -162,6 +162,7 @@ namespace Calrevel.Connect.WebClient
             _payments.AddRange(payments.Select(p => PaymentRow(p, request.SplitPaymentProcess ? "" : "P")));
             if (request.SplitPaymentProcess)
             {
+                PaymentStarting = true;
                 return PersistOrder(ref outcome) ? 0 : (int)flagResponse.SERVERERROR;
             }
 

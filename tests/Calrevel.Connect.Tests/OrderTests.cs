@@ -116,6 +116,21 @@ namespace Calrevel.Connect.Tests
         }
 
         [Fact]
+        public void PaymentStartedIsRecordedOnceThePaymentStarts()
+        {
+            ConnectFixture.SetSystemSetting("MaxConcessionsPerOrder", "10");
+            ConnectFixture.SetSystemSetting("MaxConcessionValuePerOrder", "100000");
+            NewOrderWithTickets(1);
+            Func<Order> saved = () => _fixture.App.OrderService.GetEntireInProgressOrder();
+            Assert.True(_fixture.App.OrderValidationService.Validate(saved()).IsValid);
+            Assert.False(_fixture.App.OrderTimeoutService.IsOrderCancellableFromTimeout(saved(), null));
+
+            Booking.StartExternalPayment(_fixture.App);
+            Assert.True(_fixture.App.OrderValidationService.Validate(saved()).ValidationError.PaymentStarted);
+            Assert.True(_fixture.App.OrderTimeoutService.IsOrderCancellableFromTimeout(saved(), null));
+        }
+
+        [Fact]
         public void ExternalPaymentCompletesTheBookingOnlyOncePaid()
         {
             var order = NewOrderWithTickets(2);

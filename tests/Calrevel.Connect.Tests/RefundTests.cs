@@ -12,6 +12,7 @@ namespace Calrevel.Connect.Tests
     public class RefundTests
     {
         private string _cinemaId;
+        private bool _confirmationEmailSent;
         private readonly ConnectFixture _fixture;
 
         public RefundTests(ConnectFixture fixture)
@@ -43,8 +44,7 @@ namespace Calrevel.Connect.Tests
             Assert.True(Refund(bookingNumber).Succeeded);
             Assert.True(Refund(bookingNumber).RefundBookingFailed);
 
-            // The repository throws for a booking it does not find; BookingDoesNotExist is never set.
-            Assert.Throws<Exception>(() => Refund(Db.NewId()));
+            Assert.True(Refund(Db.NewId()).BookingDoesNotExist);
 
             var noTransaction = Db.NewId();
             Db.Insert("tblOrderHistory", new { OrderH_strUserId = "U", OrderH_strCinemaId = _cinemaId, OrderH_intCalrevelBookingNumber = noTransaction, OrderH_dtmLastUpdated = DateTime.Now, OrderH_strOrderMoved = "Y" });
@@ -57,6 +57,7 @@ namespace Calrevel.Connect.Tests
         {
             Booking.SetMailSettings();
             var bookingNumber = CompletedBooking();
+            Assert.True(_confirmationEmailSent);
             var order = _fixture.App.OrderService.GetEntireOrder();
             var document = _fixture.App.OrderEmailService.GetPrintAtHomeDocument(order, true);
 
@@ -68,6 +69,10 @@ namespace Calrevel.Connect.Tests
             Assert.Contains("To: ann@example.com", lines);
             Assert.Contains(lines, l => l.StartsWith("Booking " + bookingNumber));
             Assert.Contains(lines, l => l.StartsWith("Tickets: 2 x Adult"));
+
+            ConnectFixture.SetSystemSetting("SMTPSenderConnect", "");
+            CompletedBooking();
+            Assert.False(_confirmationEmailSent);
         }
 
         [Fact]
@@ -98,7 +103,9 @@ namespace Calrevel.Connect.Tests
             Booking.NewOrderWithTickets(_fixture.App, cinema, 2);
             var token = Booking.StartExternalPayment(_fixture.App);
             WebVPMServiceClient.MarkTransactionPaid(token);
-            return Booking.FinishPayment(_fixture.App, token, cinema).CalrevelBookingNumber;
+            var result = Booking.FinishPayment(_fixture.App, token, cinema);
+            _confirmationEmailSent = result.ConfirmationEmailSent;
+            return result.CalrevelBookingNumber;
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Xml.Linq;
 using System.Xml.Serialization;
 using Calrevel.Connect.WebClient.Services.Requests;
 using Calrevel.Data;

@@ -216,17 +216,13 @@ namespace Calrevel.Connect.Tests
 
                     var token = Booking.StartExternalPayment(app);
                     WebVPMServiceClient.MarkTransactionPaid(token);
-                    var pickup = ConnectSettings.FullPath(app.Settings.MailPickupFolder);
-                    var before = Directory.GetFiles(pickup);
-                    Assert.True(Booking.FinishPayment(app, token, cinema).PaymentSucceeded);
+                    var lines = Booking.MailLines(app, () => Assert.True(Booking.FinishPayment(app, token, cinema).PaymentSucceeded));
                     var member = SignIn(email, "secret1", app);
                     Assert.Equal("G", member.ClubID);
 
-                    var mail = File.ReadAllText(Directory.GetFiles(pickup).Except(before).Single());
-                    var body = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(mail.Substring(mail.IndexOf("\r\n\r\n", StringComparison.Ordinal))));
-                    Assert.Contains("Subject: Your Gold club membership", mail);
-                    Assert.Contains("Card: " + member.CardNumber + ", valid until", body);
-                    Assert.Contains("total £45.00", body);
+                    Assert.Contains(lines, l => l.Contains("Subject: Your Gold club membership"));
+                    Assert.Contains(lines, l => l.Contains("Card: " + member.CardNumber + ", valid until"));
+                    Assert.Contains(lines, l => l.Contains("total £45.00"));
                 }
                 finally
                 {

@@ -453,6 +453,13 @@ namespace Calrevel.Connect.WebClient
             LoyaltyMember member;
             try
             {
+                if (!request.LoyaltyViaSalesServer && request.LoyaltyLocalSettings == null)
+                {
+                    // A request that carries no loyalty settings (a card payment) goes as the program is configured.
+                    request.LoyaltyViaSalesServer = new Repositories.DCEngine.ConfigurationRepository(_data, null).GetSystemSetting<bool>("LoyaltyViaSalesServer");
+                    request.LoyaltyLocalSettings = new Repositories.DCEngine.LoyaltyConfigurationRepository(_data).GetLoyaltyLocalSettings(ClientClass);
+                }
+
                 member = MsgReader.LoadMemberData(SendLoyaltyRequest(message, request.LoyaltyViaSalesServer, request.LoyaltyLocalSettings), ref resultCode, ref description);
             }
             catch (Exception)

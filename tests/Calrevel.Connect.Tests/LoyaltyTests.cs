@@ -196,6 +196,39 @@ namespace Calrevel.Connect.Tests
         [Fact]
         public void PaidMembershipMakesTheBuyerAMemberOfItsClubAndMailsThePurchaseConfirmation()
         {
+            SignUpToPaidGoldMembership((app, cinema, email) =>
+            {
+                var token = Booking.StartExternalPayment(app);
+                WebVPMServiceClient.MarkTransactionPaid(token);
+                var lines = Booking.MailLines(app, () => Assert.True(Booking.FinishPayment(app, token, cinema).PaymentSucceeded));
+                var member = SignIn(email, "secret1", app);
+                Assert.Equal("G", member.ClubID);
+
+                Assert.Contains(lines, l => l.Contains("Subject: Your Gold club membership"));
+                Assert.Contains(lines, l => l.Contains("Card: " + member.CardNumber + ", valid until"));
+                Assert.Contains(lines, l => l.Contains("total £45.00"));
+            });
+        }
+
+        [Fact]
+        public void MembershipPaidByCardMakesTheBuyerAMemberOfItsClub()
+        {
+            SignUpToPaidGoldMembership((app, cinema, email) =>
+            {
+                app.OrderConfirmService.FinaliseOrderBeforePayments(app.OrderService.GetEntireInProgressOrder());
+                var card = new PaymentFields { CardType = "VISA", CardName = "Ada Lovelace", CardNumber = "4111111111111111", CardCVC = "123", CardExpiryDate = DateTime.UtcNow.AddYears(2), ZipCode = "7010" };
+                var result = app.OrderPaymentService.PayForEntireOrder(app.OrderService.GetEntireInProgressOrder(), card, new HttpHeaderPaymentInfo(), "en-GB");
+                Assert.True(result.IsSuccessful);
+                Assert.Equal("G", SignIn(email, "secret1", app).ClubID);
+            });
+        }
+
+        /// <summary>
+        /// Signs a new member up to a Gold program whose activation item a new gift store sells for
+        /// 45.00, in a start of its own with 60 s caches, and hands the payment of the membership on.
+        /// </summary>
+        private static void SignUpToPaidGoldMembership(Action<ConnectApplication, Cinema, string> pay)
+        {
             using (var app = ConnectFixture.Start(TimeSpan.FromSeconds(60)))
             using (var connection = new NpgsqlConnection(Db.ConnectionString + ";Pooling=false"))
             {
@@ -213,16 +246,7 @@ namespace Calrevel.Connect.Tests
                     app.UserSessionService.SetUserSessionId();
                     var email = NewEmail();
                     Assert.True(app.LoyaltyMemberSignUpService.SignUp(program, NewMember(email), "en").RequiresPaymentToComplete);
-
-                    var token = Booking.StartExternalPayment(app);
-                    WebVPMServiceClient.MarkTransactionPaid(token);
-                    var lines = Booking.MailLines(app, () => Assert.True(Booking.FinishPayment(app, token, cinema).PaymentSucceeded));
-                    var member = SignIn(email, "secret1", app);
-                    Assert.Equal("G", member.ClubID);
-
-                    Assert.Contains(lines, l => l.Contains("Subject: Your Gold club membership"));
-                    Assert.Contains(lines, l => l.Contains("Card: " + member.CardNumber + ", valid until"));
-                    Assert.Contains(lines, l => l.Contains("total £45.00"));
+                    pay(app, cinema, email);
                 }
                 finally
                 {

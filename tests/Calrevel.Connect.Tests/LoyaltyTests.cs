@@ -215,9 +215,10 @@ namespace Calrevel.Connect.Tests
         {
             SignUpToPaidGoldMembership((app, cinema, email) =>
             {
-                app.OrderConfirmService.FinaliseOrderBeforePayments(app.OrderService.GetEntireInProgressOrder());
+                var order = app.OrderService.GetEntireInProgressOrder();
+                app.OrderConfirmService.FinaliseOrderBeforePayments(order);
                 var card = new PaymentFields { CardType = "VISA", CardName = "Ada Lovelace", CardNumber = "4111111111111111", CardCVC = "123", CardExpiryDate = DateTime.UtcNow.AddYears(2), ZipCode = "7010" };
-                var result = app.OrderPaymentService.PayForEntireOrder(app.OrderService.GetEntireInProgressOrder(), card, new HttpHeaderPaymentInfo(), "en-GB");
+                var result = app.OrderPaymentService.PayForEntireOrder(order, card, new HttpHeaderPaymentInfo(), "en-GB");
                 Assert.True(result.IsSuccessful);
                 Assert.Equal("G", SignIn(email, "secret1", app).ClubID);
             });

@@ -91,10 +91,14 @@ namespace Calrevel.Connect
 
                     if (loyaltyMemberAdvanceBooking != null)
                     {
-                        // Without a member booking for this session, the film-level time is
-                        // carried over from the previous check.
                         advanceBookingDateTime = CalculateAdvanceBookingDateTimeUtc(advanceBooking,
                                                                                loyaltyMemberAdvanceBooking);
+                    }
+                    else
+                    {
+                        // Without a member booking for this session, the general opening time
+                        // applies.
+                        advanceBookingDateTime = CalculateAdvanceBookingDateTimeUtc(advanceBooking);
                     }
 
                     session.AllowTicketSales = advanceBookingDateTime <= DateTime.UtcNow;

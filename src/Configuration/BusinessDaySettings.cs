@@ -52,9 +52,13 @@ namespace Calrevel.Connect.Configuration
 			var startTimeHour = int.Parse(hourSubstring);
 
 			var hourAMPM = startTimeOfDayString.Substring(5);
+			if (startTimeHour == 12 && (hourAMPM.Equals("AM", StringComparison.OrdinalIgnoreCase) || hourAMPM.Equals("PM", StringComparison.OrdinalIgnoreCase)))
+			{
+				startTimeHour = 0;
+			}
 			if (hourAMPM.Equals("PM", StringComparison.OrdinalIgnoreCase))
 			{
-				// "12:00PM" gives 24, and "12:00AM" gives 12, because only PM adds anything.
+				// "12:00PM" gives 12, and "12:00AM" gives 0, because the twelve o'clock hour counts from 0.
 				startTimeHour += 12;
 			}
 

@@ -45,7 +45,7 @@ namespace Calrevel.Connect.Configuration
 		private static int ConvertStartTimefDayStringToInt(string startTimeOfDayString)
 		{
 			var hourSubstring = startTimeOfDayString.Substring(0, 2);
-			var startTimeHour = int.Parse(hourSubstring);
+			var startTimeHour = int.Parse(hourSubstring) % 12;
 
 			var hourAMPM = startTimeOfDayString.Substring(5);
 			if (hourAMPM.Equals("PM", StringComparison.OrdinalIgnoreCase))

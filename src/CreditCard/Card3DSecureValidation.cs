@@ -46,8 +46,8 @@ namespace Calrevel.Connect.CreditCard
             {
                 return validationResult;
             }
-            // Throws if IsCardBrandValid is null.
-            if (cardHashDetail.IsCardBrandValid.Equals("True", StringComparison.CurrentCultureIgnoreCase))
+            // A null IsCardBrandValid is treated as not valid.
+            if (string.Equals(cardHashDetail.IsCardBrandValid, "True", StringComparison.CurrentCultureIgnoreCase))
             {
                 var userSessionId = _userSessionService.GetUserSessionId();
                 // The unique token must equal the current session id and a non-blank card hash

@@ -56,29 +56,30 @@ namespace Calrevel.Connect.Deals
                 var cinemaId = matchingCinemaAndPromotionHeader.Key.CinemaId;
                 var promotionCode = matchingCinemaAndPromotionHeader.Key.PromotionHeaderCode;
 
-                IDataReader dealTypesDataReader = _seasonPassDealTypeRepository.GetSeasonPassDealTypesDataReader(cinemaId, promotionCode);
-
-                var dealManager = new DealManager
+                using (IDataReader dealTypesDataReader = _seasonPassDealTypeRepository.GetSeasonPassDealTypesDataReader(cinemaId, promotionCode))
                 {
-                    CurrencyScale = currencyScale,
-                    StartOfDayHours = businessDayStartTime
-                };
+                    var dealManager = new DealManager
+                    {
+                        CurrencyScale = currencyScale,
+                        StartOfDayHours = businessDayStartTime
+                    };
 
-                // A null price book means deal prices come only from the loaded deal rows.
-                dealManager.LoadDealTypes(dealTypesDataReader, priceBook: null);
+                    // A null price book means deal prices come only from the loaded deal rows.
+                    dealManager.LoadDealTypes(dealTypesDataReader, priceBook: null);
 
-                // One DealManager serves every sale in a group, so items added for earlier sales
-                // are still present when later sales are checked.
-                foreach (var seasonPassSale in matchingCinemaAndPromotionHeader)
-                {
-                    OrderItem[] orderItems = seasonPassSale.SeasonPassSessionTickets
-                                                .Select(t => GetOrderItemFromSeasonPassSessionTicket(seasonPassSale, t, centsToDecimalPriceConverter))
-                                                .ToArray();
-                    // Each session ticket is priced at its original price, and the deal engine is
-                    // left to decide whether the season pass deal applies.
-                    dealManager.AddItems(orderItems, true);
+                    // One DealManager serves every sale in a group, so items added for earlier sales
+                    // are still present when later sales are checked.
+                    foreach (var seasonPassSale in matchingCinemaAndPromotionHeader)
+                    {
+                        OrderItem[] orderItems = seasonPassSale.SeasonPassSessionTickets
+                                                    .Select(t => GetOrderItemFromSeasonPassSessionTicket(seasonPassSale, t, centsToDecimalPriceConverter))
+                                                    .ToArray();
+                        // Each session ticket is priced at its original price, and the deal engine is
+                        // left to decide whether the season pass deal applies.
+                        dealManager.AddItems(orderItems, true);
 
-                    EnsureSeasonPassDealHasBeenApplied(dealManager, seasonPassSale);
+                        EnsureSeasonPassDealHasBeenApplied(dealManager, seasonPassSale);
+                    }
                 }
             }
         }

@@ -504,7 +504,7 @@ namespace Calrevel.Connect.Email
                        Data = String.Join(isTicketStream ? "|" : "^", response.PrintSections),
                        BookingNumber = _order.BookingNumber.ToString(),
                        CinemaId = _order.CinemaId,
-                       IsTicketStream = true
+                       IsTicketStream = isTicketStream
                    };
         }
 

@@ -237,7 +237,7 @@ namespace Calrevel.Connect.Email
                 foreach (var ticket in tickets.Where(t => t.SessionId == firstSessionId))
                 {
                     var strSeatData = FormatSeatDataFromTicket(ticket, settings);
-                    var productPriceDisplayText = this._formattingService.FormatCurrency(ticket.DiscountAmountInCents, currencyCode);
+                    var productPriceDisplayText = this._formattingService.FormatCurrency(ticket.PriceEachInCents, currencyCode);
                     var strTicketDescTxt = ticket.GetDisplayDescription().GetTranslation(userLanguageContext);
                     var strQty = "1";
 
@@ -308,7 +308,7 @@ namespace Calrevel.Connect.Email
 
                 group.Tickets.ForEach(t => strSeatData += FormatSeatDataFromTicket(t, settings) + ", ");
                 
-                if (strQty > 1)
+                if (strQty >= 1)
                     strSeatData = strSeatData.TrimEnd(',', ' ');
 
                 var groupFirstTicket = group.Tickets.First();

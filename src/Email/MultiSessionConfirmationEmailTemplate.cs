@@ -238,9 +238,9 @@ namespace Calrevel.Connect.Email
             if (string.IsNullOrEmpty(bodyParsed)) return bodyParsed;
 
             bodyParsed = ReplaceTokens(order, cinemaForOrder, settings, userLanguageContext, bodyTemplate, true);
-            // <SESS_CINOP> is first filled with the cinema name, so the operator-name replacement
-            // further down never finds the token.
-            bodyParsed = bodyParsed.Replace("<SESS_CINOP>", cinemaForOrder.GetDisplayName().GetTranslation(userLanguageContext));
+            // <SESS_CINOP> is filled with the operator name, or with the cinema name when no
+            // operator name is known for the session.
+            bodyParsed = bodyParsed.Replace("<SESS_CINOP>", cinemaOperatorNamesByCode[currentSession.CinemaOperatorCode].FirstOrDefault() ?? cinemaForOrder.GetDisplayName().GetTranslation(userLanguageContext));
             bodyParsed = bodyParsed.Replace("<SESS_MOVIE>", currentSession.GetDisplayFilmName().GetTranslation(userLanguageContext));
             bodyParsed = bodyParsed.Replace("<SESS_DATE>", _formattingService.FormatDate(currentSession.Showtime));
             bodyParsed = bodyParsed.Replace("<SESS_TIME>", _formattingService.FormatTime(currentSession.Showtime));

@@ -59,14 +59,16 @@ namespace Calrevel.Connect.Films.Services
                     // on the first match keeps the film from being added twice.
                     foreach (var scheduledFilmAtCinema in scheduledFilmsForFilm.Select(x => x.CinemaId))
                     {
-                        // Only the first scheduled film per cinema is checked, so a film with
-                        // several scheduled films at one cinema counts as current only if that
-                        // first one has a current session.
-                        ScheduledFilm scheduledFilmId = scheduledFilmsForFilm.FirstOrDefault(x => x.CinemaId == scheduledFilmAtCinema);
+                        // Every scheduled film at the cinema is checked, so a film with several
+                        // scheduled films at one cinema counts as current if any of them has a
+                        // current session.
+                        ScheduledFilm scheduledFilmId = scheduledFilmsForFilm.FirstOrDefault(s =>
+                                                        s.CinemaId == scheduledFilmAtCinema
+                                                        && currentSessions.Any(x =>
+                                                            x.ScheduledFilmId == s.ScheduledFilmId
+                                                            && x.CinemaId == scheduledFilmAtCinema));
 
-                        if (scheduledFilmId != null && currentSessions.Any(x =>
-                                                        x.ScheduledFilmId == scheduledFilmId.ScheduledFilmId
-                                                        && x.CinemaId == scheduledFilmAtCinema))
+                        if (scheduledFilmId != null)
                         {
                             connectFilms.Add(film);
                             break;

@@ -50,9 +50,9 @@ namespace Calrevel.Connect.Films.Services
 
             foreach (var session in sessions)
             {
-                // Only the scheduled film id is compared, so if two cinemas share an id the first
-                // match wins.
-                var scheduledFilmForSession = allScheduledFilms.FirstOrDefault(x => x.ScheduledFilmId == session.ScheduledFilmId);
+                // Both the cinema id and the scheduled film id are compared, so cinemas that share
+                // a scheduled film id are kept apart.
+                var scheduledFilmForSession = allScheduledFilms.FirstOrDefault(x => x.CinemaId == session.CinemaId && x.ScheduledFilmId == session.ScheduledFilmId);
                 if (scheduledFilmForSession == null)
                 {
                     // With no scheduled film or no film found, the session falls back to its

@@ -240,14 +240,14 @@ namespace Calrevel.Connect.Loyalty
 
 		/// <summary>
 		/// Only the second field (index 1) is read, and only when its IDName matches valueName; its
-		/// IDValue counts as true only for "Y", any case. An element with exactly one field makes
-		/// the index throw, since the guard only rules out zero.
+		/// IDValue counts as true only for "Y", any case. An element with fewer than two fields
+		/// gives the default.
 		/// </summary>
 		private bool? GetMemberFieldFlag(string dataItemName, string valueName, bool? defaultValue = null)
 		{
 			var item = _referenceData.GetDataElement(dataItemName);
 
-			if (item == null || item.Fields.Count <= 0)
+			if (item == null || item.Fields.Count <= 1)
 			{
 				return defaultValue;
 			}
@@ -283,7 +283,7 @@ namespace Calrevel.Connect.Loyalty
 		{
 			var item = _referenceData.GetDataElement(dataItemName);
 
-			if (item == null || item.Fields.Count <= 0)
+			if (item == null || item.Fields.Count <= 1)
 			{
 				return null;
 			}

@@ -37,11 +37,9 @@ namespace Calrevel.Connect.Loyalty
             
             public int GetHashCode(LoyaltyFilmIdentifier obj)
             {
-                // Hashes both fields, yet AreSame can equate objects whose HoCode differs when
-                // their Hopk values match. Such pairs can land in different hash buckets.
-                var workingValue = string.Format("LFI{0}|{1}", Safe(obj.HoCode), Safe(obj.Hopk));
-
-                return workingValue.GetHashCode();
+                // AreSame can equate objects whose Hopk or HoCode differ (Hopk match, or HoCode
+                // fallback when a Hopk is blank), so no field-based hash agrees with it.
+                return 0;
             }
 
             /// <summary>

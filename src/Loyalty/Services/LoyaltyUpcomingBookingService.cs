@@ -78,7 +78,7 @@ namespace Calrevel.Connect.Loyalty.Services
                 {
                     LoyaltyMovieCode = g.Key.MovieCode.Trim(),
                     SessionTime = g.Key.SessionDate.Value,
-                    CalrevelTransactionId = g.Key.CalrevelTransactionId.Value,
+                    CalrevelTransactionId = g.Key.CalrevelTransactionId,
                     LoyaltyCinemaId = g.Key.LoyaltyCinemaId.Value,
                     MovieDisplayTitle = new Translatable(g.First().MovieName, g.First().MovieNameAlt),
                     CinemaDisplayName = new Translatable(g.First().CinemaName, g.First().CinemaNameAlt)

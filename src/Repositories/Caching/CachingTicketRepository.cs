@@ -27,9 +27,8 @@ namespace Calrevel.Connect.Repositories.Caching
 
         public IEnumerable<SessionTicketType> GetTicketTypesForSession(Session session, bool includeProductCodeForVouchers = false)
         {
-            // The key omits includeProductCodeForVouchers, so whichever flag value is used first
-            // is served to later callers with either value.
-            string key = string.Format("CachingTicketRepository.SessionId-{0}", session.ID);
+            // The key includes includeProductCodeForVouchers, so each flag value has its own entry.
+            string key = string.Format("CachingTicketRepository.SessionId-{0}-IncludeProductCodeForVouchers-{1}", session.ID, includeProductCodeForVouchers);
             return _cache.Get(key, () => _ticketRepository.GetTicketTypesForSession(session, includeProductCodeForVouchers), _expirationTime);
         }
 

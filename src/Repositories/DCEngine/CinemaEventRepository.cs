@@ -45,16 +45,16 @@ namespace Calrevel.Connect.Repositories.DCEngine
 
         public IEnumerable<CinemaEvent> GetActiveEvents(string siteGroupId)
         {
-            // In this WHERE clause, AND binds tighter than OR. That means undated events match
-            // regardless of status. When a site group is given, the group filter is tied only to
-            // the NULL-end-date branch.
+            // In this WHERE clause, the end-date conditions are grouped, so the status filter
+            // applies to dated and undated events alike. When a site group is given, the group
+            // filter applies to both as well.
             string sql = string.IsNullOrWhiteSpace(siteGroupId) ?
                 "SELECT e.Cinema_strID, e.Event_strCode, e.Event_strName, e.Event_strDescription, e.Event_dtmStartDate, e.Event_strWebHeaderPageName,\r\n" +
                 "e.Event_strStatus, e.Cinema_strID, e.Event_strComingSoon, e.Event_strNameAlt, e.Event_strDescriptionAlt,\r\n" +
                 "e.Event_strWebHeaderPageNameAlt, e.Event_strWebGraphicName, e.Event_strShortName, e.Event_strShortNameAlt,\r\n" +
                 "e.Event_strComingSoon, Event_strHasSeasonPasses\r\n\r\n" +
                 " FROM tblEvent e\r\n\tINNER JOIN tblCinemaSiteGroupLink s\r\n" +
-                "\ton s.Cinema_strID = e.Cinema_strID\r\n\r\n WHERE e.Event_strStatus = 'A' and Event_dtmEndDate > DateAdd(HH, -13, GETDATE()) or Event_dtmEndDate is NULL"
+                "\ton s.Cinema_strID = e.Cinema_strID\r\n\r\n WHERE e.Event_strStatus = 'A' and (Event_dtmEndDate > DateAdd(HH, -13, GETDATE()) or Event_dtmEndDate is NULL)"
                 :
                 string.Format("SELECT e.Cinema_strID, e.Event_strCode, e.Event_strName, e.Event_strDescription, e.Event_dtmStartDate, e.Event_strWebHeaderPageName,\r\n" +
                 "e.Event_strStatus, e.Cinema_strID, e.Event_strComingSoon, e.Event_strNameAlt, e.Event_strDescriptionAlt,\r\n" +
@@ -62,7 +62,7 @@ namespace Calrevel.Connect.Repositories.DCEngine
                 "e.Event_strComingSoon, Event_strHasSeasonPasses\r\n\r\n" +
                 " FROM tblEvent e\r\n\tINNER JOIN tblCinemaSiteGroupLink s\r\n" +
                 "\ton s.Cinema_strID = e.Cinema_strID\r\n\r\n" +
-                " WHERE e.Event_strStatus = 'A' and Event_dtmEndDate > DateAdd(HH, -13, GETDATE()) or Event_dtmEndDate is NULL" +
+                " WHERE e.Event_strStatus = 'A' and (Event_dtmEndDate > DateAdd(HH, -13, GETDATE()) or Event_dtmEndDate is NULL)" +
                 " AND s.CinSiteGroup_strCode = {0}"
                 , Calrevel.Data.DCEngine.SQLServerStr(siteGroupId));
 

@@ -78,7 +78,7 @@ namespace Calrevel.Connect.Repositories.DCEngine
                     ReportCode = reader.GetString("PromotionD_strRptCode"),
                     Price = (int)reader.GetValue("PromotionD_intPrice", 0),
                     PriceOff = (int)reader.GetValue("PromotionD_intPriceOff", 0),
-                    Discount = (decimal)reader.GetValue("PromotionD_decDiscount", 0),
+                    Discount = (decimal)reader.GetValue("PromotionD_decDiscount", 0m),
                     CinemaOperatorCode = reader.GetString("CinOperator_strCode"),
                     EffectiveFrom = reader.GetDateTime("PromotionH_dtmEffectiveFrom"),
                     EffectiveTo = reader.GetDateTime("PromotionH_dtmEffectiveTo"),

@@ -47,6 +47,8 @@ namespace Calrevel.Connect.Repositories.DCEngine
                 deliveryWindows.Add(deliveryWindow);
             }
 
+            dataList.Dispose();
+
             return deliveryWindows.AsQueryable();
         }
     }

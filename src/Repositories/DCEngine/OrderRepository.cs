@@ -439,7 +439,7 @@ WHERE OrderH_intID = {0}", Data.DCEngine.SQLServerStr(order.HistoryId.Value));
             order.FreightValueInCents = (int)orderDataList.FieldValueNoNull(orderFieldNames.FreightValueInCents, 0);
             order.CalrevelTransNumber = (int?)orderDataList.FieldValueNoNull(orderFieldNames.CalrevelTransNumber);
             order.TotalTicketFeeAmountInCents = (int?)orderDataList.FieldValueNoNull(orderFieldNames.TotalTicketFeeAmountInCents);
-            order.ClientId = (string)orderDataList.FieldValue(orderFieldNames.ClientId);
+            order.ClientId = (string)orderDataList.FieldValueNoNull(orderFieldNames.ClientId);
             order.ClientClass = (string)orderDataList.FieldValueNoNull(orderFieldNames.ClientClass);
             order.OrderBookingFeeOverrideAmountInCents = (int?)orderDataList.FieldValueNoNull(orderFieldNames.OrderBookingFeeOverrideAmountInCents);
 

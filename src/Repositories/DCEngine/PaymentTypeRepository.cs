@@ -19,8 +19,8 @@ namespace Calrevel.Connect.Repositories.DCEngine
 
         public PaymentType GetById(string id)
         {
-            // GetById filters on PayType_strType, while the mapped ID comes from PayType_strCode.
-            string sql = @"SELECT * FROM tblPaymentType WHERE PayType_strType = " + Data.DCEngine.SQLServerStr(id);
+            // GetById filters on PayType_strCode, the column the mapped ID comes from.
+            string sql = @"SELECT * FROM tblPaymentType WHERE PayType_strCode = " + Data.DCEngine.SQLServerStr(id);
 
             using (IDCDataReader dataReader = _data.OpenReader(sql))
             {

@@ -68,8 +68,8 @@ FROM tblSessionAttribute SA
                 return EmptyLookup<string, string>.Instance;
             }
 
-            // Any short name that appears more than once among the attributes is left out of the
-            // filter entirely.
+            // Any short name that appears more than once among the attributes is included in the
+            // filter only once.
             var nonDuplicateShortNames = GetNonDuplicateShortNames(attributes);
 
             var listFilterWhereClause = new SqlWhereClauseBuilder()
@@ -93,16 +93,12 @@ FROM tblSessionAttribute SA
         }
 
         /// <summary>
-        /// Example: the names A, B, B, C give A and C. B is dropped completely rather than kept
-        /// once.
+        /// Example: the names A, B, B, C give A, B and C. B is kept once rather than dropped
+        /// completely.
         /// </summary>
         private static IEnumerable<string> GetNonDuplicateShortNames(IEnumerable<Attribute> attributes)
         {
-            var duplicateShortNames = attributes.Select(a => a.ShortName).GroupBy(a => a).Where(g => g.Count() > 1).SelectMany(g => g).ToList();
-
-            return !duplicateShortNames.Any()
-                       ? attributes.Select(a => a.ShortName)
-                       : attributes.Where(a => !duplicateShortNames.Contains(a.ShortName)).Select(a => a.ShortName);
+            return attributes.Select(a => a.ShortName).Distinct();
         }
 
         private static IEnumerable<KeyValuePair<string, string>> GetCinemaSessionAttributesFromDataReader(IDCDataReader reader)

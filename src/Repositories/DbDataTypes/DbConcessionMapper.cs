@@ -63,14 +63,15 @@ namespace Calrevel.Connect.Repositories.DbDataTypes
                 // package group number.
                 Ticket packageParentTicket = session.Tickets.SingleOrDefault(t => t.PacakgeGroupNumber == firstChildConcession.PackageGroupNumber);
                 
-                // A new parent ticket built here is not added to the session's tickets, so its
-                // child concessions go no further than this loop.
+                // A new parent ticket built here is added to the session's tickets, so its
+                // child concessions stay with the session.
                 if (packageParentTicket == null)
                 {
                     packageParentTicket = new Ticket();
 
                     packageParentTicket.TicketTypeCode = firstChildConcession.TicketTypeCode;
                     packageParentTicket.SessionId = firstChildConcession.SessionId;
+                    session.Tickets.Add(packageParentTicket);
                 }
 
                 var packageChildConcessions = new List<Concession>();

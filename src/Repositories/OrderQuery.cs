@@ -25,13 +25,25 @@ namespace Calrevel.Connect.Repositories
         }
 
         /// <summary>
-        /// GetHashCode is not overridden to match this equality.
+        /// GetHashCode is overridden to match this equality.
         /// </summary>
         public override bool Equals(object obj)
         {
             if ((obj is OrderQuery))
                 return InternalEquals((OrderQuery)obj);
             else return false;
+        }
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + (UserSessionId != null ? UserSessionId.GetHashCode() : 0);
+                hash = hash * 31 + (ClientId != null ? ClientId.GetHashCode() : 0);
+                hash = hash * 31 + ReturnOrdersStartedFrom.GetHashCode();
+                return hash;
+            }
         }
     }
 }

@@ -78,7 +78,7 @@ namespace Calrevel.Connect.Services
             IEnumerable<DynamicTicketPrice> dynamicTicketAvailability = GetDynamicTicketAvailability(cinema, session);
             // Counts only prices that are available, still have tickets left and belong to one of
             // the session's area categories.
-            session.HasDynamicallyPricedTicketsAvailable = dynamicTicketAvailability.Any(a => a.IsAvailable && a.TicketsRemaining > 0 && session.AreaCategoryCodes.Contains(a.AreaCategoryCode));
+            session.HasDynamicallyPricedTicketsAvailable = dynamicTicketAvailability != null && dynamicTicketAvailability.Any(a => a.IsAvailable && a.TicketsRemaining > 0 && session.AreaCategoryCodes.Contains(a.AreaCategoryCode));
         }
 
         /// <summary>

@@ -74,9 +74,6 @@ namespace Calrevel.Connect.Services
 
             if (!displayCurrencySymbol)
             {
-                // Swaps in a fresh copy of the base number format, so a group separator cleared
-                // above is restored whenever the symbol is hidden.
-                cultureInfo.NumberFormat = (NumberFormatInfo)_baseCulture.Value.NumberFormat.Clone();
                 cultureInfo.NumberFormat.CurrencySymbol = string.Empty;
             }
             else if (!string.IsNullOrEmpty(currencyCode))

@@ -281,11 +281,9 @@ namespace Calrevel.Connect.Services
             else
             {
                 // No payment page is used or no payment is required, so the order is saved as it
-                // stands and marked as succeeded.
+                // stands and marked as succeeded only when the save works.
                 var outcome = "";
-                webClientOrder.PersistOrder(ref outcome);
-
-                result.Succeeded = true;
+                result.Succeeded = webClientOrder.PersistOrder(ref outcome);
                 result.PaymentProcessType = PaymentProcessType.ClientApplicationToComplete;
             }
 

@@ -86,8 +86,8 @@ namespace Calrevel.Connect.Services
 
             foreach (var td in ticketDiscounts)
             {
-                // For a package discount, only the child tickets are sent as updates. The package
-                // ticket itself is skipped by the continue.
+                // For a package discount, the child tickets are sent as updates first, followed by
+                // the package ticket itself.
                 if (td.HasChildTicketElementsToDiscount)
                 {
                     //when the discount is for a package, VSS requires that the values for the package tickets are updated first
@@ -96,7 +96,6 @@ namespace Calrevel.Connect.Services
                         Calrevel.Connect.WebClient.Order.TicketUpdate packageChildTicketUpdated = MapOrderTicketDiscountToTicketUpdate(child);
                         ticketUpdates.Add(packageChildTicketUpdated);
                     }
-                    continue;
                 }
 
                 Calrevel.Connect.WebClient.Order.TicketUpdate webClientTicket = MapOrderTicketDiscountToTicketUpdate(td);

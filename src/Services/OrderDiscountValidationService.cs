@@ -63,6 +63,9 @@ namespace Calrevel.Connect.Services
 			if (!orderElementDiscount.HasLoyaltyPointsCost)
 				return true;
 
+			if (order.LoyaltyMember == null)
+				return false;
+
 			// SingleOrDefault throws if the member's balance list holds two entries with the same
 			// balance type id. A missing entry makes the discount unavailable.
 			var matchingBalanceType = order.LoyaltyMember.BalanceList.Cast<BalanceType>().SingleOrDefault(bt => bt.BalanceTypeID == orderElementDiscount.LoyaltyDiscountInfo.RecognitionBalanceTypeId);

@@ -161,6 +161,7 @@ namespace Calrevel.Connect.Services
                     ticketTypeBarcode.TicketTypeCode, session, false, null);
 
                 MapSessionTicketTypeToVoucherTicket(sessionTicketType, voucherTicket);
+                voucherTicket.Barcode = voucherBarcode;
             }
 
             // The checks below apply to both lookup paths. Each failure returns the matching flag

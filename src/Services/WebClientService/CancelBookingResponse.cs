@@ -4,14 +4,16 @@ namespace Calrevel.Connect.Services.WebClientService
     using Calrevel.Connect.DataContracts;
 
     /// <summary>
-    /// Neither property has DataMember, so under DataContract serialization they are not
+    /// Both properties have DataMember, so under DataContract serialization they are
     /// serialized.
     /// </summary>
     [DataContract]
     public class CancelBookingResponse
     {
+        [DataMember]
         public ResultCode Result { get; set; }
 
+        [DataMember]
         public int ExtendedResultCode { get; set; }
     }
 }

@@ -51,7 +51,7 @@ namespace Calrevel.Connect
         public IEnumerable<Seat> GetSeatInfo()
         {
             return IsPackage 
-                ? PackageChildTickets.Where(t => t.SeatInfo != null).Select(t => t.SeatInfo) 
+                ? (PackageChildTickets ?? Enumerable.Empty<Ticket>()).Where(t => t.SeatInfo != null).Select(t => t.SeatInfo) 
                 : new[] {SeatInfo};
         }
 
@@ -126,9 +126,7 @@ namespace Calrevel.Connect
             {
                 if (IsPackage)
                 {
-                    // Throws if PackageChildTickets is null while only concessions make this a
-                    // package.
-                    long total = PackageChildTickets.Sum(t => t.TotalPriceInCents);
+                    long total = (PackageChildTickets ?? Enumerable.Empty<Ticket>()).Sum(t => t.TotalPriceInCents);
 
                     if (PackageChildConcessions != null)
                     {
@@ -161,7 +159,7 @@ namespace Calrevel.Connect
                     return 1;
                 }
 
-                return PackageChildTickets.Sum(t => t.SeatCount);
+                return (PackageChildTickets ?? Enumerable.Empty<Ticket>()).Sum(t => t.SeatCount);
             }
         }
         // CoP promotion deals
@@ -186,7 +184,7 @@ namespace Calrevel.Connect
         {
             get
             {
-                if (IsPackage && PackageChildTickets.Any())
+                if (IsPackage && PackageChildTickets != null && PackageChildTickets.Any())
                 {
                     var total = PackageChildTickets.Sum(pct => pct.TotalTicketFeeAmountInCents) ?? 0;
                     return total / PackageChildTickets.Count();

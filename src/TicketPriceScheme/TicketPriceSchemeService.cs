@@ -59,7 +59,7 @@ namespace Calrevel.Connect.TicketPriceScheme
             {
                 CinemaHopk = request.CinemaOperator.HoOperatorCode,
                 ClientHopk = request.ClientId,
-                FilmHopk = request.Film.ID,
+                FilmHopk = request.Film.HOFilmCode,
                 SessionDateTime = request.Session.Showtime,
                 TicketTypeHopk = request.SessionTicketType.HOPK,
                 SessionId = request.Session.SessionId,
@@ -151,12 +151,12 @@ namespace Calrevel.Connect.TicketPriceScheme
         }
 
         /// <summary>
-        /// Reads request.Session without a check, so a null Session throws here before validation
-        /// can log it.
+        /// Loads the film only when a Session is present, so a null Session is left for validation
+        /// to log.
         /// </summary>
         void PopulateRequestFilmIfNotSet(TicketPriceSchemeRequest request)
         {
-            if (request.Film == null)
+            if (request.Film == null && request.Session != null)
             {
                 request.Film = _filmRepository.GetFilmForScheduledFilm(request.Session.CinemaId, request.Session.ScheduledFilmId);
             }
@@ -164,7 +164,7 @@ namespace Calrevel.Connect.TicketPriceScheme
 
         void PopulateRequestCinemaOperatorIfNotSet(TicketPriceSchemeRequest request)
         {
-            if (request.CinemaOperator == null)
+            if (request.CinemaOperator == null && request.Session != null)
             {
                 var cinemaOperator = _cinemaOperatorRepository.GetCinemaOperatorByCinemaIdAndOperatorCode(request.Session.CinemaId, request.Session.CinemaOperatorCode);
                 request.CinemaOperator = cinemaOperator;

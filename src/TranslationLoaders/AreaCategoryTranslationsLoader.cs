@@ -10,7 +10,7 @@ namespace Calrevel.Connect.TranslationLoaders
     /// </summary>
     public class AreaCategoryTranslationsLoader : LanguageEntryEntityTranslationsLoader<AreaCategory>
     {
-        const string EntityTableName = "tblAttribute";
+        const string EntityTableName = "tblAreaCategory";
 
         public AreaCategoryTranslationsLoader(IEntityLanguageRepository entityLanguageRepository) : base(EntityTableName, entityLanguageRepository)
         { }

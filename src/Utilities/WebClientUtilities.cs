@@ -34,9 +34,9 @@ namespace Calrevel.Connect.Utilities
         public WebClient.Order GetOrCreateWebClientOrder(string userSessionId, bool enableSalesServerDecompression = false)
         {
             string outcome = null;
-            // The constructor reports failure details through outcome.
+            // The constructor reports failure details through outcome, which is "OK" on success.
             var order = new WebClient.Order(userSessionId, _databaseConnectionIdentifiers.AppId, ref outcome, enableSalesServerDecompression);
-            if (order == null)
+            if (order == null || outcome != "OK")
             {
                 // Format places the session id at index 1 and the outcome at index 0.
                 throw new Exception(string.Format("Could not load order('{1}'). Outcome: {0}", outcome, userSessionId));

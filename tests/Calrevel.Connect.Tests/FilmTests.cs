@@ -77,10 +77,15 @@ namespace Calrevel.Connect.Tests
         [Fact]
         public void CurrentFilmsOfACinemaAreTheShowingAndComingSoonOnesAndAFilmIsReadById()
         {
+            // A film scheduled twice at the cinema is current when only its second print has a session.
+            var twoPrints = "F" + Db.NewId();
+            AddFilm(twoPrints, "Two Prints", null);
+            Db.Insert("tblMovies", new { Cinema_strID = _cinemaId, Movie_strID = twoPrints + "B", HOPK = twoPrints, Movie_strName = "Two Prints 3D" });
+            AddSession("6", twoPrints + "B", DateTime.Today.AddDays(1).AddHours(14), ";WWW;");
             var request = new GetFilmsRequest { CinemaIds = new[] { _cinemaId }, IncludeCurrentFilmsOnly = true, LoadCinemaIds = true };
-            var films = _fixture.App.FilmService.GetFilms(request).Where(f => new[] { _showing, _finished, _comingSoon }.Contains(f.ID)).ToList();
+            var films = _fixture.App.FilmService.GetFilms(request).Where(f => new[] { _showing, _finished, _comingSoon, twoPrints }.Contains(f.ID)).ToList();
 
-            Assert.Equal(new[] { _showing, _comingSoon }, films.Select(f => f.ID).OrderBy(id => id));
+            Assert.Equal(new[] { _showing, _comingSoon, twoPrints }.OrderBy(id => id), films.Select(f => f.ID).OrderBy(id => id));
             Assert.Equal(new[] { _cinemaId }, films.Single(f => f.ID == _showing).CinemaIds);
 
             var film = _fixture.App.FilmService.GetFilmById(_showing);

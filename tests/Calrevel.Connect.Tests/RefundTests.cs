@@ -69,6 +69,7 @@ namespace Calrevel.Connect.Tests
             Assert.Contains("To: ann@example.com", lines);
             Assert.Contains(lines, l => l.StartsWith("Booking " + bookingNumber));
             Assert.Contains(lines, l => l.StartsWith("Tickets: 2 x Adult"));
+            Assert.Contains(lines, l => l.StartsWith("<td>1Adult</td><td align=\"right\">£12.50</td>"));
 
             ConnectFixture.SetSystemSetting("SMTPSenderConnect", "");
             CompletedBooking();

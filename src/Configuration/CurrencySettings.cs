@@ -11,10 +11,9 @@ namespace Calrevel.Connect.Configuration
 			_configurationRepository = configurationRepository;
 		}
 
-		public int CurrencySale
+		public int CurrencyScale
 		{
-			// The value comes from the "CurrencyScale" setting even though the property is named
-			// CurrencySale.
+			// The value comes from the "CurrencyScale" setting.
 			get { return _configurationRepository.GetSystemSetting<int>("CurrencyScale"); }
 		}
 	}

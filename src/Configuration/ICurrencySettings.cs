@@ -5,6 +5,6 @@ namespace Calrevel.Connect.Configuration
     /// </summary>
     public interface ICurrencySettings
     {
-        int CurrencySale { get; }
+        int CurrencyScale { get; }
     }
 }

@@ -44,7 +44,7 @@ namespace Calrevel.Connect.Deals
 
             // The currency scale is shared by the cents converter and DealManager, so ticket
             // prices and deal prices are rounded the same way.
-            int currencyScale = _currencySettings.CurrencySale;
+            int currencyScale = _currencySettings.CurrencyScale;
             int businessDayStartTime = _businessDaySettings.StartTimeOfDay;
             var centsToDecimalPriceConverter = new CentsToDecimalPriceConverter(currencyScale);
 

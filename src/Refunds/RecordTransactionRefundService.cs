@@ -12,7 +12,7 @@ namespace Calrevel.Connect.Refunds
     /// </summary>
     public class RecordTransactionRefundService : IRecordTransactionRefundService
     {
-        private const int StoreProcedureErrorCode = -1;
+        private const int StoredProcedureErrorCode = -1;
         readonly IDatabaseConnectionIdentifiers _databaseConnectionIdentifiers;
 
         public RecordTransactionRefundService(IDatabaseConnectionIdentifiers databaseConnectionIdentifiers)
@@ -146,7 +146,7 @@ namespace Calrevel.Connect.Refunds
             int refundHistoryId = data.ExecuteReturnCmd("spSaveRefundHistory", recordRefundParams, sqlTransaction, ref outcome);
 
             // Rolling back here ends the transaction, so the caller's Commit is never reached.
-            if (refundHistoryId == StoreProcedureErrorCode)
+            if (refundHistoryId == StoredProcedureErrorCode)
             {
                 sqlTransaction.Rollback();
                 throw new Exception(String.Format("Unable to record refund history. Outcome: {0}.", outcome));
@@ -161,7 +161,7 @@ namespace Calrevel.Connect.Refunds
             string outcome = null;
             var ticketRefundParams = GetSaveRefundTicketHistoryParams(session, ticket, historyId, recordRefundRequest.UserId, recordRefundRequest.PriorDayRefund, parentTicket);
             int status = data.ExecuteReturnCmd("spSaveRefundTicketHistory", ticketRefundParams, sqlTransaction, ref outcome);
-            if (status == StoreProcedureErrorCode)
+            if (status == StoredProcedureErrorCode)
             {
                 sqlTransaction.Rollback();
                 throw new Exception(String.Format("Unable to record ticket refund history. Outcome: {0}.", outcome));
@@ -185,10 +185,10 @@ namespace Calrevel.Connect.Refunds
         private static void ExecSaveRefundInventoryHistoryProcedure(RecordRefundRequest recordRefundRequest, int refundHistoryId, 
             DataServices data, SqlTransaction sqlTransaction, Concession concession, Ticket parentTicket = null)
         {
-            var recordRefundInventroyParams = GetSaveRefundInventoryHistoryParams(concession, refundHistoryId, recordRefundRequest.UserId, recordRefundRequest.PriorDayRefund, parentTicket);
+            var recordRefundInventoryParams = GetSaveRefundInventoryHistoryParams(concession, refundHistoryId, recordRefundRequest.UserId, recordRefundRequest.PriorDayRefund, parentTicket);
             string outcome = null;
-            int status = data.ExecuteReturnCmd("spSaveRefundInventoryHistory", recordRefundInventroyParams, sqlTransaction, ref outcome);
-            if (status == StoreProcedureErrorCode)
+            int status = data.ExecuteReturnCmd("spSaveRefundInventoryHistory", recordRefundInventoryParams, sqlTransaction, ref outcome);
+            if (status == StoredProcedureErrorCode)
             {
                 sqlTransaction.Rollback();
                 throw new Exception(String.Format("Unable to record refund history. Outcome: {0}.", outcome));

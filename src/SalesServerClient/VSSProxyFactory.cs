@@ -12,12 +12,12 @@ namespace Calrevel.Connect.SalesServerClient
     public class VSSProxyFactory : IVSSProxyFactory
     {
         readonly IClientApplicationIdentifiers _clientApplicationIdentifiers;
-        readonly ISalesServerCommunicationSettings _salseServerCommunicationSettings;
+        readonly ISalesServerCommunicationSettings _salesServerCommunicationSettings;
 
-        public VSSProxyFactory(IClientApplicationIdentifiers clientApplicationIdentifiers, ISalesServerCommunicationSettings salseServerCommunicationSettings)
+        public VSSProxyFactory(IClientApplicationIdentifiers clientApplicationIdentifiers, ISalesServerCommunicationSettings salesServerCommunicationSettings)
         {
             _clientApplicationIdentifiers = clientApplicationIdentifiers;
-            _salseServerCommunicationSettings = salseServerCommunicationSettings;
+            _salesServerCommunicationSettings = salesServerCommunicationSettings;
         }
 
         public VSSProxy Create(Cinema cinema)
@@ -28,7 +28,7 @@ namespace Calrevel.Connect.SalesServerClient
             // A zero or negative configured timeout becomes -1, which is passed on to the SOAP
             // provider instead of the raw value.
             int timeoutMillis = cinema.SalesServerWebServiceTimeoutInMillis > 0 ? cinema.SalesServerWebServiceTimeoutInMillis : -1;
-            return new VSSProxy(new VSSSOAPProvider(cinema.SalesServerWebServiceUrl, timeoutMillis, _salseServerCommunicationSettings.EnableDecompression))
+            return new VSSProxy(new VSSSOAPProvider(cinema.SalesServerWebServiceUrl, timeoutMillis, _salesServerCommunicationSettings.EnableDecompression))
                    {
                        ClientId = _clientApplicationIdentifiers.ClientId,
                        ServerName = cinema.ServerName

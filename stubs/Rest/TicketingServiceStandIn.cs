@@ -71,12 +71,12 @@ namespace Calrevel.Rest.StandIn
                     order.CustomerPhone = Text(request, "CustomerPhone");
                     return new { Result = 0, ExtendedResultCode = 0, CalrevelBookingId = transactionNumber.ToString(), CalrevelBookingNumber = bookingNumber.ToString() };
                 case "POST order/cancel":
-                    int cancelled = order == null ? 4 : _salesServer.CancelTransaction(order.TempTransactionId);
-                    if (cancelled == 0)
+                    int result = order == null ? 4 : _salesServer.CancelTransaction(order.TempTransactionId);
+                    if (result == 0)
                     {
                         _orders.Remove(userSessionId);
                     }
-                    return Answer(cancelled, null);
+                    return Answer(result, null);
                 case "POST order":
                     return Answer(order == null ? 4 : 0, order);
                 case "POST booking/cancel":

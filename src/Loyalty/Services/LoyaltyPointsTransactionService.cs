@@ -30,16 +30,14 @@ namespace Calrevel.Connect.Loyalty.Services
                 throw new ArgumentException("request.BalanceType");
 
             int balanceTypeId;
-            int parsedBalanceTypeId = default(int);
             
             // A balance type id that is not a number is sent as 0 instead of failing.
-            if (int.TryParse(request.BalanceType.BalanceTypeID, out balanceTypeId))
-                parsedBalanceTypeId = balanceTypeId;
+            int.TryParse(request.BalanceType.BalanceTypeID, out balanceTypeId);
             
             // The transaction is stamped with local server time.
             var transactionParameters = PointsTransactionRequestParameters.FromBalanceTypeFactory(
                 request.LoyaltyMember.MemberID,
-                parsedBalanceTypeId,
+                balanceTypeId,
                 DateTime.Now,
                 request.Points,
                 "ADJUST",

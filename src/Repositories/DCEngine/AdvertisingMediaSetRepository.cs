@@ -44,9 +44,9 @@ namespace Calrevel.Connect.Repositories.DCEngine
             var advertisingMediaSets = new List<AdvertisingMediaSet>();
             while (dataList.MoveNext())
             {
-                var person = new AdvertisingMediaSet();
-                GetEntityFromDataList(dataList, person);
-                advertisingMediaSets.Add(person);
+                var mediaSet = new AdvertisingMediaSet();
+                GetEntityFromDataList(dataList, mediaSet);
+                advertisingMediaSets.Add(mediaSet);
             }
             // The result is an in-memory list, so queries against it run in memory and not in the
             // database.

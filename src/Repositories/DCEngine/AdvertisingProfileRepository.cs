@@ -42,22 +42,22 @@ namespace Calrevel.Connect.Repositories.DCEngine
             var advertisingProfiles = new List<AdvertisingProfile>();
             while (dataList.MoveNext())
             {
-                var person = new AdvertisingProfile();
-                GetEntityFromDataList(dataList, person);
-                advertisingProfiles.Add(person);
+                var profile = new AdvertisingProfile();
+                GetEntityFromDataList(dataList, profile);
+                advertisingProfiles.Add(profile);
             }
             return advertisingProfiles.AsQueryable();
 
         }
 
-        private static void GetEntityFromDataList(DCList dataList, AdvertisingProfile person)
+        private static void GetEntityFromDataList(DCList dataList, AdvertisingProfile profile)
         {
-            person.Id = dataList.FieldValue("AdvertProfile_intId");
-            person.Description = dataList.FieldValueNoNull("AdvertProfile_strDescription");
+            profile.Id = dataList.FieldValue("AdvertProfile_intId");
+            profile.Description = dataList.FieldValueNoNull("AdvertProfile_strDescription");
             // A missing mobile flag counts as "N"; only an exact "Y" marks the profile as for
             // mobile.
-            person.IsForMobile = (string) dataList.FieldValueNoNull("AdvertProfile_strMobilePhone", "N") == "Y";
-            person.Hopk = dataList.FieldValueNoNull("HOPK");
+            profile.IsForMobile = (string) dataList.FieldValueNoNull("AdvertProfile_strMobilePhone", "N") == "Y";
+            profile.Hopk = dataList.FieldValueNoNull("HOPK");
         }
     }
 }

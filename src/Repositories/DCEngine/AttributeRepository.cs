@@ -151,19 +151,19 @@ FROM tblAttribute
 
             while (reader.Read())
             {
-                var attribute = new AttributeUsage();
-                LoadAttributeFromDataList(reader, attribute);
-                attributeUsages.Add(attribute);
+                var attributeUsage = new AttributeUsage();
+                LoadAttributeFromDataList(reader, attributeUsage);
+                attributeUsages.Add(attributeUsage);
             }
 
             return attributeUsages;
         }
 
-        private static void LoadAttributeFromDataList(Calrevel.Data.IDCDataReader reader, AttributeUsage attribute)
+        private static void LoadAttributeFromDataList(Calrevel.Data.IDCDataReader reader, AttributeUsage attributeUsage)
         {
-            attribute.AttributeShortName = (string)reader.FieldValueNoNull("Attrib_strCode", null);
-            attribute.Context = (string)reader.FieldValueNoNull("AttribUsage_strContext", null);
-            attribute.Value = (string)reader.FieldValueNoNull("AttribUsage_strValue", null);
+            attributeUsage.AttributeShortName = (string)reader.FieldValueNoNull("Attrib_strCode", null);
+            attributeUsage.Context = (string)reader.FieldValueNoNull("AttribUsage_strContext", null);
+            attributeUsage.Value = (string)reader.FieldValueNoNull("AttribUsage_strValue", null);
         }
 
         private void LoadSessionAttributeCinemaIDs(List<Attribute> attributes, AttributeQueryOptions queryOptions)

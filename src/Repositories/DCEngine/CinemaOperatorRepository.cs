@@ -88,18 +88,18 @@ namespace Calrevel.Connect.Repositories.DCEngine
         public IQueryable<CinemaOperator> GetAll()
         {
             var query = "SELECT * FROM tblCinema_Operator";
-            DCList attributeList = null;
+            DCList operatorList = null;
 
-            var success = _data.GetList(query, ref attributeList);
+            var success = _data.GetList(query, ref operatorList);
 
             if (!success)
             {
                 throw new System.Exception("Could not load list of Attributes. Consult DCEngine error logs for details");
             }
 
-            using (attributeList)
+            using (operatorList)
             {
-                return GetOperatorsFromDataList(attributeList).AsQueryable();
+                return GetOperatorsFromDataList(operatorList).AsQueryable();
             }
         }
     }

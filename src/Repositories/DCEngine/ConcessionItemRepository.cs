@@ -85,7 +85,6 @@ namespace Calrevel.Connect.Repositories.DCEngine {
         }
 
         private static ConcessionItem Map(DataRow row) {
-            ConcessionItem item;
             int recognitionId;
             string redeemable;
 
@@ -121,28 +120,28 @@ namespace Calrevel.Connect.Repositories.DCEngine {
                 ItemClassCode = row.Field<string>("Class_strCode")
             };
                                        
-            item = concessionItem;
             // A recognition id of 0 means no recognition, so RecognitionId and
             // RecognitionSequenceNumber stay unset.
             recognitionId = row.Field<int>("Loyalty_intRecognitionId");
 
             if (recognitionId != 0) {
-                item.RecognitionId = recognitionId;
-                item.RecognitionSequenceNumber = row.Field<int>("Loyalty_intRecognitionSequence");
+                concessionItem.RecognitionId = recognitionId;
+                concessionItem.RecognitionSequenceNumber = row.Field<int>("Loyalty_intRecognitionSequence");
             }
 
-            item.RecognitionExpiryDate = row.Field<DateTime?>("Loyalty_dtmRecognitionExpiryDate");
+            concessionItem.RecognitionExpiryDate = row.Field<DateTime?>("Loyalty_dtmRecognitionExpiryDate");
             redeemable = row.Field<string>("Item_strRedeemable");
 
-            // "L" maps to RedeemableType 2; every other value, including null, maps to 1.
+            // "L" maps to RedeemableType.LoyaltyCard; every other value, including null, maps to
+            // RedeemableType.None.
             if (redeemable != null && redeemable == "L") {
-                item.RedeemableType = 2;
+                concessionItem.RedeemableType = Calrevel.Connect.RedeemableType.LoyaltyCard;
             }
             else {
-                item.RedeemableType = 1;
+                concessionItem.RedeemableType = Calrevel.Connect.RedeemableType.None;
             }
 
-            return item;
+            return concessionItem;
         }
 
         #endregion

@@ -34,10 +34,10 @@ namespace Calrevel.Connect.Repositories.DCEngine
             {
                 throw new Exception(string.Format("Could not load delivery method from tblDeliveryMethod using CinemaId: {0}. Consult the DCEngine error log for details.", cinemaId));
             }
-            var repos = new System.Collections.Generic.List<DeliveryMethod>();
+            var deliveryMethods = new System.Collections.Generic.List<DeliveryMethod>();
             while (data.MoveNext())
             {
-                repos.Add(new DeliveryMethod
+                deliveryMethods.Add(new DeliveryMethod
                                 {
                                         Code = (string) data.FieldValue("DM_strCode"), 
                                         Name = (string) data.FieldValueNoNull("DM_strName"), 
@@ -48,7 +48,7 @@ namespace Calrevel.Connect.Repositories.DCEngine
                                     });
             }
 
-            return repos.AsQueryable();
+            return deliveryMethods.AsQueryable();
         }
     }
 }

@@ -26,9 +26,9 @@ namespace Calrevel.Connect.Repositories.DCEngine
             string sql = string.Format(@"SELECT * FROM tblLanguage
                                  WHERE Lang_intCode = {0}", Calrevel.Data.DCEngine.SQLServerStr(id));
 
-            var repos = this.GetLanguages(sql);
+            var languages = this.GetLanguages(sql);
 
-            return repos.SingleOrDefault();
+            return languages.SingleOrDefault();
         }
 
         public IQueryable<Language> GetAll()

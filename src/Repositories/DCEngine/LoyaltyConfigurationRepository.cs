@@ -81,19 +81,19 @@ namespace Calrevel.Connect.Repositories.DCEngine
             }
 
             //Return the first (and only) settings row
-            var settindCollection = new StringBuilder();
+            var settingsBuilder = new StringBuilder();
             // The settings are returned as a single string of name=value; pairs in fixed column
             // order. A null column becomes an empty value, as in LMC_strHOServerID=;. A value that
             // contains ';' or '=' is not escaped, which can confuse whatever splits the string
             // later.
-            settindCollection.AppendFormat("LMC_strCinemaID={0};", list.FieldValueNoNull("LMC_strCinemaID", string.Empty));
-            settindCollection.AppendFormat("LMC_strHOServerID={0};", list.FieldValueNoNull("LMC_strHOServerID", string.Empty));
-            settindCollection.AppendFormat("LMC_intLoggingLevel={0};", list.FieldValueNoNull("LMC_intLoggingLevel", string.Empty));
-            settindCollection.AppendFormat("LMC_strUseLoyalLink={0};", list.FieldValueNoNull("LMC_strUseLoyalLink", string.Empty));
-            settindCollection.AppendFormat("LMC_strConnectorProgId={0};", list.FieldValueNoNull("LMC_strConnectorProgId", string.Empty));
-            settindCollection.AppendFormat("LMC_strServiceSettings1={0};", list.FieldValueNoNull("LMC_strServiceSettings1", string.Empty));
+            settingsBuilder.AppendFormat("LMC_strCinemaID={0};", list.FieldValueNoNull("LMC_strCinemaID", string.Empty));
+            settingsBuilder.AppendFormat("LMC_strHOServerID={0};", list.FieldValueNoNull("LMC_strHOServerID", string.Empty));
+            settingsBuilder.AppendFormat("LMC_intLoggingLevel={0};", list.FieldValueNoNull("LMC_intLoggingLevel", string.Empty));
+            settingsBuilder.AppendFormat("LMC_strUseLoyalLink={0};", list.FieldValueNoNull("LMC_strUseLoyalLink", string.Empty));
+            settingsBuilder.AppendFormat("LMC_strConnectorProgId={0};", list.FieldValueNoNull("LMC_strConnectorProgId", string.Empty));
+            settingsBuilder.AppendFormat("LMC_strServiceSettings1={0};", list.FieldValueNoNull("LMC_strServiceSettings1", string.Empty));
 
-            return settindCollection.ToString();
+            return settingsBuilder.ToString();
         }
 
         #endregion

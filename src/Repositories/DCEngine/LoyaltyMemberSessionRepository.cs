@@ -282,8 +282,8 @@ namespace Calrevel.Connect.Repositories.DCEngine
                 new DCProcedureParam("@OrderEx_strMemberValidatedByPassword", "N"),
             }.ToArray();
 
-            int returnValue = 0;
-            if (!_data.ExecSP("spSaveOrderExData", ref procParams, ref returnValue))
+            int rowsAffected = 0;
+            if (!_data.ExecSP("spSaveOrderExData", ref procParams, ref rowsAffected))
             {
                 throw new Exception("Failed to updated LoyaltyMember in OrderExData");
             }
@@ -296,8 +296,8 @@ namespace Calrevel.Connect.Repositories.DCEngine
                 new DCProcedureParam("@UserId", userSessionId),
             }.ToArray();
 
-            int returnValue = 0;
-            if (!_data.ExecSP("spDeleteOrderExData", ref procParams, ref returnValue))
+            int rowsAffected = 0;
+            if (!_data.ExecSP("spDeleteOrderExData", ref procParams, ref rowsAffected))
             {
                 throw new Exception("Failed to delete LoyaltyMember from OrderExData");
             }

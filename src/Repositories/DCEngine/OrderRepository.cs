@@ -117,9 +117,9 @@ namespace Calrevel.Connect.Repositories.DCEngine
             using (orderHistoryDataList)
             {
                 // Zero rows means no match, so null is returned.
-                const int MATCHING_ORDER_HISTORY_RECORDS = 0;
+                const int NO_MATCHING_ORDER_HISTORY_RECORDS = 0;
 
-                if (orderHistoryDataList.RowCount == MATCHING_ORDER_HISTORY_RECORDS)
+                if (orderHistoryDataList.RowCount == NO_MATCHING_ORDER_HISTORY_RECORDS)
                 {
                     return null;
                 }
@@ -452,7 +452,7 @@ WHERE OrderH_intID = {0}", Data.DCEngine.SQLServerStr(order.HistoryId.Value));
                 var hasSentEmailConfirmation = (string)orderDataList.FieldValueNoNull(orderFieldNames.HasSentEmailConfirmation);
                 // Kept as three states: null means the email outcome was never recorded, as
                 // opposed to "N", which means sending failed.
-                order.HasSentEmailConfirmation = hasSentEmailConfirmation != null ? ((string)hasSentEmailConfirmation == "Y") : (bool?)null;
+                order.HasSentEmailConfirmation = hasSentEmailConfirmation != null ? (hasSentEmailConfirmation == "Y") : (bool?)null;
                 // A null Cancelled column defaults to "N", so such an order reads as not
                 // cancelled.
                 order.IsCancelled = (orderDataList.FieldValueNoNull(orderFieldNames.Cancelled, "N")).ToString().ToUpper() == "Y";

@@ -42,7 +42,7 @@ namespace Calrevel.Connect.Repositories.DCEngine
             // keeps no reference to it.
             using (dataList)
             {
-                return GetOrderFromDataList(dataList, "OrderWP");
+                return GetWebPaymentDataFromDataList(dataList, "OrderWP");
             }
         }
 
@@ -72,7 +72,7 @@ namespace Calrevel.Connect.Repositories.DCEngine
             {
                 // History rows use the "OrderWPH" column prefix, so columns such as
                 // OrderWPH_strUserId are read.
-                return GetOrderFromDataList(dataList, "OrderWPH");
+                return GetWebPaymentDataFromDataList(dataList, "OrderWPH");
             }
         }
 
@@ -99,25 +99,25 @@ namespace Calrevel.Connect.Repositories.DCEngine
         /// since their columns differ only in prefix. The SMS flag is true only for "Y" in either
         /// case, and a null flag counts as "N".
         /// </summary>
-        private static OrderWebPaymentData GetOrderFromDataList(Calrevel.Data.DCList orderDataList, string columnPrefix)
+        private static OrderWebPaymentData GetWebPaymentDataFromDataList(Calrevel.Data.DCList dataList, string columnPrefix)
         {
             return new OrderWebPaymentData
                        {
-                           UserId = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strUserId", null),
-                           CustomerName = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strCustName", null),
-                           CustomerPhone = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strPhone", null),
-                           CustomerMobileMake = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strMobileMake", null),
-                           CustomerMobileModel = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strMobileModel", null),
-                           CardNumber = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strCardNumber", null),
-                           CardType = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strCardType", null),
-                           CardExpiryMonth = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strCardExpiryMonth", null),
-                           CardExpiryYear = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strCardExpiryYear", null),
-                           LoyaltyCardNumber = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strLoyaltyCardNumber", null),
-                           HasCheckedSendSMS = string.Equals((orderDataList.FieldValueNoNull(columnPrefix + "_strSMSChecked", "N")).ToString(), "Y", StringComparison.OrdinalIgnoreCase),
-                           AttemptNumber = (int)orderDataList.FieldValueNoNull(columnPrefix + "_intAttemptNumber", "0"),
-                           Token = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strToken", null),
-                           CalrevelTransRef = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strCalrevelTransRef", null),
-                           BankService = (string)orderDataList.FieldValueNoNull(columnPrefix + "_strBankService", null)
+                           UserId = (string)dataList.FieldValueNoNull(columnPrefix + "_strUserId", null),
+                           CustomerName = (string)dataList.FieldValueNoNull(columnPrefix + "_strCustName", null),
+                           CustomerPhone = (string)dataList.FieldValueNoNull(columnPrefix + "_strPhone", null),
+                           CustomerMobileMake = (string)dataList.FieldValueNoNull(columnPrefix + "_strMobileMake", null),
+                           CustomerMobileModel = (string)dataList.FieldValueNoNull(columnPrefix + "_strMobileModel", null),
+                           CardNumber = (string)dataList.FieldValueNoNull(columnPrefix + "_strCardNumber", null),
+                           CardType = (string)dataList.FieldValueNoNull(columnPrefix + "_strCardType", null),
+                           CardExpiryMonth = (string)dataList.FieldValueNoNull(columnPrefix + "_strCardExpiryMonth", null),
+                           CardExpiryYear = (string)dataList.FieldValueNoNull(columnPrefix + "_strCardExpiryYear", null),
+                           LoyaltyCardNumber = (string)dataList.FieldValueNoNull(columnPrefix + "_strLoyaltyCardNumber", null),
+                           HasCheckedSendSMS = string.Equals((dataList.FieldValueNoNull(columnPrefix + "_strSMSChecked", "N")).ToString(), "Y", StringComparison.OrdinalIgnoreCase),
+                           AttemptNumber = (int)dataList.FieldValueNoNull(columnPrefix + "_intAttemptNumber", "0"),
+                           Token = (string)dataList.FieldValueNoNull(columnPrefix + "_strToken", null),
+                           CalrevelTransRef = (string)dataList.FieldValueNoNull(columnPrefix + "_strCalrevelTransRef", null),
+                           BankService = (string)dataList.FieldValueNoNull(columnPrefix + "_strBankService", null)
                        };
         }
     }

@@ -44,7 +44,7 @@ namespace Calrevel.Connect.Repositories.DCEngine
                                 .AppendIfParamNotNullOrEmpty("Event_strCode = {0}", queryOptions.EventId, true)
                                 .AppendIfParamNotNullOrEmpty("Session_strAttributes LIKE '%;{0};%'", attributeShortName, false);
                
-            string query = whereClauseBuilder.ToString();
+            string whereClause = whereClauseBuilder.ToString();
 
             var sqlFormat = @"
 SELECT
@@ -60,7 +60,7 @@ GROUP BY
 
             // With no filters, {0} becomes the empty WHERE text and every session in tblSessions
             // is grouped.
-            var sql = string.Format(sqlFormat, query);
+            var sql = string.Format(sqlFormat, whereClause);
 
             List<ScheduledFilmSessionTimeRange> sessionTimeRanges;
 

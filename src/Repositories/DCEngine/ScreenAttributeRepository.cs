@@ -35,13 +35,13 @@ namespace Calrevel.Connect.Repositories.DCEngine
         /// All rows are copied into a list before the data list is disposed. The returned
         /// IQueryable therefore queries memory, not the database.
         /// </summary>
-        private static IQueryable<ScreenAttribute> GetAttributesFromDataList(Calrevel.Data.DCList movieList)
+        private static IQueryable<ScreenAttribute> GetAttributesFromDataList(Calrevel.Data.DCList attributeList)
         {
             var attributes = new List<ScreenAttribute>();
-            while (movieList.MoveNext())
+            while (attributeList.MoveNext())
             {
                 var attribute = new ScreenAttribute();
-                LoadAttributeFromDataList(movieList, attribute);
+                LoadAttributeFromDataList(attributeList, attribute);
                 attributes.Add(attribute);
             }
             return attributes.AsQueryable();

@@ -137,7 +137,7 @@ namespace Calrevel.Connect.Repositories.DCEngine
         {
             // strip off leading and trailing apostrophes from already quoted and escaped string so they don't already match
             // start of range and end of range conditions in like condition of query string
-            string saleschanneSql = Data.DCEngine.SQLServerStr(salesChannel).Replace("N'", "").Replace("'", "");
+            string salesChannelSql = Data.DCEngine.SQLServerStr(salesChannel).Replace("N'", "").Replace("'", "");
 
             var query = string.Format(
                                     @"                                      
@@ -149,7 +149,7 @@ namespace Calrevel.Connect.Repositories.DCEngine
                     GetSqlSelectColumns(),
                                     Data.DCEngine.SQLServerStr(cinemaId),
                                     Data.DCEngine.SQLServerStr(priceGroupCode),
-                                    saleschanneSql
+                                    salesChannelSql
                                   );
             
             DCList ticketTypeList = null;

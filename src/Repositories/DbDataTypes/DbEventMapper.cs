@@ -10,12 +10,12 @@ namespace Calrevel.Connect.Repositories.DbDataTypes
             var mappedEvents = new List<CinemaEvent>();
             // Name, status, dates and descriptions come from the first row in each code group, and
             // the rows are assumed to agree on them.
-            var events = rawEvents.GroupBy(e => e.Code);
+            var eventsByCode = rawEvents.GroupBy(e => e.Code);
 
-            foreach (var rawEvent in events)
+            foreach (var eventRows in eventsByCode)
             {
                 var cinemaEvent = new CinemaEvent();
-                var dbEvent = rawEvent.First();
+                var dbEvent = eventRows.First();
 
                 switch (dbEvent.Status)
                 {
@@ -23,7 +23,7 @@ namespace Calrevel.Connect.Repositories.DbDataTypes
                         cinemaEvent.Status = CinemaEvent.EventStatus.Active;
                         break;
                     case "D":
-                    // Any status other than "A", null included, maps to Disabled.
+                    // Any status other than "A", null included, maps to Deleted.
                     default:
                         cinemaEvent.Status = CinemaEvent.EventStatus.Deleted;
                         break;
@@ -38,7 +38,7 @@ namespace Calrevel.Connect.Repositories.DbDataTypes
                 cinemaEvent.HasSeasonPassTicketsAvailable = dbEvent.HasSeasonPassTicketsAvailable;
                 // Rows with a blank cinema id, such as events with no cinema link, add nothing, so
                 // an event can have an empty cinema list.
-                cinemaEvent.CinemaIDs = rawEvent.Where(c => !string.IsNullOrWhiteSpace(c.CinemaID)).Select(c => c.CinemaID).ToList();
+                cinemaEvent.CinemaIDs = eventRows.Where(c => !string.IsNullOrWhiteSpace(c.CinemaID)).Select(c => c.CinemaID).ToList();
 
                 mappedEvents.Add(cinemaEvent);
             }

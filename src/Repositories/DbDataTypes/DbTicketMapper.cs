@@ -62,15 +62,15 @@ namespace Calrevel.Connect.Repositories.DbDataTypes
                 ticket.PromotionTicketTypeId = firstPackageTicket.PromotionTicketTypeId;
                 ticket.PromotionInstanceGroupNumber = firstPackageTicket.PromotionInstanceGroupNumber;
 
-                var packageCheildTickets = new List<Ticket>();
+                var packageChildTickets = new List<Ticket>();
                 foreach (var t in g)
                 {
                     var childTicket = new Ticket();
                     MapDbTicketToTicket(t, childTicket);
-                    packageCheildTickets.Add(childTicket);
+                    packageChildTickets.Add(childTicket);
                 }
 
-                ticket.PackageChildTickets = packageCheildTickets;
+                ticket.PackageChildTickets = packageChildTickets;
 
                 listOfPackageTickets.Add(ticket);
             }
@@ -85,13 +85,13 @@ namespace Calrevel.Connect.Repositories.DbDataTypes
             // group then writes to the same session, and the last group wins.
             foreach (var g in dbTickets.GroupBy(ticket => new { ticket.SessionId, ticket.MovieID, ticket.MovieName, ticket.MovieNameAlt, ticket.ScreenName, ticket.ScreenNumber, ticket.Showtime, ticket.FilmHoCode, ticket.FilmHopk, ticket.CinemaOperatorCode}))
             {
-                var currentDbTicket = g.Key;
+                var sessionKey = g.Key;
 
                 SessionOrder session;
                 // Single throws if the order already holds two sessions with the same Id.
-                if (sessions.Any(s => s.Id == currentDbTicket.SessionId))
+                if (sessions.Any(s => s.Id == sessionKey.SessionId))
                 {
-                    session = sessions.Single(s => s.Id == currentDbTicket.SessionId);
+                    session = sessions.Single(s => s.Id == sessionKey.SessionId);
                 }
                 else
                 {
@@ -99,19 +99,19 @@ namespace Calrevel.Connect.Repositories.DbDataTypes
                     sessions.Add(session);
                 }
 
-                session.Id = currentDbTicket.SessionId;
-                session.ScheduledFilmId = currentDbTicket.MovieID;
-                session.FilmName = currentDbTicket.MovieName;
-                session.FilmNameAlt = currentDbTicket.MovieNameAlt;
-                session.ScreenName = currentDbTicket.ScreenName;
-                session.ScreenNumber = currentDbTicket.ScreenNumber;
-                session.Showtime = currentDbTicket.Showtime;
-                session.FilmHoCode = currentDbTicket.FilmHoCode;
-                session.FilmHopk = currentDbTicket.FilmHopk;
+                session.Id = sessionKey.SessionId;
+                session.ScheduledFilmId = sessionKey.MovieID;
+                session.FilmName = sessionKey.MovieName;
+                session.FilmNameAlt = sessionKey.MovieNameAlt;
+                session.ScreenName = sessionKey.ScreenName;
+                session.ScreenNumber = sessionKey.ScreenNumber;
+                session.Showtime = sessionKey.Showtime;
+                session.FilmHoCode = sessionKey.FilmHoCode;
+                session.FilmHopk = sessionKey.FilmHopk;
                 // Package children never appear here directly. They appear only under their
                 // parent, because only regular tickets and package parents are in allOrderTickets.
                 session.Tickets = allOrderTickets.Where(t => t.SessionId == session.Id).ToList();
-                session.CinemaOperatorCode = currentDbTicket.CinemaOperatorCode;
+                session.CinemaOperatorCode = sessionKey.CinemaOperatorCode;
             }
 
             order.Sessions = sessions;
@@ -153,12 +153,12 @@ namespace Calrevel.Connect.Repositories.DbDataTypes
                 ticket.SeatInfo = new Seat(dbTicket.RowId, dbTicket.SeatNumber);
             }
 
-            int dubNumberGridRowValue, dubNumberGridSeatValue;
+            int gridRowNumber, gridSeatNumber;
             // A grid seat is attached only when both grid values parse as integers other than
             // zero. For example, "0" and "5" give no grid seat, and "3" and "5" do.
             if (!string.IsNullOrEmpty(dbTicket.GridRow) && !string.IsNullOrEmpty(dbTicket.GridSeat)
-                && int.TryParse(dbTicket.GridRow, out dubNumberGridRowValue) && int.TryParse(dbTicket.GridSeat, out dubNumberGridSeatValue)
-                && dubNumberGridRowValue != 0 && dubNumberGridSeatValue != 0)
+                && int.TryParse(dbTicket.GridRow, out gridRowNumber) && int.TryParse(dbTicket.GridSeat, out gridSeatNumber)
+                && gridRowNumber != 0 && gridSeatNumber != 0)
             {
                 ticket.GridSeatInfo = new Seat(dbTicket.GridRow, dbTicket.GridSeat);
             }

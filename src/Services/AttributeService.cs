@@ -33,7 +33,7 @@ public class AttributeService : IAttributeService
         var clientAppSalesChannel = _clientApplicationIdentifiers.SalesChannel;
         // Results are limited to attributes whose sales channels include the client application's
         // channel.
-        return ((Calrevel.Web.Repository.IGetAllRepository<Connect.Attribute>)_attributeRepository).GetAll().AsEnumerable().Where(a => a.SalesChannels.Contains(clientAppSalesChannel));
+        return _attributeRepository.GetAll().AsEnumerable().Where(a => a.SalesChannels.Contains(clientAppSalesChannel));
     }
 
     public Attribute GetAttributeByShortName(string shortName)

@@ -92,7 +92,7 @@ public class CinemaEventService : DomainService<CinemaEvent>, ICinemaEventServic
             return Enumerable.Empty<CinemaEvent>();
         }
 
-        var siteGroup = _siteGroupLinkRepository.GetAll().AsEnumerable().Where(sgl => sgl.SiteGroupId == siteGroupId);
+        var siteGroupCinemaLinks = _siteGroupLinkRepository.GetAll().AsEnumerable().Where(sgl => sgl.SiteGroupId == siteGroupId);
 
         var filteredEvents = new List<CinemaEvent>();
         foreach (var cinemaEvent in cinemaEvents)
@@ -107,10 +107,8 @@ public class CinemaEventService : DomainService<CinemaEvent>, ICinemaEventServic
             // The join is re-evaluated on each use, so the Any check and ToList each run it once
             // against the site group's links.
             var linkedCinemaIds =
-                from e in
-                    (from e in cinemaEvent.CinemaIDs
-                     select e)
-                join c in siteGroup on e equals c.CinemaId
+                from e in cinemaEvent.CinemaIDs
+                join c in siteGroupCinemaLinks on e equals c.CinemaId
                 select c.CinemaId;
 
             if (linkedCinemaIds.Any())

@@ -25,17 +25,17 @@ namespace Calrevel.Connect.Services
             var earliestDateTime = _dateTimeProvider.GetCurrentDateTime();
 
             // Copies the list so the caller's list is never replaced or changed.
-            List<Cinema> cachedCinemaIds = new List<Cinema>(cinemas);
-            if (!cachedCinemaIds.Any())
+            List<Cinema> candidateCinemas = new List<Cinema>(cinemas);
+            if (!candidateCinemas.Any())
             {
-                cachedCinemaIds = _cinemaRepository.GetAll().ToList();
+                candidateCinemas = _cinemaRepository.GetAll().ToList();
             }
 
-            if (cachedCinemaIds.Any())
+            if (candidateCinemas.Any())
             {
                 // One cinema per time zone is enough, since cinemas in the same zone share a local
                 // time.
-                var uniqueTimeZoneCinemas = cachedCinemaIds.GroupBy(s => s.TimeZoneId).Select(s => s.First());
+                var uniqueTimeZoneCinemas = candidateCinemas.GroupBy(s => s.TimeZoneId).Select(s => s.First());
 
                 var earliestCinemaForAnyTimeZone = uniqueTimeZoneCinemas.OrderBy(c => c.GetCurrentLocalTime(_dateTimeProvider)).First();
 

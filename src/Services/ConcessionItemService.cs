@@ -51,13 +51,13 @@ namespace Calrevel.Connect.Services
 
             // Every item the repository returns for this cinema and user session is kept, apart
             // from the filtered points-cost items.
-            IEnumerable<ConcessionItem> enumerable = _concessionItemRepository.GetConcessionItems(appId, useHOCodesForItemCodeMatching, cinema.ID, clientId, _userSessionService.GetUserSessionId());
+            IEnumerable<ConcessionItem> concessionItems = _concessionItemRepository.GetConcessionItems(appId, useHOCodesForItemCodeMatching, cinema.ID, clientId, _userSessionService.GetUserSessionId());
 
-            enumerable = FilterUnsupportedConcessions(enumerable);
+            concessionItems = FilterUnsupportedConcessions(concessionItems);
 
-            _concessionItemTranslationLoader.LoadLanguageForEntities(enumerable);
+            _concessionItemTranslationLoader.LoadLanguageForEntities(concessionItems);
 
-            return enumerable;
+            return concessionItems;
         }
 
         public IEnumerable<ConcessionTab> GetConcessionsForCinemaGroupedByTabs(Cinema cinema)

@@ -127,18 +127,18 @@ namespace Calrevel.Connect.Services
             // The invariant culture is used as it stands, without cloning.
             CultureInfo cultureInfo = invariantCulture ? CultureInfo.InvariantCulture : (CultureInfo)_baseCulture.Value.Clone(); // Need to clone so we don't impact the parent thread's culture.
 
-            string args = "N";
+            string format = "N";
 
             // Utilize default decimal places if none provided
             if (numberOfDecimalPlaces.HasValue)
             {
                 // With a count of 2 this builds "0.00", so 1234.5 prints as "1234.50" with no
                 // group separator; a count of 0 gives "0.", which prints no decimals.
-                args = "0";
-                args = args + "." + string.Empty.PadLeft(numberOfDecimalPlaces.Value, '0');
+                format = "0";
+                format = format + "." + string.Empty.PadLeft(numberOfDecimalPlaces.Value, '0');
             }
 
-            return points.ToString(args, cultureInfo);
+            return points.ToString(format, cultureInfo);
         }
 
         [Obsolete("Use the SeatFormatter instead")]

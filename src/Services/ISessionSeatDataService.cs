@@ -12,7 +12,7 @@ namespace Calrevel.Connect.Services
                                                    string clientClass, string clientId, string clientName);
 
         AddTicketsResponse AddTickets(string userSessionId, string cinemaId, string sessionId,
-                                      TicketType ticketTypes, string clientClass, string clientId, string clientName);
+                                      TicketType ticketType, string clientClass, string clientId, string clientName);
 
         RemoveTicketsResponse RemoveTicket(string userSessionId, TicketRemoval ticketRemoval,
                                       string clientClass, string clientId, string clientName);

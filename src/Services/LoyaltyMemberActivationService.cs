@@ -158,12 +158,12 @@ namespace Calrevel.Connect.Services
                                                      .Members;
 
             //attempt to find exact member by group or more than one for user/email combination
-            var groupBy = memberDetails
+            var memberGroups = memberDetails
                 .GroupBy(d => d.UserName + d.Email)
                 .ToList();
 
             //unable to find
-            if (!groupBy.Any())
+            if (!memberGroups.Any())
             {
                 return new SendLoyaltyActivationCodeResponse
                        {
@@ -172,7 +172,7 @@ namespace Calrevel.Connect.Services
             }
 
             //multiple exist
-            if (groupBy.Count > 1)
+            if (memberGroups.Count > 1)
             {
                 return new SendLoyaltyActivationCodeResponse
                        {
@@ -186,7 +186,7 @@ namespace Calrevel.Connect.Services
             LoyaltyMember loyaltyMember = null;
             // Every membership id visited gets an activation record created if missing, even those
             // before the one that ends the loop.
-            foreach (var username in groupBy.First())
+            foreach (var username in memberGroups.First())
             {
                 //find activation
                 loyaltyMemberActivation = _repository.GetByMemberId(username.MemberID);
@@ -231,13 +231,13 @@ namespace Calrevel.Connect.Services
             }
 
             //generate link
-            var member = new SendLoyaltyActivationCodeEmailTemplateRequest
+            var emailRequest = new SendLoyaltyActivationCodeEmailTemplateRequest
                          {
                              LoyaltyMember = loyaltyMember,
                              ActivationUrl = string.Format(request.ActivationUrlFormat, pendingActivation.MemberId, pendingActivation.ActivationCode)
                          };
 
-            _loyaltyEmailService.SendLoyaltyActivationCodeEmail(member);
+            _loyaltyEmailService.SendLoyaltyActivationCodeEmail(emailRequest);
 
             return new SendLoyaltyActivationCodeResponse
                    {

@@ -60,19 +60,19 @@ namespace Calrevel.Connect.Services
             // Groups the hits on username followed by e-mail, so several hits for the same pair
             // count as one member. A search that returns the same account twice still resolves to
             // a single member.
-            var distintMembers = (from foundMember in members
+            var distinctMembers = (from foundMember in members
                                   group foundMember by foundMember.UserName + foundMember.Email
                                       into memberGroup
                                       select memberGroup).ToList();
 
-            if (!distintMembers.Any())
+            if (!distinctMembers.Any())
             {
                 return new InitiatePasswordResetResponse { MemberNotFound = true };
             }
 
             // When more than one username/e-mail pair matches, no code is issued, because it
             // cannot be known whose password should be reset.
-            if (distintMembers.Count > 1)
+            if (distinctMembers.Count > 1)
             {
                 return new InitiatePasswordResetResponse { UniqueMemberCannotBeIdentified = true };
             }
@@ -95,10 +95,10 @@ namespace Calrevel.Connect.Services
             if (expiryHours > 0)
             {
                 // double expiry hours just as a cleaning up precaution
-                var dateTime = DateTime.Now.AddHours(-1 * (expiryHours * 2));
+                var purgeCutoff = DateTime.Now.AddHours(-1 * (expiryHours * 2));
                 // The cutoff is twice the expiry, so a code is purged only well after it stopped
                 // being valid. With a 24-hour expiry, only codes older than 48 hours are removed.
-                _passwordResetCodeRepository.PurgeExpiredCodes(dateTime);
+                _passwordResetCodeRepository.PurgeExpiredCodes(purgeCutoff);
             }
 
             // This uses the ID from the search result, while the delete above uses the ID of the
@@ -130,7 +130,7 @@ namespace Calrevel.Connect.Services
 
             var resetCode = validatePasswordResetCodeRequest.ResetCode;
             var expiryHours = _configurationService.LoyaltyPasswordResetCodeExpiryInHours;
-            var code = _passwordResetCodeRepository.GetByResetCode(validatePasswordResetCodeRequest.ResetCode);
+            var code = _passwordResetCodeRepository.GetByResetCode(resetCode);
             if (code == null)
             {
                 return new ValidatePasswordResetCodeResponse { IsResetCodeValid = false };

@@ -179,16 +179,16 @@ namespace Calrevel.Connect.Services
         /// Load all details for a film with an existing record of movies
         /// </summary>
         /// <param name="id">The id of the movie</param>
-        /// <param name="queryable">The list of movies that have the id matching</param>
+        /// <param name="scheduledFilms">The list of movies that have the id matching</param>
         /// <param name="siteGroupFilter">The site group filter for the list of movies to retrieve</param>
         /// <returns>The movie details data for the id and parameters specified</returns>
-        private MovieDetailsData LoadMovieDetailsDataById(string id, IEnumerable<ScheduledFilm> queryable, SiteGroup siteGroupFilter = null)
+        private MovieDetailsData LoadMovieDetailsDataById(string id, IEnumerable<ScheduledFilm> scheduledFilms, SiteGroup siteGroupFilter = null)
         {
             // An empty MovieDetailsData is the result when neither the scheduled films nor the
             // head office films match the id.
             var result = new MovieDetailsData();
 
-            IEnumerable<ScheduledFilm> movies = queryable.AsEnumerable();
+            IEnumerable<ScheduledFilm> movies = scheduledFilms.AsEnumerable();
 
             // Ensure a movie was found
             if (!movies.Any())
@@ -391,7 +391,7 @@ namespace Calrevel.Connect.Services
             var filmQueryOptions = new FilmQueryOptions { OnlyIncludeComingSoonFilmsOpeningAfterDate = startingDate };
             // Sorting by opening date and then title sets the order of the results, because the
             // films are processed in this sequence.
-            var spectificFilms = _filmRepository.QueryFilms(filmQueryOptions).OrderBy(f => f.OpeningDate).ThenBy(f => f.Title);
+            var comingSoonFilms = _filmRepository.QueryFilms(filmQueryOptions).OrderBy(f => f.OpeningDate).ThenBy(f => f.Title);
 
 
             var scheduledFilmQueryOptions = new ScheduledFilmQueryOptions
@@ -406,7 +406,7 @@ namespace Calrevel.Connect.Services
             var results = new List<ScheduledFilm>();
 
             //Matcht the Scheduled film with film ho entry
-            foreach (Film film in spectificFilms.ToList())
+            foreach (Film film in comingSoonFilms.ToList())
             {
                 // The filter is applied to every head office film in turn. Each film scans the
                 // whole scheduled list, so the cost grows with films times scheduled films.
@@ -806,7 +806,7 @@ namespace Calrevel.Connect.Services
         private IList<ScheduledFilm> GetScheduledFilmsBySearchCriteria(SearchScheduledFilmsRequest request)
         {
             List<Cinema> cinemas = GetCinemasFilterFromSearchCriteria(request); // Get filtered or all cinemas
-            List<ScheduledFilm> movies = GetScheduledFilmsFromSearchCritera(request, cinemas);
+            List<ScheduledFilm> movies = GetScheduledFilmsFromSearchCriteria(request, cinemas);
             // The list passed in is replaced by the filtered and sorted list through ref, so the
             // caller's reference changes.
             FilterToCurrentMoviesAndLoadHeadOfficeData(ref movies, request.IncludeNowShowingFilmsOnly);
@@ -866,7 +866,7 @@ namespace Calrevel.Connect.Services
         /// <param name="request">The scheduled film request search object</param>
         /// <param name="cinemas">(optional) Will filter the scheduled films based by the cinemas passed as a list</param>
         /// <returns>A list of scheduled films</returns>
-        private List<ScheduledFilm> GetScheduledFilmsFromSearchCritera(SearchScheduledFilmsRequest request, List<Cinema> cinemas)
+        private List<ScheduledFilm> GetScheduledFilmsFromSearchCriteria(SearchScheduledFilmsRequest request, List<Cinema> cinemas)
         {
             var queryOptions = new ScheduledFilmQueryOptions
             {
@@ -905,12 +905,12 @@ namespace Calrevel.Connect.Services
         private Dictionary<string, ScheduledFilmSessionTimeRange> GetCurrentSessionTimeRangesForMovies(SearchScheduledFilmsRequest request, List<Cinema> cinemas)
         {
             // The cutoff is measured from the earliest current time across the cinemas.
-            DateTime earliestOpeningTimeForCinemas = _cinemaTimeQueryService.GetEarliestNowForCinemas(cinemas);
+            DateTime earliestNowForCinemas = _cinemaTimeQueryService.GetEarliestNowForCinemas(cinemas);
             int movieStartTimeCutOffInMinutes = _sessionDisplaySettings.SessionStartTimeCutOff;
 
             var rangeQueryOptions = new SessionTimeRangesQueryOptions
                 {
-                    IncludeSessionAfterDateTime = earliestOpeningTimeForCinemas.AddMinutes(movieStartTimeCutOffInMinutes),
+                    IncludeSessionAfterDateTime = earliestNowForCinemas.AddMinutes(movieStartTimeCutOffInMinutes),
                     CinemaIds = request.CanFilterByCinema ? cinemas.Select(c => c.ID) : Enumerable.Empty<string>(),
                     EventId = request.CinemaEventFilter != null ? request.CinemaEventFilter.ID : null,
                     AttributeShortName = request.AttributeFilter != null ? request.AttributeFilter.ShortName : null,

@@ -197,8 +197,8 @@ namespace Calrevel.Connect.Services
                     .Select(c => c.Id));
             Func<Concession, bool> isPickup = c => pickupItems.Contains(c.ItemCode);
 
-            var giftDeliveryMethod = order.GiftStoreConcessions.Where(c => c.IsElectronicallyDelivered).ToList();
-            var postalDeliveryMethod =
+            var electronicConcessions = order.GiftStoreConcessions.Where(c => c.IsElectronicallyDelivered).ToList();
+            var postalConcessions =
                 order.GiftStoreConcessions.Where(c => !c.IsElectronicallyDelivered && (c.IsShipped || isPickup(c))).ToList();
             var deliveryMethods = _deliveryMethodRepository.GetByCinemaId(order.CinemaId).ToList();
 
@@ -209,7 +209,7 @@ namespace Calrevel.Connect.Services
 
             // Exactly one electronic method is required because electronic items are later
             // switched to it with Single.
-            if (giftDeliveryMethod.Any() && deliveryMethods.Count(d => d.IsElectronic) != 1)
+            if (electronicConcessions.Any() && deliveryMethods.Count(d => d.IsElectronic) != 1)
             {
                 throw new InvalidOperationException("One and only one electronic delivery method must be defined.");
             }
@@ -219,10 +219,10 @@ namespace Calrevel.Connect.Services
 
             // Shipped and pickup items share one delivery; pickup wins over postal when both are
             // present, since a single method is chosen.
-            if (postalDeliveryMethod.Any())
+            if (postalConcessions.Any())
             {
                 var orderDelivery = order.OrderDelivery;
-                var needPickup = postalDeliveryMethod.Any(isPickup);
+                var needPickup = postalConcessions.Any(isPickup);
                 if (needPickup && orderDelivery != null)
                 {
                     // An existing delivery is reused only if it is already a pickup method when
@@ -265,7 +265,7 @@ namespace Calrevel.Connect.Services
 
                 // All shipped and pickup items are pointed at the chosen delivery so they save
                 // under one delivery code.
-                foreach (var concession in postalDeliveryMethod)
+                foreach (var concession in postalConcessions)
                 {
                     concession.DeliveryCode = orderDelivery.Code;
                 }
@@ -273,12 +273,12 @@ namespace Calrevel.Connect.Services
                 webClientOrder.Concessions.SetDeliveryCodeNonGift(orderDelivery.Code);
             }
 
-            if (giftDeliveryMethod.Any())
+            if (electronicConcessions.Any())
             {
                 var electronicDelivery = deliveryMethods.Single(d => d.IsElectronic);
 
                 var giftDeliveries =
-                    new HashSet<string>(giftDeliveryMethod.Select(c => c.DeliveryCode));
+                    new HashSet<string>(electronicConcessions.Select(c => c.DeliveryCode));
                 Func<OrderDelivery, bool> isGiftDelivery = d => giftDeliveries.Contains(d.Code);
                 // Deliveries used by electronically delivered items are forced to the electronic
                 // method in both the domain order and the web order so the two stay consistent.

@@ -303,25 +303,25 @@ namespace Calrevel.Connect.Services
             // Stays 0 when concessions are disabled or the order is an online shop order, so the
             // switch below takes the success branch without ordering anything.
             int conReturnCode = 0;
-            var removeConcessionSessions = new List<string>();
+            var concessionSessionIds = new List<string>();
             if (_concessionSaleSettings.AllowConcessionSales && !order.IsOnlineShopOrder)
             {
                 foreach (Calrevel.Connect.WebClient.Concession concession in webClientOrder.Concessions)
                 {
                     // Gathers the distinct session ids that appear on concessions.
-                    if (!removeConcessionSessions.Contains(concession.SessionID))
+                    if (!concessionSessionIds.Contains(concession.SessionID))
                     {
-                        removeConcessionSessions.Add(concession.SessionID);
+                        concessionSessionIds.Add(concession.SessionID);
                     }
                 }
 
-                foreach (string intSessionID in removeConcessionSessions)
+                foreach (string sessionId in concessionSessionIds)
                 {
                     // Concessions whose session no longer exists on the order are dropped before
                     // ordering. Convert.ToInt32 throws if a concession's SessionID is not numeric.
-                    if (webClientOrder.Sessions.Session(Convert.ToInt32(intSessionID)) == null)
+                    if (webClientOrder.Sessions.Session(Convert.ToInt32(sessionId)) == null)
                     {
-                        webClientOrder.Concessions.RemoveBySession(intSessionID);
+                        webClientOrder.Concessions.RemoveBySession(sessionId);
                     }
                 }
 
@@ -595,9 +595,9 @@ namespace Calrevel.Connect.Services
 
                 var dbService = new WebClient.DataServices(_clientApplicationConfigurationService.AppId, _clientApplicationConfigurationService.DbConnectionString);
 
-                var paymentType = _cinemaPaymentSettings.EnableUnpaidBookingsForAllSites;
+                var enableUnpaidBookingsForAllSites = _cinemaPaymentSettings.EnableUnpaidBookingsForAllSites;
 
-                var bookingType = dbService.GetOrderBookingType(mobjOrder.CinemaID, BFeeOverride, totalPrice, onlineCheck: true, globalUnpaid: paymentType);
+                var bookingType = dbService.GetOrderBookingType(mobjOrder.CinemaID, BFeeOverride, totalPrice, onlineCheck: true, globalUnpaid: enableUnpaidBookingsForAllSites);
 
                 // This Dispose call is skipped if GetOrderBookingType throws.
                 dbService.Dispose();
@@ -681,7 +681,7 @@ namespace Calrevel.Connect.Services
         {
             var paymentServiceAddress = config.LinkPage;
 
-            var wpvmClient = new WebVPMServiceClient { ServiceUrl = paymentServiceAddress };
+            var webVpmClient = new WebVPMServiceClient { ServiceUrl = paymentServiceAddress };
 
 
             var transactionData = new TransactionPaymentData
@@ -698,11 +698,11 @@ namespace Calrevel.Connect.Services
                 ReturnUrl = webVpmReturnPageUrl
             };
 
-            var redirectionInfo = StoreTransData(wpvmClient, transactionData);
+            var redirectionInfo = StoreTransData(webVpmClient, transactionData);
 
             var token = redirectionInfo.Token;
 
-            StoreOrderContentForWebVPM(config, webClientOrder, wpvmClient, token, isPrimaryLanguage);
+            StoreOrderContentForWebVPM(config, webClientOrder, webVpmClient, token, isPrimaryLanguage);
 
             return redirectionInfo;
         }

@@ -98,8 +98,8 @@ namespace Calrevel.Connect.Services
                     }
                 }
 
-                Calrevel.Connect.WebClient.Order.TicketUpdate webClientTicket = MapOrderTicketDiscountToTicketUpdate(td);
-                ticketUpdates.Add(webClientTicket);
+                Calrevel.Connect.WebClient.Order.TicketUpdate ticketUpdate = MapOrderTicketDiscountToTicketUpdate(td);
+                ticketUpdates.Add(ticketUpdate);
             }
 
             // All updates go to the cinema in one call, with children listed in the order they
@@ -213,23 +213,23 @@ namespace Calrevel.Connect.Services
             // The member's recognitions are fetched once per ticket, and each fetch calls the
             // loyalty member's discount list again.
             IEnumerable<Discount> discountRecognitionsForCustomerOrder = GetDiscountRecognitionsForCustomerOrder(order);
-            foreach (var ticketDisount in discountsForTicket)
+            foreach (var ticketDiscount in discountsForTicket)
             {
                 LoyaltyDiscountInfo loyaltyDiscountInfo = null;
                 // The loyalty info stays null for discounts that are not loyalty-only, and also
                 // when the member holds no matching recognition.
-                if (discountRecognitionsForCustomerOrder.Any() && ticketDisount.IsLoyaltyRecognitionOnly)
+                if (discountRecognitionsForCustomerOrder.Any() && ticketDiscount.IsLoyaltyRecognitionOnly)
                 {
                     // If several recognitions share the code, the first in the member's ascending
                     // list is used.
-                    Discount discountRecognitionMatchingDiscountId = discountRecognitionsForCustomerOrder.FirstOrDefault(dr => dr.CalrevelID == ticketDisount.LoyaltyRecognitionCode);
+                    Discount discountRecognitionMatchingDiscountId = discountRecognitionsForCustomerOrder.FirstOrDefault(dr => dr.CalrevelID == ticketDiscount.LoyaltyRecognitionCode);
                     if (discountRecognitionMatchingDiscountId != null)
                     {
                         loyaltyDiscountInfo = new LoyaltyDiscountInfo(discountRecognitionMatchingDiscountId);
                     }
                 }
 
-                var orderTicketDiscount = new OrderTicketDiscount(ticketDisount, ticket, loyaltyDiscountInfo);
+                var orderTicketDiscount = new OrderTicketDiscount(ticketDiscount, ticket, loyaltyDiscountInfo);
                 orderTicketDiscounts.Add(orderTicketDiscount);
             }
             return orderTicketDiscountsForTicket;

@@ -93,8 +93,8 @@ namespace Calrevel.Connect.Services
 				throw new ApplicationException(String.Format("Could not find Cinema with ID \"{0}\"", order.CinemaId));
 
 			//Determine Purchase Type
-			var paymentType = _orderService.GetOrderPurchaseType(order);
-			switch (paymentType)
+			var purchaseType = _orderService.GetOrderPurchaseType(order);
+			switch (purchaseType)
 			{
 				case OrderPurchaseType.TicketBooking:
 					// Only the booking path reports actual delivery. The shop path returns true
@@ -154,8 +154,8 @@ namespace Calrevel.Connect.Services
 			if (cinema == null)
 				throw new ApplicationException(string.Format("Could not find Cinema with ID \"{0}\"", order.CinemaId));
 
-			OrderPurchaseType paymentType = _orderService.GetOrderPurchaseType(order);
-			if (paymentType != OrderPurchaseType.TicketBooking)
+			OrderPurchaseType purchaseType = _orderService.GetOrderPurchaseType(order);
+			if (purchaseType != OrderPurchaseType.TicketBooking)
 				return null;
 
 		    // This builder gets the client configuration AppId, while the booking email below

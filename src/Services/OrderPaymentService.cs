@@ -478,7 +478,7 @@ namespace Calrevel.Connect.Services {
                 paymentData.CardValidFromYear = paymentFields.CardValidFromDate.Value.ToString("yy");
             }
             if (!String.IsNullOrEmpty(paymentFields.CardIssueNumber)) {
-                paymentData.CardIssueNumber = Convert.ToString(paymentFields.CardIssueNumber);
+                paymentData.CardIssueNumber = paymentFields.CardIssueNumber;
             }
 
             paymentData.SaveCardToWallet = paymentFields.SaveCardToWallet;

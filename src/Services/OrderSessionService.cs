@@ -28,8 +28,8 @@ namespace Calrevel.Connect.Services
             if (orderSession.HasSelectedAllSeats)
                 return false;
 
-            bool autoAllocationRequired = _cinemaService.CinemaAllowsAutomaticSeatAllocation(cinema);
-            return !autoAllocationRequired;
+            bool autoAllocationAllowed = _cinemaService.CinemaAllowsAutomaticSeatAllocation(cinema);
+            return !autoAllocationAllowed;
         }
     }
 }

@@ -130,8 +130,8 @@ namespace Calrevel.Connect.Services
             {
                 // A nonzero result means failure. The loop stops at the first failing ticket, and
                 // tickets added before it stay in the session.
-                int success = session.Tickets.AddTicket(ticket);
-                if (success != 0)
+                int resultCode = session.Tickets.AddTicket(ticket);
+                if (resultCode != 0)
                 {
                     _logger.LogMessage("Could not add tickets to order");
                     response.CouldNotAddTicketsToOrder = true;
@@ -148,11 +148,11 @@ namespace Calrevel.Connect.Services
             // fails.
             string outcome = "";
             // This depends on the tickets having already been added to the session.
-            int success = webClientSession.SetReservedSeatData(ref outcome);
-            if (success == 0)
+            int resultCode = webClientSession.SetReservedSeatData(ref outcome);
+            if (resultCode == 0)
                 return true;
 
-            _logger.LogMessage(string.Format("Set Reserved Seat Data failed with code: {0}.  Outcome: {1}", success, outcome));
+            _logger.LogMessage(string.Format("Set Reserved Seat Data failed with code: {0}.  Outcome: {1}", resultCode, outcome));
             response.CouldNotSetReserveSeatsData = true;
             return false;
         }
@@ -161,11 +161,11 @@ namespace Calrevel.Connect.Services
         {
             string outcome = "";
             // This runs last so the value covers the added tickets and reserved seats.
-            int success = order.ProcessOrderValue(ref outcome);
-            if (success == 0)
+            int resultCode = order.ProcessOrderValue(ref outcome);
+            if (resultCode == 0)
                 return true;
 
-            _logger.LogMessage(string.Format("Process Order Value failed with code: {0}.  Outcome:  {1}", success, outcome));
+            _logger.LogMessage(string.Format("Process Order Value failed with code: {0}.  Outcome:  {1}", resultCode, outcome));
             response.CouldNotProcessOrderValue = true;
             return false;
         }

@@ -311,7 +311,7 @@ namespace Calrevel.Connect.Services
             _webClientOrder.ClientClass = _clientAppConfigService.ClientClass;
 
             var errorMsg = "";
-            var isUnpaidBookingReturp = true;
+            var isUnpaidBooking = true;
             var isPrintDataOK = true;
             var getPrintData = true;
             string templateData = string.Empty;
@@ -354,7 +354,7 @@ namespace Calrevel.Connect.Services
             // Any non-zero result throws, so the loyalty, SMS and email steps run only after the
             // booking has been committed.
             var result = _webClientOrder.ActionCalrevelPaymentCompletionPhase(request,
-                                                                           ref isUnpaidBookingReturp,
+                                                                           ref isUnpaidBooking,
                                                                            ref getPrintData,
                                                                            ref isPrintDataOK,
                                                                            ref templateData,
@@ -393,11 +393,11 @@ namespace Calrevel.Connect.Services
         /// </summary>
         private void SendConfirmationSms(Order order, PaymentFinishOrderDetails payFinishDetails, OrderWebPaymentData orderWebPaymentData)
         {
-            var isSMSTicketSent = SendSMSTicketFunc != null &&
+            var shouldSendSmsTicket = SendSMSTicketFunc != null &&
                                   order.IsTicketPurchase &&
                                   orderWebPaymentData.HasCheckedSendSMS &&
                                   _clientAppConfigService.SendSMSDuringPayment;
-            if (!isSMSTicketSent)
+            if (!shouldSendSmsTicket)
             {
                 _confirmationSmsSucceeded = true;
                 return;
@@ -450,14 +450,14 @@ namespace Calrevel.Connect.Services
 
             if (isSigningInLoyaltyMemberForPaymentOnly)
             {
-                var response = LogInLoyaltyMember(userLoyaltyId, orderWebPaymentData);
-                if (!response)
+                var loggedIn = LogInLoyaltyMember(userLoyaltyId, orderWebPaymentData);
+                if (!loggedIn)
                 {
                     return;
                 }
             }
 
-            AddPreCompletionLoyaltyPointsBalancesToHashtable();
+            RecordPreCompletionLoyaltyPointsBalances();
 
             // Clears the temporarily signed-in member so the completion request is not made as
             // that member.
@@ -489,7 +489,7 @@ namespace Calrevel.Connect.Services
                 return;
             }
 
-            AddPostCompletionLoyaltyPointsBalancesToHashtable();
+            RecordPostCompletionLoyaltyPointsBalances();
 
             if (isSigningInLoyaltyMemberForPaymentOnly)
             {
@@ -590,7 +590,7 @@ namespace Calrevel.Connect.Services
         /// <summary>
         /// Creates one update entry per balance type, holding only the previous amount.
         /// </summary>
-        private void AddPreCompletionLoyaltyPointsBalancesToHashtable()
+        private void RecordPreCompletionLoyaltyPointsBalances()
         {
             if (_webClientOrder.LoyaltyMemberData == null)
             {
@@ -609,7 +609,7 @@ namespace Calrevel.Connect.Services
         /// Updates only entries recorded before completion. Balance types that are new after
         /// completion are ignored, and a missing type leaves NewPointsAmount at 0.
         /// </summary>
-        private void AddPostCompletionLoyaltyPointsBalancesToHashtable()
+        private void RecordPostCompletionLoyaltyPointsBalances()
         {
             if (_webClientOrder.LoyaltyMemberData == null)
             {

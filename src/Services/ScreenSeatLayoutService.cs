@@ -71,9 +71,9 @@ namespace Calrevel.Connect.Services
         private visSeatingData.Theatre ParseSeatLayoutData(string data)
         {
             data = data.Replace("^~^", "|");
-            string[] areas = data.Split(new[] { '|' }, 2);
-            int rowDataLength = int.Parse(areas[0]);
-            string allData = areas[1];
+            string[] parts = data.Split(new[] { '|' }, 2);
+            int rowDataLength = int.Parse(parts[0]);
+            string allData = parts[1];
             string rowDescriptions = allData.Substring(0, rowDataLength);
             string seatDescriptions = allData.Substring(rowDataLength + 1);
 

@@ -98,8 +98,8 @@ namespace Calrevel.Connect.Services
             allSessions = FilterToCurrentSessions(allSessions);
             if (!string.IsNullOrWhiteSpace(siteGroupId))
             {
-                var cinemaIdsForSiteGroup = _siteGroupLinkRepository.GetAll().Where(sgl => sgl.SiteGroupId == siteGroupId).ToList();
-                var validCinemaIds = new HashSet<string>(cinemaIdsForSiteGroup.Select(sgl => sgl.CinemaId).ToList());
+                var siteGroupLinks = _siteGroupLinkRepository.GetAll().Where(sgl => sgl.SiteGroupId == siteGroupId).ToList();
+                var validCinemaIds = new HashSet<string>(siteGroupLinks.Select(sgl => sgl.CinemaId).ToList());
                 allSessions = allSessions.Where(s => validCinemaIds.Contains(s.CinemaId));
             }
             return allSessions;

@@ -112,9 +112,9 @@ namespace Calrevel.Connect.Services
             {
                 var key = GetPriceGroupCodeUniqueIdFromSession(session);
                 // Every key exists, since the lookup was built from these same showings.
-                var price = priceGroupTicketTypeList[key];
+                var priceGroupTickets = priceGroupTicketTypeList[key];
 
-                var tickets = (from ticket in price
+                var tickets = (from ticket in priceGroupTickets
                                orderby ticket.TicketCategory, ticket.DisplaySequence
                                select ticket).ToList();
 

@@ -142,16 +142,16 @@ namespace Calrevel.Connect.Services
             var stringReader = new StringReader(tabXml);
             var tabXDoc = XDocument.Load(stringReader);
             // SingleOrDefault throws if more than one "tab" element is present.
-            var userXml = tabXDoc.Elements("tabdetails").Elements("tab").Select(xml => xml).SingleOrDefault();
+            var tabElement = tabXDoc.Elements("tabdetails").Elements("tab").SingleOrDefault();
 
-            if (userXml == null)
+            if (tabElement == null)
             {
                 // Without a "tab" element the XML is sent back unchanged.
                 return tabXml;
             }
 
             // The "userno" element is dropped before the card fields are added.
-            var userNumberElement = userXml.Elements("userno").SingleOrDefault();
+            var userNumberElement = tabElement.Elements("userno").SingleOrDefault();
             if (userNumberElement != null)
             {
                 userNumberElement.Remove();
@@ -161,15 +161,15 @@ namespace Calrevel.Connect.Services
             // fields throws.
             if (deleteSecureCard)
             {
-                userXml.Add(new XElement("deletesecurecard", "Y"));
+                tabElement.Add(new XElement("deletesecurecard", "Y"));
             }
             else
             {
-                userXml.Add(new XElement("cardnumber", cardDetails.MaskedCardNumber));
-                userXml.Add(new XElement("cardexpiry", cardDetails.CardExpiry));
-                userXml.Add(new XElement("cardtoken", cardPaymentToken));
+                tabElement.Add(new XElement("cardnumber", cardDetails.MaskedCardNumber));
+                tabElement.Add(new XElement("cardexpiry", cardDetails.CardExpiry));
+                tabElement.Add(new XElement("cardtoken", cardPaymentToken));
             }
-            return userXml.ToString();
+            return tabElement.ToString();
         }
 
         Calrevel.Loyalty.Interpreter.LoyaltyMember TryGetLoyaltyMember()

@@ -191,9 +191,9 @@ namespace Calrevel.Connect.Services
             // enabled. Otherwise each ticket keeps its existing value.
             if (!session.IsAllocatedSeating) return;
             if (!_clientApplicationConfigurationService.EnableManualSeatSelection) return;
-            var isAllocatableByTicketType = _sessionAreaCategoryService.GetIsAllocatedByCinemaSession(session);
+            var isAllocatableByAreaCategory = _sessionAreaCategoryService.GetIsAllocatedByCinemaSession(session);
             foreach (var ticket in tickets)
-                ticket.IsAllocatableSeating = isAllocatableByTicketType[ticket.AreaCategoryCode];
+                ticket.IsAllocatableSeating = isAllocatableByAreaCategory[ticket.AreaCategoryCode];
         }
 
         public IEnumerable<SessionTicketType> GetTicketsForPriceGroup(string cinemaId, string priceGroupCode, string salesChannel)
@@ -561,14 +561,14 @@ namespace Calrevel.Connect.Services
 
         static void SetTicketQuantityAvailablePerOrder(IEnumerable<SessionTicketType> tickets, int maxTicketsPerOrder)
         {
-            // The name is misleading. This selects every ticket that is not dynamically priced,
+            // This selects every ticket that is not dynamically priced,
             // plus dynamically priced tickets whose quantity is above the cap. With a cap of 10, a
             // dynamic ticket at 4 keeps 4, a dynamic ticket at 20 drops to 10, and a fixed-price
             // ticket at 4 is raised to 10.
-            var dynamicTickets = tickets.Where(t =>
+            var ticketsToCap = tickets.Where(t =>
                 !t.IsDynamicallyPriced || t.QuantityAvailablePerOrder > maxTicketsPerOrder);
 
-            foreach (var ticket in dynamicTickets)
+            foreach (var ticket in ticketsToCap)
                 ticket.QuantityAvailablePerOrder = maxTicketsPerOrder;
         }
 

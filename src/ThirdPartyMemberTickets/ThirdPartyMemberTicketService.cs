@@ -13,7 +13,7 @@ namespace Calrevel.Connect.ThirdPartyMemberTickets
         public IEnumerable<TicketData> MapMemberTicketToTicketData(MemberTicket memberTicket, SessionTicketType requestedSessionTicketType, MemberTicketApproval approvedMemberTicket, string salesChannel = null)
         {
             var approvedMemberTicketPriceInCents = approvedMemberTicket.ApprovedPriceInCents;
-            var ticket = new List<TicketData>();
+            var tickets = new List<TicketData>();
             for (var i = 0; i < memberTicket.TicketQuantity; i++)
             {
                 var requestedTicket = new TicketData
@@ -38,9 +38,9 @@ namespace Calrevel.Connect.ThirdPartyMemberTickets
                     requestedTicket.MemberTicketCardNumber = memberTicket.MemberCardNumber;
                 }
 
-                ticket.Add(requestedTicket);
+                tickets.Add(requestedTicket);
             }
-            return ticket;
+            return tickets;
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Calrevel.Connect.Services.WebClientService
     /// Response from the seat fetch. A Result of 0 is success. Only SeatLayoutData and Result are
     /// read.
     /// </summary>
-    public class RootObject
+    public class GetTicketsResponse
     {
         public string AreaSummaryData { get; set; }
         public Order Order { get; set; }

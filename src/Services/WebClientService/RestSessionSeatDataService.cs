@@ -49,7 +49,7 @@ namespace Calrevel.Connect.Services.WebClientService
                 IncludeGreyAndSofaSeats = true
             };
 
-            var response = _jsonWebClient.MakeServiceRequest<RootObject>(svcUri.ToString(), request);
+            var response = _jsonWebClient.MakeServiceRequest<GetTicketsResponse>(svcUri.ToString(), request);
 
             // Only the result code and layout are returned. The order in the response is dropped.
             return new SessionSeatDataResponse
@@ -59,7 +59,7 @@ namespace Calrevel.Connect.Services.WebClientService
             };
         }
 
-        public AddTicketsResponse AddTickets(string userSessionId, string cinemaId, string sessionId, TicketType ticketTypes, string clientClass, string clientId, string clientName)
+        public AddTicketsResponse AddTickets(string userSessionId, string cinemaId, string sessionId, TicketType ticketType, string clientClass, string clientId, string clientName)
         {
             Uri svcUri = new Uri(_restTicketingSvcUri, "order/tickets");
 
@@ -71,7 +71,7 @@ namespace Calrevel.Connect.Services.WebClientService
                 UserSessionId = userSessionId,
                 CinemaId = cinemaId,
                 SessionId = sessionId,
-                TicketTypes = new[] { ticketTypes },
+                TicketTypes = new[] { ticketType },
                 ReturnOrder = true,
                 UserSelectedSeatingSupported = true
             };

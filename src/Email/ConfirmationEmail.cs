@@ -127,19 +127,19 @@ namespace Calrevel.Connect.Email
 
                 IEnumerable<Attachment> emailAttachments = GetEmailAttachments(settings, reprint, isTicketStream, _order, userLanguageCtx);
 
-                var smptSender = new MailAddress(settings.SmtpSenderEmail, settings.SmtpSenderDisplayName);
+                var smtpSender = new MailAddress(settings.SmtpSenderEmail, settings.SmtpSenderDisplayName);
 
                 var customer = new MailAddress(_order.CustomerEmail);
-                var networkCredentilas = GetNetworkCredentials(settings);
+                var networkCredentials = GetNetworkCredentials(settings);
 
-                var smtpEmailClient = new SmtpEmailClient(settings.SmtpServer, settings.SmtpPort, networkCredentilas);
+                var smtpEmailClient = new SmtpEmailClient(settings.SmtpServer, settings.SmtpPort, networkCredentials);
                 var emailSender = new EmailSender(smtpEmailClient);
 
                 string emailBody = emailTemplate.GetEmailBody();
                 string emailSubject = subjectOverride ?? emailTemplate.GetEmailSubject();
                 try
                 {
-                    emailSender.SendMail(smptSender, customer, emailBody, emailSubject, emailAttachments);
+                    emailSender.SendMail(smtpSender, customer, emailBody, emailSubject, emailAttachments);
                     // Only a successful customer send makes the method return true. A failure
                     // sending the copy leaves the result as it is.
                     emailSent = true;
@@ -168,7 +168,7 @@ namespace Calrevel.Connect.Email
                     // when the customer send failed, and only after that send has been attempted.
                     emailAttachments = GetEmailAttachments(settings, reprint, isTicketStream, _order, userLanguageCtx);
                     var cinemaMail = new MailAddress(settings.ConfirmationEmailCopyAddress);
-                    emailSender.SendMail(smptSender, cinemaMail, emailBody, emailSubject, emailAttachments);
+                    emailSender.SendMail(smtpSender, cinemaMail, emailBody, emailSubject, emailAttachments);
                 }
             }
             catch (SmtpFailedRecipientException ex)
@@ -212,10 +212,6 @@ namespace Calrevel.Connect.Email
                 var pdf = GeneratePrintAtHomePdf(strApplicationDirectory, reprint, isTicketStream);
                 // A null PDF, a missing print stream, a mismatched booking and any exception all
                 // give null, so the caller cannot tell them apart.
-                if (pdf == null)
-                {
-                    return null;
-                }
                 return pdf;
             }
             catch (Exception e)
@@ -391,9 +387,9 @@ namespace Calrevel.Connect.Email
                 return emailTemplate;
             }
 
-            var emailTemplateOld = new ConfirmationEmailTemplate(GetTemplateProvider(), _formattingService, _userLanguageService, _cinemaOperatorRepository, null);
-            emailTemplateOld.LoadData(_order, cinemaForOrder, attributesForSessionOrders, settings, ticketFeeDisplayMode);
-            return emailTemplateOld;
+            var singleSessionTemplate = new ConfirmationEmailTemplate(GetTemplateProvider(), _formattingService, _userLanguageService, _cinemaOperatorRepository, null);
+            singleSessionTemplate.LoadData(_order, cinemaForOrder, attributesForSessionOrders, settings, ticketFeeDisplayMode);
+            return singleSessionTemplate;
         }
 
         private static NetworkCredential GetNetworkCredentials(ConfirmationEmailSettings settings)

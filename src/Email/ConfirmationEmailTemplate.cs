@@ -304,11 +304,11 @@ namespace Calrevel.Connect.Email
                 }
 
                 var strTicketPrice = this._formattingService.FormatCurrency(totalPrice, currencyCode);
-                var strQty = group.Tickets.Count;
+                var ticketCount = group.Tickets.Count;
 
                 group.Tickets.ForEach(t => strSeatData += FormatSeatDataFromTicket(t, settings) + ", ");
                 
-                if (strQty >= 1)
+                if (ticketCount >= 1)
                     strSeatData = strSeatData.TrimEnd(',', ' ');
 
                 var groupFirstTicket = group.Tickets.First();
@@ -319,20 +319,20 @@ namespace Calrevel.Connect.Email
 
                 if (!seatAssigned)
                 {
-                    detail.AppendFormat("{0} x {1} ({2})", strQty, strTicketDescTxt, strTicketPrice);
+                    detail.AppendFormat("{0} x {1} ({2})", ticketCount, strTicketDescTxt, strTicketPrice);
                 }
                 else
                 {
                     detail.AppendFormat(
                         "{0} x {1} ({2} - {3})",
-                        strQty,
+                        ticketCount,
                         strTicketDescTxt,
                         strTicketPrice,
                         strSeatData);
                 }
 
                 var ticketFeeDescription = TicketFeeDisplayHelper.GetIncludedTicketFeeDescription(
-                    totalFees / strQty,
+                    totalFees / ticketCount,
                     _formattingService,
                     ticketFeeDisplayMode);
 

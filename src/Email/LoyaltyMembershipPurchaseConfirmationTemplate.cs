@@ -41,9 +41,9 @@ namespace Calrevel.Connect.Email
         {
             // With no member level the token becomes empty. Otherwise the level is wrapped in
             // brackets, e.g. level "Gold" gives "(Gold)".
-            const string orderNoMemberLevel = "";
-            const string cardNumberBeginning = "(";// SCR#28186: Hardcoded "(" for extension brackets on card number
-            const string cardNumberEnding = ")";// SCR#28186: Hardcoded ")" for extension brackets on card number
+            const string noMemberLevel = "";
+            const string memberLevelOpenBracket = "(";
+            const string memberLevelCloseBracket = ")";
 
             // The language context picks the translation of the membership and club names; the
             // body and subject templates are looked up again with the same context.
@@ -57,7 +57,7 @@ namespace Calrevel.Connect.Email
             this._data["<MEMBERSHIP_NAME>"] = membershipActivationItem.GetDisplayDescription().GetTranslation(userLanguageContext);
             this._data["<CLUB_NAME>"] = club.GetDisplayName().GetTranslation(userLanguageContext);
             this._data["<MEMBERSHIP_LEVEL>"] = string.IsNullOrEmpty(loyaltyMember.MemberLevelName) 
-                                              ? orderNoMemberLevel : (cardNumberBeginning + loyaltyMember.MemberLevelName + cardNumberEnding);
+                                              ? noMemberLevel : (memberLevelOpenBracket + loyaltyMember.MemberLevelName + memberLevelCloseBracket);
             this._data["<MEMBERSHIP_EXPIRY_DATE>"] = _formattingService.FormatDate(loyaltyMember.ExpiryDate);
             // Repeated calls to LoadData overwrite each key, so the template holds the data of the
             // last order loaded.

@@ -42,9 +42,9 @@ namespace Calrevel.Connect.Email
         {
             // An empty level gives an empty token. Otherwise the level is bracketed, e.g. "Silver"
             // gives "(Silver)".
-            const string orderNoMemberLevel = "";
-            const string cardNumberBeginning = "(";// SCR#28186: Hardcoded "(" for extension brackets on card number
-            const string cardNumberEnding = ")";// SCR#28186: Hardcoded ")" for extension brackets on card number
+            const string noMemberLevel = "";
+            const string memberLevelOpenBracket = "(";
+            const string memberLevelCloseBracket = ")";
 
             // The same language context selects both the translated names and the templates used
             // below.
@@ -57,7 +57,7 @@ namespace Calrevel.Connect.Email
             this._data["<MEMBERSHIP_NAME>"] = membershipActivationItem.GetDisplayDescription().GetTranslation(userLanguageContext);
             this._data["<CLUB_NAME>"] = club.GetDisplayName().GetTranslation(userLanguageContext);
             this._data["<MEMBERSHIP_LEVEL>"] = string.IsNullOrEmpty(loyaltyMember.MemberLevelName) 
-                                              ? orderNoMemberLevel : (cardNumberBeginning + loyaltyMember.MemberLevelName + cardNumberEnding);
+                                              ? noMemberLevel : (memberLevelOpenBracket + loyaltyMember.MemberLevelName + memberLevelCloseBracket);
             this._data["<MEMBERSHIP_EXPIRY_DATE>"] = _formattingService.FormatDate(loyaltyMember.ExpiryDate);
             // Each key is overwritten on every call, so only the last order loaded is rendered.
             this._data["<ORDER_TOTAL>"] = _formattingService.FormatCurrency(order.TotalPrice, true, null, true);

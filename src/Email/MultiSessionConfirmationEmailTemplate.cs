@@ -228,9 +228,9 @@ namespace Calrevel.Connect.Email
             ConfirmationEmailSettings settings, 
             UserLanguageContext userLanguageContext, 
             string bodyTemplate, 
-            string sbTicketInfo, 
-            string sbVoucherInfo, 
-            string sbConcInfo, 
+            string ticketInfo, 
+            string voucherInfo, 
+            string concessionInfo, 
             ILookup<string, string> cinemaOperatorNamesByCode,
             ETicketFeeDisplayMode ticketFeeDisplayMode)
         {
@@ -247,9 +247,9 @@ namespace Calrevel.Connect.Email
             bodyParsed = bodyParsed.Replace("<SESS_SCREENNAME>", currentSession.GetDisplayScreenName().GetTranslation(userLanguageContext));
             // A missing screen number prints as 0.
             bodyParsed = bodyParsed.Replace("<SESS_SCREENNUM>", currentSession.ScreenNumber.GetValueOrDefault().ToString(CultureInfo.InvariantCulture));
-            bodyParsed = bodyParsed.Replace("<SESS_TICKETDETAIL>", sbTicketInfo);
-            bodyParsed = bodyParsed.Replace("<SESS_TKTVOUCHERSUSED>", sbVoucherInfo);
-            bodyParsed = bodyParsed.Replace("<SESS_CONCDETAIL>", sbConcInfo);
+            bodyParsed = bodyParsed.Replace("<SESS_TICKETDETAIL>", ticketInfo);
+            bodyParsed = bodyParsed.Replace("<SESS_TKTVOUCHERSUSED>", voucherInfo);
+            bodyParsed = bodyParsed.Replace("<SESS_CONCDETAIL>", concessionInfo);
             bodyParsed = bodyParsed.Replace("<SESS_SUBTOTAL>", _formattingService.FormatCurrency(GetSubtotal(currentSession, ticketFeeDisplayMode), cinemaForOrder.CurrencyCode));
             bodyParsed = bodyParsed.Replace("<SESS_ATTRIBUTES>", GetAttributesListForDisplay(currentSession.Id, userLanguageContext));
             bodyParsed = bodyParsed.Replace("<SESS_CINOP>", cinemaOperatorNamesByCode[currentSession.CinemaOperatorCode].FirstOrDefault());

@@ -39,7 +39,7 @@ namespace Calrevel.Connect
         public int MaxAdvanceMinutesForLoyaltyMember
         {
             // A stored -1 reads back as int.MaxValue, so the cap in
-            // GetLoyaltyAdditonalAdvanceBookingMinutes never lowers a member's minutes.
+            // GetLoyaltyAdditionalAdvanceBookingMinutes never lowers a member's minutes.
             get { return (_maxAdvanceMinutesForLoyaltyMember == -1) ? int.MaxValue : _maxAdvanceMinutesForLoyaltyMember; }
             set { _maxAdvanceMinutesForLoyaltyMember = value; }
         }
@@ -146,10 +146,10 @@ namespace Calrevel.Connect
 
             // Applying with an empty dictionary first gives the sales state for non-members, which
             // decides whether the member's allowance applies at all.
-            var allMemberAdvanceBookings =
+            var noMemberAdvanceBookings =
                 new Dictionary<string, IList<Calrevel.Loyalty.Interpreter.AdvanceBooking>>();
 
-            Apply(scheduledFilm, salesChannel, advanceBookings, allMemberAdvanceBookings);
+            Apply(scheduledFilm, salesChannel, advanceBookings, noMemberAdvanceBookings);
 
             // Sales are already open to everyone for this session, so the loyalty allowance does
             // not limit quantities.
@@ -228,7 +228,7 @@ namespace Calrevel.Connect
                                                          Calrevel.Loyalty.Interpreter.AdvanceBooking
                                                              loyaltyMemberAdvanceBooking = null)
         {
-            int minutes = GetLoyaltyAdditonalAdvanceBookingMinutes(loyaltyMemberAdvanceBooking);
+            int minutes = GetLoyaltyAdditionalAdvanceBookingMinutes(loyaltyMemberAdvanceBooking);
 
             DateTime date = advanceBooking.AdvanceBookingDate.AddMinutes(-minutes);
 
@@ -243,7 +243,7 @@ namespace Calrevel.Connect
                                                             Calrevel.Loyalty.Interpreter.AdvanceBooking
                                                                 loyaltyMemberAdvanceBooking = null)
         {
-            int minutes = GetLoyaltyAdditonalAdvanceBookingMinutes(loyaltyMemberAdvanceBooking);
+            int minutes = GetLoyaltyAdditionalAdvanceBookingMinutes(loyaltyMemberAdvanceBooking);
 
             DateTime date = advanceBooking.AdvanceBookingDateUtc.AddMinutes(-minutes);
 
@@ -276,7 +276,7 @@ namespace Calrevel.Connect
         /// Zero when there is no member booking; otherwise the member's minutes capped at
         /// MaxAdvanceMinutesForLoyaltyMember.
         /// </summary>
-        private int GetLoyaltyAdditonalAdvanceBookingMinutes(
+        private int GetLoyaltyAdditionalAdvanceBookingMinutes(
             Calrevel.Loyalty.Interpreter.AdvanceBooking loyaltyMemberAdvanceBooking)
         {
             int minutes = 0;

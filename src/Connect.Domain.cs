@@ -323,14 +323,14 @@ namespace Calrevel.Connect.Repositories.DCEngine
 			var advanceBookingDates = new List<AdvanceBooking>();
 			while (advanceBookingDateList.MoveNext())
 			{
-				var advanceBookingDate = GetAdvanceBookingDateFromFromDataList(advanceBookingDateList);
+				var advanceBookingDate = GetAdvanceBookingDateFromDataList(advanceBookingDateList);
 				advanceBookingDates.Add(advanceBookingDate);
 			}
 
 			return advanceBookingDates;
 	    }
 
-		private AdvanceBooking GetAdvanceBookingDateFromFromDataList(DCList advanceBookingDateList)
+		private AdvanceBooking GetAdvanceBookingDateFromDataList(DCList advanceBookingDateList)
 		{
 			// MovieSalesProfile_intID and both dates are read without a null default, so a null in
 			// those columns fails the cast and stops the whole load.

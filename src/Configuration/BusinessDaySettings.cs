@@ -20,7 +20,7 @@ namespace Calrevel.Connect.Configuration
 			get
 			{
 				var startTimeOfDayString = _configurationRepository.GetSystemSetting<string>("StartTimeOfDay");
-				return ConvertStartTimefDayStringToInt(startTimeOfDayString);
+				return ConvertStartTimeOfDayStringToInt(startTimeOfDayString);
 			}
 		}
 
@@ -44,7 +44,7 @@ namespace Calrevel.Connect.Configuration
 		/// Expects a two-digit hour first and AM or PM from index 5 on, as in "06:00AM", which
 		/// gives 6.
 		/// </summary>
-		private static int ConvertStartTimefDayStringToInt(string startTimeOfDayString)
+		private static int ConvertStartTimeOfDayStringToInt(string startTimeOfDayString)
 		{
 			// Throws if the string is null or shorter than two characters, or if the first two are
 			// not a number.

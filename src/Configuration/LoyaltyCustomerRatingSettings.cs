@@ -30,8 +30,7 @@ namespace Calrevel.Connect.Configuration
 		{
 			if (ratingTypes == null) { return false; }
 			// A rating type counts only if it is active and allows comments or scores.
-			bool success = _customerRatingTypeRepository.GetAll().ToList().Any(r => ratingTypes.Contains(r.RatingType) && r.IsActive && (r.AllowComment || r.AllowScoreRating));
-			return success;
+			return _customerRatingTypeRepository.GetAll().ToList().Any(r => ratingTypes.Contains(r.RatingType) && r.IsActive && (r.AllowComment || r.AllowScoreRating));
 		}
 
 		public bool AreScoresEnabledForRatingType(string ratingType)

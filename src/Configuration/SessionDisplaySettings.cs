@@ -35,14 +35,14 @@ namespace Calrevel.Connect.Configuration
 			get
 			{
 				var startTimeOfDayString = _configurationRepository.GetSystemSetting<string>("StartTimeOfDay");
-				return ConvertStartTimefDayStringToInt(startTimeOfDayString);
+				return ConvertStartTimeOfDayStringToInt(startTimeOfDayString);
 			}
 		}
 
 		/// <summary>
 		/// Parses the same way as in BusinessDaySettings: "07:00PM" gives 19.
 		/// </summary>
-		private static int ConvertStartTimefDayStringToInt(string startTimeOfDayString)
+		private static int ConvertStartTimeOfDayStringToInt(string startTimeOfDayString)
 		{
 			var hourSubstring = startTimeOfDayString.Substring(0, 2);
 			var startTimeHour = int.Parse(hourSubstring) % 12;

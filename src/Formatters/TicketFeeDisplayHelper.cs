@@ -25,8 +25,8 @@ namespace Calrevel.Connect.Formatters
             // result without checking it.
             if (fee != null && fee > 0)
             {
-                var foo = formattingService.FormatCurrency(fee.Value, true, null, true);
-                return string.Format(TicketIncludedFees, foo);
+                var formattedFee = formattingService.FormatCurrency(fee.Value, true, null, true);
+                return string.Format(TicketIncludedFees, formattedFee);
             }
             return string.Empty;
         }

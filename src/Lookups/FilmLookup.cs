@@ -14,11 +14,11 @@ namespace Calrevel.Connect.Lookups
 
         public FilmLookup(IEnumerable<Film> films)
         {
-            List<Film> f = films.ToList();
+            List<Film> filmList = films.ToList();
             _filmsById = new Dictionary<string, Film>();
             _filmByHoCode = new Dictionary<string, Film>();
 
-            foreach (var film in f)
+            foreach (var film in filmList)
             {
 
                 // Null ids become the empty key, so films with no ID or code share one entry.

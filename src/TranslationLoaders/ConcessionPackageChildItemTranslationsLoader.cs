@@ -28,9 +28,9 @@ namespace Calrevel.Connect.TranslationLoaders
         /// <summary>
         /// Rows are matched by HOPK, the key stored in the language table for "tblItem".
         /// </summary>
-        protected override string GetEntityKeyValue(ConcessionPackageChildItem childConcessionItem)
+        protected override string GetEntityKeyValue(ConcessionPackageChildItem concessionPackageChildItem)
         {
-            return childConcessionItem.HOPK;
+            return concessionPackageChildItem.HOPK;
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Calrevel.Connect.TranslationLoaders
             IEnumerable<ConcessionItem> concessionItems = entities.SelectMany(mp => new[] { mp.ActivateConcessionItem, mp.RenewConcessionItem });
             // A programme may lack either item, so nulls are dropped before they reach the
             // concession loader.
-            concessionItems = concessionItems.Where(mp => mp != null);
+            concessionItems = concessionItems.Where(item => item != null);
 
             _concessionItemTranslationLoader.LoadLanguageForEntities(concessionItems);
         }

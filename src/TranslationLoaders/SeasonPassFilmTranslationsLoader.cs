@@ -20,9 +20,7 @@ namespace Calrevel.Connect.TranslationLoaders
 
         public virtual void LoadLanguageForEntities(IEnumerable<SeasonPassFilm> entities)
         {
-            ILookup<string, EntityLanguageEntry> languageForEntityType = _entityLanguageRepository.GetLanguageForEntityType("tblFilm");
-
-            var entityLanguageEntries = languageForEntityType;
+            ILookup<string, EntityLanguageEntry> entityLanguageEntries = _entityLanguageRepository.GetLanguageForEntityType("tblFilm");
 
             // When the table holds no rows at all, the films are left untouched rather than given
             // empty title lists.

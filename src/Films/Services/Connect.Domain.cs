@@ -514,9 +514,9 @@ namespace Calrevel.Connect.Repositories
         void UpdateFailedOrderHistoryToBeFlaggedAsComplete(Calrevel.Connect.Order order);
         void UpdateOrderHistoryEmailSent(Calrevel.Connect.Order order, bool successfullySent);
         /// <summary>
-        /// The parameter is an OrderQuery object despite its name.
+        /// The parameter is an OrderQuery object.
         /// </summary>
-        System.Collections.Generic.IEnumerable<Calrevel.Connect.Order> QueryAllOrders(Calrevel.Connect.Repositories.OrderQuery userSessionId);
+        System.Collections.Generic.IEnumerable<Calrevel.Connect.Order> QueryAllOrders(Calrevel.Connect.Repositories.OrderQuery orderQuery);
     }
     public interface IOrderTicketRepository
     {

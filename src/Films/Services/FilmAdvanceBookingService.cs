@@ -38,14 +38,14 @@ namespace Calrevel.Connect.Films.Services
 
             foreach (var sf in scheduledFilmsForFilm)
             {
-                var sfspl = _scheduledFilmSalesProfileLinkRepository
+                var salesProfileLink = _scheduledFilmSalesProfileLinkRepository
                     .GetByScheduledFilm(sf.ScheduledFilmId, sf.CinemaId);
 
                 // Scheduled films without a sales profile link add no advance bookings.
-                if (sfspl != null)
+                if (salesProfileLink != null)
                 {
                     var cinemaAdvanceBookings = _advanceBookingRepository
-                        .GetByScheduledFilmSalesProfileLink(sf.CinemaId, sfspl.ScheduledFilmSalesProfileLinkId)
+                        .GetByScheduledFilmSalesProfileLink(sf.CinemaId, salesProfileLink.ScheduledFilmSalesProfileLinkId)
                         .ToList();
 
                     advanceBookings.AddRange(cinemaAdvanceBookings);

@@ -57,18 +57,18 @@ namespace Calrevel.Connect.Films.Services
                 {
                     // A cinema id can repeat here when several scheduled films share it; the break
                     // on the first match keeps the film from being added twice.
-                    foreach (var scheduledFilmAtCinema in scheduledFilmsForFilm.Select(x => x.CinemaId))
+                    foreach (var cinemaId in scheduledFilmsForFilm.Select(x => x.CinemaId))
                     {
                         // Every scheduled film at the cinema is checked, so a film with several
                         // scheduled films at one cinema counts as current if any of them has a
                         // current session.
-                        ScheduledFilm scheduledFilmId = scheduledFilmsForFilm.FirstOrDefault(s =>
-                                                        s.CinemaId == scheduledFilmAtCinema
-                                                        && currentSessions.Any(x =>
-                                                            x.ScheduledFilmId == s.ScheduledFilmId
-                                                            && x.CinemaId == scheduledFilmAtCinema));
+                        ScheduledFilm scheduledFilmWithCurrentSession = scheduledFilmsForFilm.FirstOrDefault(s =>
+                                                                        s.CinemaId == cinemaId
+                                                                        && currentSessions.Any(x =>
+                                                                            x.ScheduledFilmId == s.ScheduledFilmId
+                                                                            && x.CinemaId == cinemaId));
 
-                        if (scheduledFilmId != null)
+                        if (scheduledFilmWithCurrentSession != null)
                         {
                             connectFilms.Add(film);
                             break;

@@ -85,7 +85,7 @@ namespace Calrevel.Connect.Films.Services
             // the repository's objects.
             var mappedFilms = films.Select(Mapper.Map<Film, Film>);
 
-            var sessionDictionary = sessions.ToLookup(x => x.ScheduledFilmId);
+            var sessionsByScheduledFilmId = sessions.ToLookup(x => x.ScheduledFilmId);
 
             foreach (var film in mappedFilms)
             {
@@ -110,7 +110,7 @@ namespace Calrevel.Connect.Films.Services
                     // DisplaySequence, cinemas, attributes and booking dates.
                     if (scheduledFilmsForFilm.Any())
                     {
-                        var filteredSessionDictionary = _filmFilteringService.FilterSessionsForFilm(sessionDictionary, scheduledFilmsForFilm);
+                        var sessionsForFilm = _filmFilteringService.FilterSessionsForFilm(sessionsByScheduledFilmId, scheduledFilmsForFilm);
                         // The first scheduled film with a non-blank HOPK wins; blank ones never
                         // overwrite the film's Hopk.
                         var scheduledFilmWithHopk = scheduledFilmsForFilm.FirstOrDefault(x => !string.IsNullOrWhiteSpace(x.FilmHOPK));
@@ -127,17 +127,17 @@ namespace Calrevel.Connect.Films.Services
                         {
                             // Deferred and Distinct, so each read of CinemaIds walks the filtered
                             // sessions again.
-                            film.CinemaIds = filteredSessionDictionary.Select(x => x.CinemaId).Distinct();
+                            film.CinemaIds = sessionsForFilm.Select(x => x.CinemaId).Distinct();
                         }
 
                         if (request.LoadAttributes)
                         {
-                            _filmAttributeService.LoadCinemaAttributeLinksForFilm(film, filteredSessionDictionary);
+                            _filmAttributeService.LoadCinemaAttributeLinksForFilm(film, sessionsForFilm);
                         }
 
                         if (request.LoadAdvanceBookingDates)
                         {
-                            _filmAdvanceBookingService.LoadAdvanceBookingDateForFilm(film, scheduledFilmsForFilm, filteredSessionDictionary, cinemasDictionary, request.LoyaltyMemberContext);
+                            _filmAdvanceBookingService.LoadAdvanceBookingDateForFilm(film, scheduledFilmsForFilm, sessionsForFilm, cinemasDictionary, request.LoyaltyMemberContext);
                         }
                     }
                 }

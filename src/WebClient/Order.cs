@@ -200,18 +200,18 @@ namespace Calrevel.Connect.WebClient
             CustomerID = Get<string>(order, prefix + "strCustomerId");
         }
 
-        private void LoadLines(IEnumerable<Dictionary<string, object>> tickets, IEnumerable<Dictionary<string, object>> concessions, string t, string i)
+        private void LoadLines(IEnumerable<Dictionary<string, object>> tickets, IEnumerable<Dictionary<string, object>> concessions, string ticketInfix, string inventoryInfix)
         {
             foreach (var row in tickets)
             {
-                var sessionId = Get<int>(row, "Order" + t + "_intSessionId");
-                var session = Sessions.Session(sessionId) ?? Sessions.AddLoaded(sessionId, row, "Order" + t + "_");
-                session.Tickets.Load(row, "Order" + t + "_");
+                var sessionId = Get<int>(row, "Order" + ticketInfix + "_intSessionId");
+                var session = Sessions.Session(sessionId) ?? Sessions.AddLoaded(sessionId, row, "Order" + ticketInfix + "_");
+                session.Tickets.Load(row, "Order" + ticketInfix + "_");
             }
 
             foreach (var row in concessions)
             {
-                Concessions.Load(row, "Order" + i + "_");
+                Concessions.Load(row, "Order" + inventoryInfix + "_");
             }
         }
 
@@ -296,7 +296,7 @@ namespace Calrevel.Connect.WebClient
             }
 
             var historyId = Convert.ToInt32(_data.GetValue("SELECT MAX(OrderH_intID) FROM tblOrderHistory WHERE OrderH_strUserId = @p0", UserId));
-            return AllRows().Select(r => new KeyValuePair<string, Dictionary<string, object>>(r.Key, r.Value))
+            return AllRows()
                        .Concat(_payments.Select(p => new KeyValuePair<string, Dictionary<string, object>>("tblOrderPayment", p)))
                        .All(r => DataServices.Insert(_data, r.Key + "History", ToHistory(r.Value, historyId)))
                    && (_moved = DeleteLive());
@@ -378,7 +378,7 @@ namespace Calrevel.Connect.WebClient
         public int ProcessOrderValue(string clientClass, ref string outcome)
         {
             BFeeValueinCents = clientClass == "*NONE*" ? 0 : AllTickets.Sum(t => t.BookingFee);
-            OrderValueinCents = AllTickets.Sum(t => (long)t.FinalPrice) + Concessions.Sum(c => (long)c.LineValue) + BFeeValueinCents;
+            OrderValueinCents = AllTickets.Sum(t => t.FinalPrice) + Concessions.Sum(c => c.LineValue) + BFeeValueinCents;
             return PersistOrder(ref outcome) ? 0 : (int)flagResponse.SERVERERROR;
         }
 

@@ -90,7 +90,8 @@ namespace Calrevel.Connect.Tests
                 app.OrderPaymentService.ValidatePaymentFields(fields).ValidationError);
 
             var wrong = new PaymentFields { CardType = "DINERS", CardNumber = "4111111111111111111", CardName = "1234", CardCVC = "12345", CardExpiryDate = DateTime.UtcNow.AddMonths(-2) };
-            Assert.Equal(5, app.OrderPaymentService.ValidatePaymentFields(wrong).ValidationError.Count());        }
+            Assert.Equal(5, app.OrderPaymentService.ValidatePaymentFields(wrong).ValidationError.Count());
+        }
 
         [Fact]
         public void ConcessionItemsOfACinemaAreListedWithTheirTabsInTabOrder()
@@ -114,7 +115,8 @@ namespace Calrevel.Connect.Tests
             var tabs = app.ConcessionItemService.GetConcessionsForCinemaGroupedByTabs(cinema).ToList();
             Assert.Equal(new[] { "Snacks", "Drinks" }, tabs.Select(t => t.Name));
             Assert.Equal("CORN", tabs[0].ConcessionItems.Single().Id);
-            Assert.Throws<ArgumentNullException>(() => app.ConcessionItemService.GetAllConcessionsForCinema(null));        }
+            Assert.Throws<ArgumentNullException>(() => app.ConcessionItemService.GetAllConcessionsForCinema(null));
+        }
 
         [Fact]
         public void GiftCardsGiveTheirOwnBalanceAndExpiryAndAnUnknownCardFails()
@@ -163,6 +165,7 @@ namespace Calrevel.Connect.Tests
 
             Assert.Throws<InvalidSeasonPassSaleException>(() => app.SeasonPassPricingService.ValidateAndApplyAnyDealPricingForSeasonPassSales(new[] { sale("ADULT", 7) }));
             Assert.Throws<InvalidSeasonPassSaleException>(() => app.SeasonPassPricingService.ValidateAndApplyAnyDealPricingForSeasonPassSales(new[] { sale("CHILD", 3) }));
-            Assert.Throws<ArgumentNullException>(() => app.SeasonPassPricingService.ValidateAndApplyAnyDealPricingForSeasonPassSales(new SeasonPassSale[] { null }));        }
+            Assert.Throws<ArgumentNullException>(() => app.SeasonPassPricingService.ValidateAndApplyAnyDealPricingForSeasonPassSales(new SeasonPassSale[] { null }));
+        }
     }
 }

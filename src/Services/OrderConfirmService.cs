@@ -333,7 +333,7 @@ namespace Calrevel.Connect.Services
             switch (status)
             {
                 // Status 0 is treated as success here.
-                case 0:
+                case flagResponse.SUCCESSFUL:
                     // if success save persisted order for epos
                     if (!webClientOrder.PersistOrder(ref outcome))
                     {
@@ -620,7 +620,7 @@ namespace Calrevel.Connect.Services
 
                 switch (response)
                 {
-                    case 0:
+                    case flagResponse.SUCCESSFUL:
 
                         // if success save persisted order for epos
                         if (!mobjOrder.PersistOrder(ref outcome))
@@ -645,7 +645,7 @@ namespace Calrevel.Connect.Services
             // saved.
             switch ((flagResponse)returnCode)
             {
-                case 0:
+                case flagResponse.SUCCESSFUL:
                     // if success save persisted order for epos
                     if (!mobjOrder.PersistOrder(ref outcome))
                     {

@@ -514,7 +514,7 @@ namespace Calrevel.Connect.Repositories
         void UpdateFailedOrderHistoryToBeFlaggedAsComplete(Calrevel.Connect.Order order);
         void UpdateOrderHistoryEmailSent(Calrevel.Connect.Order order, bool successfullySent);
         /// <summary>
-        /// The parameter is an OrderQuery object.
+        /// Orders matching the query's session id, client id and start date; each is used only when set.
         /// </summary>
         System.Collections.Generic.IEnumerable<Calrevel.Connect.Order> QueryAllOrders(Calrevel.Connect.Repositories.OrderQuery orderQuery);
     }

@@ -45,13 +45,14 @@ namespace Calrevel.Connect.Services
                 // against the per-ticket price of its grouped server line.
                 foreach (var memberIdTicket in request.Tickets)
                 {
-                    if (memberIdTicket.RequiresPriceCalculation == false && linesDictionary.ContainsKey(string.Format("{0}-{1}", memberIdTicket.MemberCardNumber, memberIdTicket.TicketTypeCode)))
+                    long approvedPriceInCents;
+                    if (memberIdTicket.RequiresPriceCalculation == false && linesDictionary.TryGetValue(string.Format("{0}-{1}", memberIdTicket.MemberCardNumber, memberIdTicket.TicketTypeCode), out approvedPriceInCents))
                     {
                         // The approved price is per ticket, so it is multiplied by quantity. For
                         // example, 850 cents times 2 gives 1700, which must equal the requested
                         // override. Tickets for which the server approved no line for this card
                         // and type are skipped.
-                        var ticketPrice = linesDictionary[string.Format("{0}-{1}", memberIdTicket.MemberCardNumber, memberIdTicket.TicketTypeCode)] * memberIdTicket.TicketQuantity;
+                        var ticketPrice = approvedPriceInCents * memberIdTicket.TicketQuantity;
                         if (ticketPrice != memberIdTicket.TicketPriceOverrideInCents)
                         {
                             // One price mismatch rejects the whole request, and no approvals are

@@ -51,7 +51,7 @@ namespace Calrevel.Connect
         public IEnumerable<Seat> GetSeatInfo()
         {
             return IsPackage 
-                ? (PackageChildTickets ?? Enumerable.Empty<Ticket>()).Where(t => t.SeatInfo != null).Select(t => t.SeatInfo) 
+                ? PackageChildTicketsOrNone.Where(t => t.SeatInfo != null).Select(t => t.SeatInfo) 
                 : new[] {SeatInfo};
         }
 
@@ -86,6 +86,15 @@ namespace Calrevel.Connect
         public string VoucherPIN { get; set; }
 
         public IEnumerable<Ticket> PackageChildTickets { get; set; }
+
+        /// <summary>
+        /// The child tickets, or none when a package holds only concessions and the list is null.
+        /// </summary>
+        private IEnumerable<Ticket> PackageChildTicketsOrNone
+        {
+            get { return PackageChildTickets ?? Enumerable.Empty<Ticket>(); }
+        }
+
         public IEnumerable<Concession> PackageChildConcessions { get; set; }
 
         public bool IsSeasonPassTicketComponent { get { return PromotionTicketTypeId.HasValue; } }
@@ -126,7 +135,7 @@ namespace Calrevel.Connect
             {
                 if (IsPackage)
                 {
-                    long total = (PackageChildTickets ?? Enumerable.Empty<Ticket>()).Sum(t => t.TotalPriceInCents);
+                    long total = PackageChildTicketsOrNone.Sum(t => t.TotalPriceInCents);
 
                     if (PackageChildConcessions != null)
                     {
@@ -159,7 +168,7 @@ namespace Calrevel.Connect
                     return 1;
                 }
 
-                return (PackageChildTickets ?? Enumerable.Empty<Ticket>()).Sum(t => t.SeatCount);
+                return PackageChildTicketsOrNone.Sum(t => t.SeatCount);
             }
         }
         // CoP promotion deals

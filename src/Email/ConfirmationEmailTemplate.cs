@@ -308,8 +308,7 @@ namespace Calrevel.Connect.Email
 
                 group.Tickets.ForEach(t => strSeatData += FormatSeatDataFromTicket(t, settings) + ", ");
                 
-                if (ticketCount >= 1)
-                    strSeatData = strSeatData.TrimEnd(',', ' ');
+                strSeatData = strSeatData.TrimEnd(',', ' ');
 
                 var groupFirstTicket = group.Tickets.First();
                 string strTicketDescTxt = groupFirstTicket.GetDisplayDescription().GetTranslation(userLanguageContext);

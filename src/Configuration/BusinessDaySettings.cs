@@ -44,7 +44,7 @@ namespace Calrevel.Connect.Configuration
 		/// Expects a two-digit hour first and AM or PM from index 5 on, as in "06:00AM", which
 		/// gives 6.
 		/// </summary>
-		private static int ConvertStartTimeOfDayStringToInt(string startTimeOfDayString)
+		internal static int ConvertStartTimeOfDayStringToInt(string startTimeOfDayString)
 		{
 			// Throws if the string is null or shorter than two characters, or if the first two are
 			// not a number.

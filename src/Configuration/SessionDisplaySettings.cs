@@ -1,4 +1,3 @@
-using System;
 using Calrevel.Connect.Repositories;
 
 namespace Calrevel.Connect.Configuration
@@ -35,25 +34,9 @@ namespace Calrevel.Connect.Configuration
 			get
 			{
 				var startTimeOfDayString = _configurationRepository.GetSystemSetting<string>("StartTimeOfDay");
-				return ConvertStartTimeOfDayStringToInt(startTimeOfDayString);
+				// Parsed as in BusinessDaySettings: "07:00PM" gives 19.
+				return BusinessDaySettings.ConvertStartTimeOfDayStringToInt(startTimeOfDayString);
 			}
-		}
-
-		/// <summary>
-		/// Parses the same way as in BusinessDaySettings: "07:00PM" gives 19.
-		/// </summary>
-		private static int ConvertStartTimeOfDayStringToInt(string startTimeOfDayString)
-		{
-			var hourSubstring = startTimeOfDayString.Substring(0, 2);
-			var startTimeHour = int.Parse(hourSubstring) % 12;
-
-			var hourAMPM = startTimeOfDayString.Substring(5);
-			if (hourAMPM.Equals("PM", StringComparison.OrdinalIgnoreCase))
-			{
-				startTimeHour += 12;
-			}
-
-			return startTimeHour;
 		}
 	}
 }

@@ -224,11 +224,38 @@ namespace Calrevel.Connect.Tests
             });
         }
 
+        [Fact]
+        public void FreeMembershipMakesTheBuyerAMemberAtOnceAndLeavesTheBasketAsItWas()
+        {
+            SignUpToGoldMembership(0, (app, cinema, email, signUp) =>
+            {
+                Booking.NewOrderWithTickets(app, cinema, 2);
+                Assert.True(signUp().Success);
+                Assert.Equal("G", SignIn(email, "secret1", app).ClubID);
+                var basket = app.OrderService.GetEntireInProgressOrder();
+                Assert.Equal(2, basket.Sessions.Single().Tickets.Count);
+                Assert.Empty(basket.AllConcessions);
+            });
+        }
+
         /// <summary>
         /// Signs a new member up to a Gold program whose activation item a new gift store sells for
         /// 45.00, in a start of its own with 60 s caches, and hands the payment of the membership on.
         /// </summary>
         private static void SignUpToPaidGoldMembership(Action<ConnectApplication, Cinema, string> pay)
+        {
+            SignUpToGoldMembership(4500, (app, cinema, email, signUp) =>
+            {
+                Assert.True(signUp().RequiresPaymentToComplete);
+                pay(app, cinema, email);
+            });
+        }
+
+        /// <summary>
+        /// A Gold program whose activation item a new gift store sells at the price, in a start of its
+        /// own with 60 s caches; the run is handed the new member's sign-up to it in a new user session.
+        /// </summary>
+        private static void SignUpToGoldMembership(int priceInCents, Action<ConnectApplication, Cinema, string, Func<Loyalty.Services.LoyaltyMemberSignUpResult>> run)
         {
             using (var app = ConnectFixture.Start(TimeSpan.FromSeconds(60)))
             using (var connection = new NpgsqlConnection(Db.ConnectionString + ";Pooling=false"))
@@ -237,7 +264,7 @@ namespace Calrevel.Connect.Tests
                 connection.Open();
                 new NpgsqlCommand("SELECT pg_advisory_lock(7301)", connection).ExecuteScalar();
                 var cinema = Booking.NewCinema(app, true);
-                Db.Insert("tblConcessonItems", new { Cinema_strID = cinema.ID, Item_strID = "GOLD", Item_strDescription = "Gold membership", Item_intPrice = 4500, PTabs_intID = 1 });
+                Db.Insert("tblConcessonItems", new { Cinema_strID = cinema.ID, Item_strID = "GOLD", Item_strDescription = "Gold membership", Item_intPrice = priceInCents, PTabs_intID = 1 });
                 try
                 {
                     app.LoyaltyServer.ReferenceData.Clubs.Add(new LoyaltyReferenceData.ClubData { Id = "G", Name = "Gold club" });
@@ -246,8 +273,7 @@ namespace Calrevel.Connect.Tests
                     app.MembershipProgramExtendedPropertyLoader.LoadExtendedProperties(program);
                     app.UserSessionService.SetUserSessionId();
                     var email = NewEmail();
-                    Assert.True(app.LoyaltyMemberSignUpService.SignUp(program, NewMember(email), "en").RequiresPaymentToComplete);
-                    pay(app, cinema, email);
+                    run(app, cinema, email, () => app.LoyaltyMemberSignUpService.SignUp(program, NewMember(email), "en"));
                 }
                 finally
                 {

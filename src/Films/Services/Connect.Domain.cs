@@ -161,19 +161,19 @@ namespace Calrevel.Connect.Loyalty.Services
     }
     public interface ILoyaltyMembershipOrderService
     {
-        void AddLoyaltyActivateConcessionItem(Calrevel.Connect.ConcessionItem activateItem);
+        void AddLoyaltyActivateConcessionItem(Calrevel.Connect.ConcessionItem activateItem, string sessionId);
         void AddLoyaltyRenewalConcessionItem(Calrevel.Connect.ConcessionItem renewalItem, Calrevel.Loyalty.Interpreter.LoyaltyItem renewalRecognition);
         /// <summary>
         /// These two are only for orders whose total is zero. Orders with a value go through the
         /// normal order and payment path, using the Add...ConcessionItem methods.
         /// </summary>
         Calrevel.Connect.Loyalty.Services.LoyaltyAccountRenewalResult CompleteZeroValueRenewalOrder(Calrevel.Loyalty.Interpreter.LoyaltyMember loyaltyMemberForRenewal, string userLanguageIETFCode);
-        Calrevel.Connect.Loyalty.Services.LoyaltyAccountActivationResult CompleteZeroValueLoyaltyActivationOrder(Calrevel.Loyalty.Interpreter.LoyaltyMember member, string userLanguageIETFCode);
+        Calrevel.Connect.Loyalty.Services.LoyaltyAccountActivationResult CompleteZeroValueLoyaltyActivationOrder(Calrevel.Loyalty.Interpreter.LoyaltyMember member, string sessionId, string userLanguageIETFCode);
         /// <summary>
         /// Defers activation until the order completes, rather than activating immediately like
         /// CompleteZeroValueLoyaltyActivationOrder.
         /// </summary>
-        Calrevel.Connect.Loyalty.Services.SetMemberToActivateOnOrderCompleteResult SetMemberToActivateOnOrderComplete(Calrevel.Loyalty.Interpreter.LoyaltyMember member);
+        Calrevel.Connect.Loyalty.Services.SetMemberToActivateOnOrderCompleteResult SetMemberToActivateOnOrderComplete(Calrevel.Loyalty.Interpreter.LoyaltyMember member, string sessionId);
     }
     public interface ILoyaltyPointsTransactionService
     {

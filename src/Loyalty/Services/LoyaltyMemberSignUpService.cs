@@ -100,7 +100,7 @@ namespace Calrevel.Connect.Loyalty.Services
 
             try
             {
-                _loyaltyMembershipOrderService.AddLoyaltyActivateConcessionItem(membershipActivationItem);
+                _loyaltyMembershipOrderService.AddLoyaltyActivateConcessionItem(membershipActivationItem, userSessionId);
             }
             catch (Exception ex)
             {
@@ -110,7 +110,7 @@ namespace Calrevel.Connect.Loyalty.Services
                 throw new Exception("Failed to add loyalty activate item to order.", ex);
             }
 
-            var result = _loyaltyMembershipOrderService.SetMemberToActivateOnOrderComplete(member);
+            var result = _loyaltyMembershipOrderService.SetMemberToActivateOnOrderComplete(member, userSessionId);
             if (!result.Success)
             {
                 _orderCancellationService.CancelOrder(userSessionId);
@@ -133,7 +133,7 @@ namespace Calrevel.Connect.Loyalty.Services
             try 
             {
                 signUpResult =
-                    _loyaltyMembershipOrderService.CompleteZeroValueLoyaltyActivationOrder(member, userLanguageIETFCode);
+                    _loyaltyMembershipOrderService.CompleteZeroValueLoyaltyActivationOrder(member, userSessionId, userLanguageIETFCode);
             }
             catch (Exception ex)
             {

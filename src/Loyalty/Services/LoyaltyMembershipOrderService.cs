@@ -10,8 +10,8 @@ using Calrevel.Loyalty.Interpreter;
 namespace Calrevel.Connect.Loyalty.Services
 {
     /// <summary>
-    /// Puts loyalty membership items on the web shop order held for the current user session and
-    /// completes free activations and renewals.
+    /// Puts loyalty membership items on the web shop order held for a user session (the current one
+    /// for renewals) and completes free activations and renewals.
     /// </summary>
     public class LoyaltyMembershipOrderService : ILoyaltyMembershipOrderService
     {
@@ -32,14 +32,14 @@ namespace Calrevel.Connect.Loyalty.Services
             _webClientUtilities = new WebClientUtilities(databaseConnectionIdentifiers, clientApplicationIdentifiers, loyaltyCommunicationSettings);
         }
 
-        public void AddLoyaltyActivateConcessionItem(ConcessionItem activateItem)
+        public void AddLoyaltyActivateConcessionItem(ConcessionItem activateItem, string sessionId)
         {
             if (activateItem == null) throw new ArgumentNullException("activateItem");
                 
             // The concession is flagged as a membership activation before it goes on the order.
             var concession = GetActivationConcessionDataFromItem(activateItem);
 
-            AddLoyaltyProgramItemToOrder(concession);
+            AddLoyaltyProgramItemToOrder(concession, sessionId);
         }
 
         public void AddLoyaltyRenewalConcessionItem(ConcessionItem renewalConcessionItem, LoyaltyItem renewalRecognition)
@@ -50,14 +50,14 @@ namespace Calrevel.Connect.Loyalty.Services
             // fields are read.
             var concession = GetRenewalConcessionDataFromItem(renewalConcessionItem, renewalRecognition);
 
-            AddLoyaltyProgramItemToOrder(concession);
+            AddLoyaltyProgramItemToOrder(concession, _userSessionService.GetUserSessionId());
         }
 
         /// <summary>
         /// Checks the member against the loyalty system first, then stores the member on the
         /// session order so the account is activated once the order completes.
         /// </summary>
-        public SetMemberToActivateOnOrderCompleteResult SetMemberToActivateOnOrderComplete(LoyaltyMember member)
+        public SetMemberToActivateOnOrderCompleteResult SetMemberToActivateOnOrderComplete(LoyaltyMember member, string sessionId)
         {
             var msgBuilder = new MsgBuilder();
 
@@ -79,7 +79,6 @@ namespace Calrevel.Connect.Loyalty.Services
 
             bool result;
 
-            string sessionId = _userSessionService.GetUserSessionId();
             using (var webClientOrder = _webClientUtilities.GetOrCreateWebClientOrder(sessionId, false))
             {
                 // The member travels with the order as serialized XML in the order extension data.
@@ -91,12 +90,11 @@ namespace Calrevel.Connect.Loyalty.Services
         }
 
         /// <summary>
-        /// Pays a zero-value order for the current session and returns the member data the order
+        /// Pays the zero-value order of the given session and returns the member data the order
         /// holds afterwards.
         /// </summary>
-        public LoyaltyAccountActivationResult CompleteZeroValueLoyaltyActivationOrder(LoyaltyMember member, string userLanguageIETFCode)
+        public LoyaltyAccountActivationResult CompleteZeroValueLoyaltyActivationOrder(LoyaltyMember member, string sessionId, string userLanguageIETFCode)
         {
-            string sessionId = _userSessionService.GetUserSessionId();
             using (var webClientOrder = _webClientUtilities.GetOrCreateWebClientOrder(sessionId, false))
             {
                 CompleteZeroValueLoyaltyOrder(member, webClientOrder, userLanguageIETFCode);
@@ -135,9 +133,8 @@ namespace Calrevel.Connect.Loyalty.Services
         /// The item is always sold through the gift store cinema, so the order's cinema is switched
         /// to it before the concession is added.
         /// </summary>
-        private void AddLoyaltyProgramItemToOrder(ConcessionData concession)
+        private void AddLoyaltyProgramItemToOrder(ConcessionData concession, string sessionId)
         {
-            string sessionId = _userSessionService.GetUserSessionId();
             var giftStore = _cinemaService.GetGiftStore();
             if (giftStore == null)
                 throw new Exception("Gift Store Cinema must exist to complete Loyalty Membership Package Sign Ups.");

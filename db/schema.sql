@@ -61,7 +61,7 @@ CREATE TABLE tblCinema (
 
 CREATE TABLE tblCinema_Operator (
     Cinema_strID varchar, CinOperator_strCode varchar, CinOperator_strName varchar, CinOperator_strShortName varchar,
-    CinOperator_strHOOperatorCode varchar);
+    CinOperator_strHOOperatorCode varchar, CinOperator_strIsDefault varchar);
 
 CREATE TABLE tblCinemaSiteGroup (
     CinSiteGroup_strCode varchar, CinSiteGroup_strName varchar, CinSiteGroup_strAreaCode varchar, Client_strId varchar);

@@ -25,6 +25,10 @@ namespace Calrevel.Connect.Tests
                 var cinema = app.CinemaService.GetById(cinemaId);
                 Assert.Equal("Harbour Lights", cinema.Name);
                 Assert.Equal("Les Feux du Port", cinema.GetDisplayName().GetTranslation(false));
+                Db.Insert("tblCinema_Operator", new { Cinema_strID = cinemaId, CinOperator_strCode = "O1" });
+                Db.Insert("tblCinema_Operator", new { Cinema_strID = cinemaId, CinOperator_strCode = "O2", CinOperator_strIsDefault = "Y" });
+                app.CinemaService.LoadCinemaOperatorsForCinema(cinema);
+                Assert.Equal("O2", cinema.CinemaOperators.Single(o => o.IsDefault).OperatorCode);
 
                 Db.Execute("UPDATE tblCinema SET Cinema_strName = 'Renamed' WHERE Cinema_strID = @p0", cinemaId);
                 Assert.Equal("Harbour Lights", app.CinemaService.GetById(cinemaId).Name);

@@ -78,8 +78,7 @@ namespace Calrevel.Connect.Repositories.DCEngine
             cinemaOperator.LongName = (string)operatorList.FieldValue("CinOperator_strName");
             cinemaOperator.ShortName = (string)operatorList.FieldValue("CinOperator_strShortName");
             cinemaOperator.CinemaId = (string) operatorList.FieldValue("Cinema_strID");
-            // IsDefault is read from the Cinema_strID column and compared with "Y".
-            cinemaOperator.IsDefault = (string)operatorList.FieldValue("Cinema_strID") == "Y";
+            cinemaOperator.IsDefault = (string)operatorList.FieldValue("CinOperator_strIsDefault") == "Y";
             cinemaOperator.HoOperatorCode = (string)operatorList.FieldValue("CinOperator_strHOOperatorCode");
             // A trailing-padded head office operator code is trimmed; null stays null.
             cinemaOperator.HoOperatorCode = cinemaOperator.HoOperatorCode != null ? cinemaOperator.HoOperatorCode.Trim() : null;

@@ -78,9 +78,12 @@ namespace Calrevel.Connect.Services
 
             var response = _loyaltyWebServiceClient.ExecuteLoyaltyRequest(request);
 
-            // The response XML is written to the cache without checking its result code, so a
-            // failed reload still replaces the cached data.
-            _loyaltyMemberSessionRepository.UpdateUserSessionMemberData(userSessionId, response.LoyaltyResponseXml);
+            // Only a successful reload replaces the cached data; a failed one leaves the cached
+            // member as it was.
+            if (response.LoyaltyResultCode == 0)
+            {
+                _loyaltyMemberSessionRepository.UpdateUserSessionMemberData(userSessionId, response.LoyaltyResponseXml);
+            }
 
         }
     }

@@ -97,6 +97,10 @@ namespace Calrevel.Connect.Tests
             Assert.Null(Details("999999999"));
             member.MemberID = "999999999";
             Assert.Throws<Exception>(() => _app.LoyaltyMemberService.UpdateLoyaltyMemberDetails(new UpdateLoyaltyMemberDetailsRequest { Member = member }));
+            var userSessionId = "S" + Db.NewId();
+            _app.LoyaltyMemberUserSessionCacheService.UpdateLoyaltyMemberSessionCache(new UpdateLoyaltyMemberSessionCacheRequest { UserSessionId = userSessionId, LoyaltyMemberMsgXml = LoyaltyResponse.ToXml(member) });
+            _app.LoyaltyMemberUserSessionCacheService.RefreshLoyaltyMemberInSessionCache(userSessionId);
+            Assert.Equal("Grace", _app.LoyaltyMemberSessionRepository.GetLoyaltyMemberFromUserSessionId(userSessionId).FirstName);
             Assert.Throws<ArgumentNullException>(() => _app.LoyaltyMemberService.GetLoyaltyMemberDetails(new GetLoyaltyMemberDetailsRequest()));
         }
 

@@ -7,14 +7,14 @@ namespace Calrevel.Connect.ThirdPartyMemberTickets
     public class ThirdPartyMemberTicketService : IThirdPartyMemberTicketService
     {
         /// <summary>
-        /// Expands a member ticket into one TicketData per unit, each with quantity 1 and the
-        /// approved price; a quantity of 3 gives three entries.
+        /// Expands a member ticket into one TicketData per approved unit, each with quantity 1 and
+        /// the approved price; an approved quantity of 3 gives three entries.
         /// </summary>
         public IEnumerable<TicketData> MapMemberTicketToTicketData(MemberTicket memberTicket, SessionTicketType requestedSessionTicketType, MemberTicketApproval approvedMemberTicket, string salesChannel = null)
         {
             var approvedMemberTicketPriceInCents = approvedMemberTicket.ApprovedPriceInCents;
             var tickets = new List<TicketData>();
-            for (var i = 0; i < memberTicket.TicketQuantity; i++)
+            for (var i = 0; i < approvedMemberTicket.ApprovedQty; i++)
             {
                 var requestedTicket = new TicketData
                     {

@@ -3,6 +3,7 @@ namespace Calrevel.Connect.Tests
     using System;
     using System.Linq;
     using Calrevel.Connect.Startup;
+    using Calrevel.Connect.ThirdPartyMemberTickets;
     using Calrevel.PricingPlatform.PricingEngine;
     using Xunit;
 
@@ -49,6 +50,16 @@ namespace Calrevel.Connect.Tests
             var session = NewSession(_fixture.App, "Y");
             var tickets = _fixture.App.TicketDataService.GetTicketsForSession(session);
             Assert.Equal(new[] { "ADT:False", "VCH:True" }, tickets.Select(t => t.TicketTypeCode + ":" + t.IsAllocatableSeating));
+        }
+
+        [Fact]
+        public void MemberTicketsAreBookedOncePerTicketTheProviderApproved()
+        {
+            var ticketType = _fixture.App.TicketDataService.GetTicketsForSession(NewSession(_fixture.App, "N")).First();
+            var requested = new MemberTicket { TicketTypeCode = "ADT", MemberCardNumber = "5100", TicketQuantity = 3 };
+            var approved = new MemberTicketApproval { TicketTypeCode = "ADT", CardNumber = "5100", ApprovedPriceInCents = 850, ApprovedQty = 2 };
+            var tickets = _fixture.App.ThirdPartyMemberTicketService.MapMemberTicketToTicketData(requested, ticketType, approved);
+            Assert.Equal(new[] { "ADT:1:850:5100", "ADT:1:850:5100" }, tickets.Select(t => t.TicketType + ":" + t.Qty + ":" + t.TicketPriceCents + ":" + t.MemberTicketCardNumber));
         }
 
         /// <summary>

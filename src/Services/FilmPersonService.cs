@@ -36,10 +36,9 @@ namespace Calrevel.Connect.Services
                 Person p;
                 if (persons.TryGetValue(filmPerson.PersonId, out p))
                 {
-                    // Sets IsActor on the shared Person instance; anyone who is not an actor here
-                    // is a director.
-                    p.IsActor = filmPerson.PersonType == "A";
-                    yield return p;
+                    // Each link gives its own copy of the person, so one linked as actor and as
+                    // director keeps both roles; anyone who is not an actor here is a director.
+                    yield return new Person { ID = p.ID, FirstName = p.FirstName, LastName = p.LastName, UrlToDetails = p.UrlToDetails, IsActor = filmPerson.PersonType == "A" };
                 }
             }
         }

@@ -155,6 +155,19 @@ namespace Calrevel.Connect.Tests
             Assert.Equal("Night Train", film.TitleTranslation.GetTranslation(_fixture.App.UserLanguage.GetUserLanguageContext()));
         }
 
+        [Fact]
+        public void MovieDetailsListAPersonWhoActsAndDirectsAmongTheStarsAndTheDirectors()
+        {
+            var personId = "P" + Db.NewId();
+            Db.Insert("tblPerson", new { Person_strCode = personId, Person_strFirstName = "Ida", Person_strLastName = "Lupino" });
+            Db.Insert("tblFilmPerson", new { Film_strCode = _showing, Person_strCode = personId, FPerson_strType = "A" });
+            Db.Insert("tblFilmPerson", new { Film_strCode = _showing, Person_strCode = personId, FPerson_strType = "D" });
+
+            var details = _fixture.App.MovieService.LoadMovieDetailsDataById(_showing, MovieIdType.HOPK);
+            Assert.True(Assert.Single(details.Starring).IsActor);
+            Assert.False(Assert.Single(details.Directors).IsActor);
+        }
+
         private void AddFilm(string id, string title, string genre)
         {
             Db.Insert("tblFilm", new { Film_strCode = id, Film_strTitle = title, Film_strTitleAlt = "Train de Nuit", Film_strDescriptionLong = title + " synopsis", FilmCat_strCode = genre });
